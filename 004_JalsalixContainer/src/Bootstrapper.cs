@@ -1,0 +1,18 @@
+using SimpleInjector;
+using Jalsalix.Container.Inj;
+
+namespace Jalsalix.Container
+{
+    public static class Bootstrapper
+    {
+        public static void RegisterServices(SimpleInjector.Container container)
+        {
+            //singleton instances shared across the application
+            container.RegisterSingle<ClientHostController>();
+            // Both interfaces resolve to the one registered ClientHostController, so sinks
+            // registered through one are seen through the other.
+            container.Register<IClientHostOperations>(() => container.GetInstance<ClientHostController>());
+            container.Register<IClientScriptExecutor>(() => container.GetInstance<ClientHostController>());
+        }
+    }
+}

@@ -1,0 +1,43 @@
+namespace Jalsalix.Container.Inj.Triad
+{
+    using SimpleInjector;
+    using Minerex.Utility;
+    using Jalsalix.Container.Inj.Triad.Injection;
+    using Jalsalix.Container.Inj.Triad.XDomain;
+    using Jalsalix.Interop;
+
+    public static class Bootstrapper
+    {
+        /// <summary>
+        /// Builds the object library first so the same instance can be registered for both of its
+        /// interfaces.
+        /// </summary>
+        public static void RegisterServices(Container container, ObjectRetriever appretriever)
+        {
+            // file store
+            DirectoryFileStore fileStore = new DirectoryFileStore();
+
+            // object library
+            ObjectLibrary objecteLibrary = new ObjectLibrary(fileStore);
+            objecteLibrary.AddGlobalObjectRetriever(appretriever, "App");
+            // The host operations are looked up each time the object is retrieved, not at
+            // registration.
+            objecteLibrary.AddGlobalObjectRetriever(new ObjectRetriever(() => JalsalixLocator.Get<IHostOperations>()), "HostOps");
+
+            // file store
+            container.RegisterSingle<IFileStore>(fileStore);
+
+            // register services
+            container.RegisterSingle<IObjectLibrary>(objecteLibrary);
+            // Same instance as IObjectLibrary, so initialising it affects the library that is
+            // handed out.
+            container.RegisterSingle<ILibraryInitializer>(objecteLibrary);
+            container.RegisterSingle<IInjectorFactory>(new TriadInjectorFactory());
+            container.RegisterSingle<GlobalRibbonWorker>();
+            container.RegisterSingle<ManifestStorage>();
+            // Transient: every resolve gets a new loader, unlike the singletons around it.
+            container.Register<IManifestLoader, ManifestLoader>();
+            container.RegisterSingle<BackgroundProduct>();
+        }
+    }
+}

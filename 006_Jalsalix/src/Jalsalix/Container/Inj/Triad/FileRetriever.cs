@@ -1,0 +1,68 @@
+using System;
+using System.Net;
+using System.IO;
+using System.Collections.Generic;
+using System.Text;
+using Jalsalix.Utility;
+
+namespace Jalsalix.Container.Inj.Triad
+{
+    public class FileRetriever : IFileRetriever
+    {
+        private List<string> downloadUris = new List<string>();
+
+        public FileRetriever(string[] uris)
+        {
+            downloadUris.AddRange(uris);
+        }
+
+        public void Retrieve(Retrieved retrieved)
+        {
+            char[] trim = new char[] { '\\', '/' };
+            foreach (string uri in downloadUris)
+            {
+                Uri location = new Uri(uri);
+                if (location.Scheme == "http" || location.Scheme == "https")
+                {
+                    // Http
+                    try
+                    {
+                        HttpWebResponse response;
+                        response = WebRequest.CreateHttp(location.ToString()).GetResponse() as HttpWebResponse;
+                        if (response.StatusCode == HttpStatusCode.OK)
+                        {
+                            retrieved(true, response.GetResponseStream());
+                        }
+                        return;
+                    }
+                    catch (WebException webEx)
+                    {
+                        retrieved(false, new MemoryStream(Encoding.UTF8.GetBytes(webEx.Message)));
+                        return;
+                    }
+                }
+                else if (location.IsUnc)
+                {
+                    // UNC (Network)
+                    string path = location.LocalPath;
+                    if (File.Exists(path))
+                    {
+                        retrieved(true, new FileStream(path, System.IO.FileMode.Open, System.IO.FileAccess.Read));
+                        return;
+                    }
+                }
+                else if (location.IsFile)
+                {
+                    // Local path
+                    string path = Uri.UnescapeDataString(location.AbsolutePath).Trim(trim);
+                    if (File.Exists(path))
+                    {
+                        retrieved(true, new FileStream(path, System.IO.FileMode.Open, System.IO.FileAccess.Read));
+                        return;
+                    }
+                }
+            }
+            retrieved(false, null);
+        }
+    }
+}

@@ -1,0 +1,116 @@
+using System;
+using System.Globalization;
+using System.Reflection;
+
+namespace Jalsalix.Container.Inj.Triad.Injection
+{
+    internal class InjectoidMethodInfo : MethodInfo
+    {
+        private readonly string name;
+        private readonly string internalName;
+        private readonly object obj;
+        private System.Type type;
+
+        internal InjectoidMethodInfo(string methodName, string callableName, object instance)
+        {
+            this.name = methodName;
+            this.obj = instance;
+            // A null instance throws here, so method children must wrap an object.
+            this.type = instance.GetType();
+            this.internalName = callableName;
+        }
+
+        public override ICustomAttributeProvider ReturnTypeCustomAttributes
+        {
+            get
+            {
+                return null;
+            }
+        }
+
+        public override RuntimeMethodHandle MethodHandle
+        {
+            get
+            {
+                throw new NotSupportedException();
+            }
+        }
+
+        public override MethodAttributes Attributes
+        {
+            get
+            {
+                return MethodAttributes.Public;
+            }
+        }
+
+        public override string Name
+        {
+            get
+            {
+                return this.name;
+            }
+        }
+
+        public override System.Type DeclaringType
+        {
+            get
+            {
+                return this.type;
+            }
+        }
+
+        public override System.Type ReflectedType
+        {
+            get
+            {
+                return this.type;
+            }
+        }
+
+        public override MethodInfo GetBaseDefinition()
+        {
+            return null;
+        }
+
+        public override object[] GetCustomAttributes(bool inherit)
+        {
+            return null;
+        }
+
+        public override object[] GetCustomAttributes(System.Type attributeType, bool inherit)
+        {
+            return null;
+        }
+
+        public override MethodImplAttributes GetMethodImplementationFlags()
+        {
+            throw new NotSupportedException();
+        }
+
+        public override ParameterInfo[] GetParameters()
+        {
+            // If no public instance method has the callable name, GetMethod returns null and this
+            // throws.
+            return this.type.GetMethod(this.internalName, BindingFlags.Instance | BindingFlags.Public).GetParameters();
+        }
+
+        /// <summary>
+        /// The obj argument is ignored; the call always goes to the instance given at construction.
+        /// </summary>
+        public override object Invoke(
+          object obj,
+          BindingFlags invokeAttr,
+          Binder binder,
+          object[] parameters,
+          CultureInfo culture)
+        {
+            return this.type.GetMethod(this.internalName, BindingFlags.Instance | BindingFlags.Public).Invoke(this.obj, invokeAttr, binder, parameters, culture);
+        }
+
+        public override bool IsDefined(System.Type attributeType, bool inherit)
+        {
+            return false;
+        }
+    }
+}

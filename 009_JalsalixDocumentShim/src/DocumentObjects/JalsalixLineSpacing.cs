@@ -1,0 +1,11 @@
+namespace Jalsalix.DocumentShim.DocumentObjects
+{
+    public enum JalsalixLineSpacing
+    {
+        /// <summary>
+        /// Single is the default member, value zero.
+        /// </summary>
+        Single, 
+        Double
+    }
+}

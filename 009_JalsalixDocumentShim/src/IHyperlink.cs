@@ -1,0 +1,13 @@
+using Jalsalix.DocumentShim.DocumentObjects;
+using TextRange = Microsoft.Office.Interop.Word.Range;
+
+namespace Jalsalix.DocumentShim
+{
+    public interface IHyperLink
+    {
+        /// <summary>
+        /// The link is attached to the given range with the URL as target.
+        /// </summary>
+        void AddHyperLink(JalsalixRange range, string url);
+    }
+}

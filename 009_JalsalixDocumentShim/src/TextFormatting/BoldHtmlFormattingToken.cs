@@ -1,0 +1,10 @@
+namespace Jalsalix.DocumentShim.TextFormatting
+{
+    public class BoldHtmlFormattingToken : HtmlFormattingToken
+    {        
+        public override string TokenText
+        {
+            get { return "strong"; }
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Jalsalix.DocumentShim.TextFormatting
+{
+    public class UnderlineHtmlFormattingToken : HtmlFormattingToken
+    {
+        public override string TokenText
+        {
+            get { return "u"; }
+        }
+    }
+}

@@ -1,0 +1,38 @@
+using System.Drawing;
+using System.Windows.Forms;
+using stdole;
+
+namespace Jalsalix.Utility
+{
+    /// <summary>
+    /// Converts .NET images to OLE IPictureDisp objects.
+    /// </summary>
+    public class PictureConverter : AxHost
+    {
+        /// <summary>
+        /// Magical constructor needs to call base constructor with any ActiveX control
+        /// </summary>
+        private PictureConverter() : base(string.Empty)
+        {
+        }
+
+        /// <summary>
+        /// Converts from Image to IPictureDisp
+        /// </summary>
+        public static IPictureDisp ImageToPictureDisp(Image image)
+        {
+            stdole.IPictureDisp pictureDisp = (stdole.IPictureDisp)PictureConverter.GetIPictureDispFromPicture(image);
+            return pictureDisp;
+        }
+
+        /// <summary>
+        /// Converts a .NET image filename to an OLE IPictureDisp object
+        /// </summary>
+        public static IPictureDisp FileToPictureDisp(string fileName)
+        {   
+            // Image.FromFile keeps the file locked until the image is disposed, and the image is
+            // not disposed here.
+            return PictureConverter.ImageToPictureDisp(Image.FromFile(fileName));
+        }
+    }
+}
