@@ -109,9 +109,9 @@ namespace Jalsalix.VersionSwitcherTool
                 return;
             }
 
-            // The command-line path only ever sets BuildVer. Other properties are reachable only
-            // through the menus.
-            SetConfigProperty(ConfigProperty.BuildVer, version);
+            // The command-line path only ever sets Target, the version the product is to switch to.
+            // Other properties are reachable only through the menus.
+            SetConfigProperty(ConfigProperty.Target, version);
         }
 
         static void RunInterface()
