@@ -20,6 +20,9 @@ namespace Jalsalix.Debugger
     /// </summary>
     internal class Program
     {
+        private const string regKeyShellFolders = @"HKEY_USERS\{0}\Software\Microsoft\Windows\CurrentVersion\Explorer\Shell Folders";
+        private const string regKeyUserShellFolders = @"HKEY_USERS\{0}\Software\Microsoft\Windows\CurrentVersion\Explorer\User Shell Folders";
+        private const string regValueLocalAppData = "Local AppData";
 
         public static string TempTriadBinDir { get; set; }
 
@@ -881,10 +884,103 @@ namespace Jalsalix.Debugger
 
         private static void IncludeTriadFolderLog(Context context)
         {
+            var searchOption = GetTriadFolderSearchOption(context);
+            if (searchOption == null)
+            {
+                return;
+            }
+
+            try
+            {
+                CopyFolderContent(
+                    Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Minerex Calleria", "TRIAD"),
+                    Path.Combine(context.TempFolderPath, "TriadFolder"),
+                    searchOption.Value);
+            }
+            catch (Exception e)
+            {
+                WarningMessage("Error while including TRIAD folder content: " + e.Message);
+                LogWarning(context, "Error while including TRIAD folder content: " + e.Message);
+            }
         }
 
         private static void IncludeOtherUsersTriadFolderLog(Context context)
         {
+            // The other users' folders get the same selection of content as the current user's.
+            var searchOption = GetTriadFolderSearchOption(context);
+            if (!context.Config.IncludeTriadFolderContentForOtherUsers || searchOption == null)
+            {
+                return;
+            }
+
+            try
+            {
+                var currentUserAppData = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
+
+                // Users are found as the version switcher tool finds them: the loaded profiles under
+                // HKEY_USERS and their Local AppData shell folder.
+                foreach (var user in Microsoft.Win32.Registry.Users.GetSubKeyNames())
+                {
+                    var appData = Microsoft.Win32.Registry.GetValue(string.Format(regKeyShellFolders, user), regValueLocalAppData, null) as string;
+                    if (string.IsNullOrWhiteSpace(appData))
+                    {
+                        appData = Microsoft.Win32.Registry.GetValue(string.Format(regKeyUserShellFolders, user), regValueLocalAppData, null) as string;
+                    }
+
+                    if (string.IsNullOrWhiteSpace(appData) || string.Equals(appData.TrimEnd('\\', '/'), currentUserAppData.TrimEnd('\\', '/'), StringComparison.OrdinalIgnoreCase))
+                    {
+                        continue;
+                    }
+
+                    CopyFolderContent(
+                        Path.Combine(appData, "Minerex Calleria", "TRIAD"),
+                        Path.Combine(context.TempFolderPath, "OtherUsersTriadFolder", user),
+                        searchOption.Value);
+                }
+            }
+            catch (Exception e)
+            {
+                WarningMessage("Error while including TRIAD folder content of other users: " + e.Message);
+                LogWarning(context, "Error while including TRIAD folder content of other users: " + e.Message);
+            }
+        }
+
+        /// <summary>
+        /// "default" takes the files at the top of the TRIAD folder, "all" adds its subfolders;
+        /// "none" gives null.
+        /// </summary>
+        private static SearchOption? GetTriadFolderSearchOption(Context context)
+        {
+            switch (context.Config.IncludedTriadFolderContent?.ToLowerInvariant())
+            {
+                case "none":
+                    return null;
+                case "all":
+                    return SearchOption.AllDirectories;
+                case "default":
+                default:
+                    return SearchOption.TopDirectoryOnly;
+            }
+        }
+
+        /// <summary>
+        /// Copies the files of a folder, keeping their relative paths; a missing folder adds nothing.
+        /// </summary>
+        private static void CopyFolderContent(string sourceFolderPath, string targetFolderPath, SearchOption searchOption)
+        {
+            var sourceFolder = new DirectoryInfo(sourceFolderPath);
+            if (!sourceFolder.Exists)
+            {
+                return;
+            }
+
+            foreach (var file in sourceFolder.GetFiles("*", searchOption))
+            {
+                var relativePath = file.FullName.Substring(sourceFolder.FullName.Length).TrimStart(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
+                var targetFilePath = Path.Combine(targetFolderPath, relativePath);
+                Directory.CreateDirectory(Path.GetDirectoryName(targetFilePath));
+                file.CopyTo(targetFilePath);
+            }
         }
 
         private static void IncludeWindowsEventLog(Context context)
@@ -1062,6 +1158,23 @@ namespace Jalsalix.Debugger
 
         private static void IncludeWsiNetworkExchangeLog(Context context)
         {
+            if (!context.Config.IncludeWsiNetworkExchangeLog)
+            {
+                return;
+            }
+
+            try
+            {
+                CopyFolderContent(
+                    Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "JalsalixLogs"),
+                    Path.Combine(context.TempFolderPath, "JalsalixLogs"),
+                    SearchOption.AllDirectories);
+            }
+            catch (Exception e)
+            {
+                WarningMessage("Error while including WSI network exchange Log: " + e.Message);
+                LogWarning(context, "Error while including WSI network exchange Log: " + e.Message);
+            }
         }
 
         private static void IncludeAwsLog(Context context)
