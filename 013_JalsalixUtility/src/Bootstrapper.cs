@@ -21,22 +21,26 @@ namespace Jalsalix.Utility
                 SynchronizationContext.SetSynchronizationContext(new System.Windows.Forms.WindowsFormsSynchronizationContext());
             }
 
-            container.RegisterSingle<TaskScheduler>(
+            container.RegisterInstance<TaskScheduler>(
                 TaskScheduler.FromCurrentSynchronizationContext());
 
-            container.RegisterSingle<ITriadConfig, TriadConfig>();
-            container.RegisterSingle<IFeaturesStorage, FeaturesStorage>();
-            container.RegisterSingle<IProductsCacher, ProductsCacher>();
-            container.RegisterSingle<StateManager>();
-            container.RegisterSingle<VersionManager>();
-            container.RegisterSingle<LoggerJS>();
-            container.RegisterSingle<IDpiFormLauncher, DpiFormLauncher>();
-            container.RegisterSingle<IRegistryManager, RegistryManager>();
-            container.RegisterSingle<IDpiService, DpiService>();
-            container.RegisterSingle<IOSVersionService, OSVersionService>();
-            container.RegisterSingle<IDpiContextProvider, DpiContextProvider>();
-            container.RegisterSingle<IMemoryProtectionParser, MemoryProtectionParser>();
-            container.RegisterSingle<IProductManifest, ProductManifest>();
+            container.RegisterSingleton<ITriadConfig, TriadConfig>();
+            container.RegisterSingleton<IFeaturesStorage, FeaturesStorage>();
+            container.RegisterSingleton<IProductsCacher, ProductsCacher>();
+            container.RegisterSingleton<StateManager>();
+            container.RegisterSingleton<VersionManager>();
+            container.RegisterSingleton<LoggerJS>();
+            container.RegisterSingleton<IDpiFormLauncher, DpiFormLauncher>();
+            container.RegisterSingleton<IRegistryManager, RegistryManager>();
+            container.RegisterSingleton<IDpiService, DpiService>();
+            container.RegisterSingleton<IOSVersionService, OSVersionService>();
+            container.RegisterSingleton<IDpiContextProvider, DpiContextProvider>();
+            container.RegisterSingleton<IMemoryProtectionParser, MemoryProtectionParser>();
+            container.RegisterSingleton<IProductManifest, ProductManifest>();
+            // Resolved from the locator by SideBar, DpiAwareForm and the injector factory (006).
+            container.RegisterSingleton<SideBar.ISideBarAttributes, SideBar.SideBarAttributes>();
+            container.Register<IntroMessage>();
+            container.Register<EnvironmentHelper>();
         }
     }
 }

@@ -3,6 +3,7 @@ using System.IO;
 using System.Security.Cryptography;
 using System.Text;
 using Jalsalix.VersionSwitcher.ConfigOperations;
+using ProtectedMemory = Jalsalix.Stubs.Security.ProtectedMemory;
 
 namespace Jalsalix.Utility
 {

@@ -54,6 +54,7 @@ namespace Jalsalix.Utility
             if (File.Exists(installFolderProductPath))
             {
                 s_logger.LogInfo("ProductsMap", $"The products.xml file is found at {installFolderProductPath}.");
+                Directory.CreateDirectory(productConfigurationFolder);
                 File.Copy(installFolderProductPath, productConfigurationPath, overwrite);
             }
         }  

@@ -1,6 +1,5 @@
 namespace Jalsalix.Utility
 {
-    using Logging;
     using System;
     using System.Collections.Generic;
     using System.Collections.ObjectModel;

@@ -82,6 +82,7 @@ namespace Jalsalix.Utility
             if (File.Exists(existingConfigPath))
             {
                 s_logger.LogInfo(nameof(TriadConfig), "The config file is found " + existingConfigPath + ".");
+                Directory.CreateDirectory(configurationFolder);
                 File.Copy(existingConfigPath, configurationPath, overwrite);
             }
             else

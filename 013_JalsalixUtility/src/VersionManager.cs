@@ -64,22 +64,22 @@ namespace Jalsalix.Utility
         }
         public void SetCurrentProductVersion(string productId, string version)
         {
-            SetVersion(productId, version, ConfigProperty.CurrentVersion);
+            SetVersion(productId, version, ConfigProperty.Current);
         }
 
         public string GetCurrentProductVersion(string productId)
         {
-            return GetVersion(productId, ConfigProperty.CurrentVersion);
+            return GetVersion(productId, ConfigProperty.Current);
         }
 
         public void SetTargetProductVersion(string productId, string version)
         {
-            SetVersion(productId, version, ConfigProperty.TargetVersion);
+            SetVersion(productId, version, ConfigProperty.Target);
         }
 
         public string GetTargetProductVersion(string productId)
         {
-            return GetVersion(productId, ConfigProperty.TargetVersion);
+            return GetVersion(productId, ConfigProperty.Target);
         }
 
         public void SetTargetToCurrent(string productId)

@@ -1,5 +1,4 @@
 using System;
-using Jalsalix.Utility.Versions;
 
 namespace Jalsalix.Utility.Dpi
 {

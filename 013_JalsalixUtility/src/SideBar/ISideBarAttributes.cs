@@ -1,12 +1,5 @@
 namespace Jalsalix.Utility.SideBar
 {
-    public enum ZoomDirection
-    {
-        In,
-        Out,
-        Default
-    }
-
     /// <summary>
     /// Sizes the side panel and the embedded browser zoom from the system scale and display
     /// settings.

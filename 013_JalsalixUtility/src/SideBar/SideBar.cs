@@ -10,6 +10,9 @@ namespace Jalsalix.Utility.SideBar
         In,
         Out,
         Default,
+        // The add-in's key handler names zooming in and out Up and Down.
+        Up = In,
+        Down = Out,
     }
 
 
@@ -156,7 +159,7 @@ namespace Jalsalix.Utility.SideBar
             }
             catch (Exception error)
             {
-                logger.LogError("JalsalixMicrosoftAddin.TrySubclassIe", "Failed to subclass IE.", error: error);
+                logger.LogError("JalsalixMicrosoftAddin.TrySubclassIe", "Failed to subclass IE.", ex: error);
             }
 
             // Unsubclassing is tied to the owner's handle destruction so the hook does not outlive
@@ -169,7 +172,7 @@ namespace Jalsalix.Utility.SideBar
                 }
                 catch (Exception error)
                 {
-                    logger.LogError("JalsalixMicrosoftAddin.TrySubclassIe", "Failed to unsubclass IE.", error: error);
+                    logger.LogError("JalsalixMicrosoftAddin.TrySubclassIe", "Failed to unsubclass IE.", ex: error);
                 }
             };
         }

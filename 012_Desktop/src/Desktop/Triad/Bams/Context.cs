@@ -29,7 +29,7 @@ internal class Context
     /// </summary>
     public void Init()
     {
-        NetworkProtocolUtility.ConfigureSupportedSslProtocols();
+        NuGet.PackageManagement.NetworkProtocolUtility.ConfigureSupportedSslProtocols();
         // A relative name resolves beside the application, while an absolute path passes through
         // Combine unchanged.
         var fullPath = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, ConfigFile));

@@ -1,0 +1,18 @@
+using System;
+
+namespace Jalsalix.Utility
+{
+    /// <summary>
+    /// Hidden developer options (implemented by CommonUtil).
+    /// </summary>
+    public interface ICommonUtil
+    {
+        Uri ShowRequestedRoutingUrl(string routeUri);
+
+        void ConfigureEnvironmentSetter();
+
+        void ConfigureBackgroundSetter();
+
+        bool BuildRouringNavigationUrl(Uri routeUrl, out Uri newUrl);
+    }
+}
