@@ -24,6 +24,25 @@ namespace Jalsalix.LocalCiteFinder
         CiteCandidates citeCandidates;
         WestGroupCiteFinderClass citeFinderEngine;
         readonly string productViewId;
+        readonly bool useFoundCiteV2;
+        int adviseCookie;
+
+        /// <summary>
+        /// Creates the engine and subscribes this object to its FoundCite events. With useFoundCiteV2 the cites
+        /// reported are kept as FoundCiteV2 decides (main and duplicate forms only).
+        /// </summary>
+        public CiteCandidateFinder(bool findCitesInParens, bool findProFormaCitations, string localJurisdiction, string productViewId, bool useFoundCiteV2)
+        {
+            this.findCitesInParens = findCitesInParens;
+            this.findProFormaCitations = findProFormaCitations;
+            LocalJurisdiction = localJurisdiction;
+            this.productViewId = productViewId;
+            this.useFoundCiteV2 = useFoundCiteV2;
+            citeCandidates = new CiteCandidates();
+            citeFinderEngine = new WestGroupCiteFinderClass();
+            Advise(citeFinderEngine, out adviseCookie);
+        }
+
         public virtual CiteCandidates CiteCandidates
         {
             get { return citeCandidates; }
@@ -35,25 +54,32 @@ namespace Jalsalix.LocalCiteFinder
         }
 
         /// <summary>
-        /// Ends the engine session and releases the COM object once. Setting the field to null
-        /// makes later calls do nothing.
+        /// Ends the engine session, unsubscribes from its events and releases the COM object once
+        /// (a managed engine needs no release). Setting the field to null makes later calls do nothing.
         /// </summary>
         public virtual void Dispose()
         {
             if (citeFinderEngine != null)
             {
                 citeFinderEngine.EndSession();
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(citeFinderEngine);
+                Unadvise(citeFinderEngine, adviseCookie);
+                if (System.Runtime.InteropServices.Marshal.IsComObject(citeFinderEngine))
+                    System.Runtime.InteropServices.Marshal.ReleaseComObject(citeFinderEngine);
                 citeFinderEngine = null;
             }
         }
 
         /// <summary>
         /// Engine event callback. Main, short, duplicate, Id, infra and supra forms are kept, while
-        /// explanatory and underline forms are dropped.
+        /// explanatory and underline forms are dropped. With useFoundCiteV2 set, FoundCiteV2 decides instead.
         /// </summary>
         public void FoundCite(object pIUnk)
         {
+            if (useFoundCiteV2)
+            {
+                FoundCiteV2(pIUnk);
+                return;
+            }
             IWestGroupCitation2 cite = (IWestGroupCitation2)pIUnk;
             if (cite.Form == Minerex.West.Wsi.Text.Recognizers.CitationRecognition.DesktopCiteFinder.wgCiteFormEnum.wgCitationForm ||
                   cite.Form == Minerex.West.Wsi.Text.Recognizers.CitationRecognition.DesktopCiteFinder.wgCiteFormEnum.wgShortForm ||
@@ -140,14 +166,15 @@ namespace Jalsalix.LocalCiteFinder
             ((IWestGroupCiteFinderOptions3)options).FindProformaCites = findProFormaCitations ? 1 : 0;
             IWestGroupCiteFinderOptions4 options4 = (IWestGroupCiteFinderOptions4)options;
 
-            // Local jurisdiction data files are chosen only for exact codes NY or CA. Any other
-            // value uses the engine defaults.
+            // Local jurisdiction data files are chosen only for the exact code NY, or CA (or a name
+            // containing "Calif", as RemoveCommainCaliforniaCitetext reads it). Any other value uses
+            // the engine defaults.
             if (LocalJurisdiction == "NY")
             {
                 options4.LocalJurisdictionAbbrvFile = "nyabbrv.dat";
                 options4.LocalJurisdictionPubsFile = "nypubs.dat";
             }
-            else if (LocalJurisdiction == "CA")
+            else if (LocalJurisdiction == "CA" || (LocalJurisdiction != null && LocalJurisdiction.Contains("Calif")))
             {
                 options4.LocalJurisdictionAbbrvFile = "calabbrv.dat";
                 options4.LocalJurisdictionPubsFile = "calpubs.dat";

@@ -52,11 +52,11 @@ namespace Jalsalix.LocalCiteFinder
         }
 
         /// <summary>
-        /// Always yields Caselaw whatever the argument.
+        /// The category whose CategoryType value is the argument.
         /// </summary>
         public static CiteCategory FromInt(int i)
         {
-            return new CiteCategory(CategoryType.Caselaw);
+            return new CiteCategory((CategoryType)i);
         }
 
         /// <summary>
