@@ -79,7 +79,6 @@ namespace Microsoft.Office.Interop.Word
         {
             int s = Given(Start) ? Convert.ToInt32(Start) : 0;
             int e = Given(End) ? Convert.ToInt32(End) : Main.Length;
-            if (s < 0 || e < 0 || s > Main.Length || e > Main.Length) throw Error("Value out of range", unchecked((int)0x800A16AD));
             return new RangeClass(Main, s, Math.Max(s, e));
         }
 
@@ -824,7 +823,8 @@ namespace Microsoft.Office.Interop.Word
         }
     }
 
-    internal sealed class CategoryClass : WordObject, TablesOfAuthoritiesCategory
+    /// <summary>Public because callers read it late bound (dynamic), which needs an accessible type.</summary>
+    public sealed class CategoryClass : WordObject, TablesOfAuthoritiesCategory
     {
         public string Name { get; set; }
         public int Index { get; set; }

@@ -125,7 +125,7 @@ namespace Microsoft.Office.Interop.Word
         public Words Words => new CharactersClass(Story, Story.WordSpans(S, E));
         public Paragraphs Paragraphs => new ParagraphsClass(Story, Story.ParagraphSpans(S, E));
         public Fields Fields => new FieldsClass(Story, Doc.FieldsIn(Story, S, E));
-        public Bookmarks Bookmarks => new BookmarksClass(Doc, Doc.BookmarkList.Where(b => b.Story == Story && Story.Touches(b.S, Math.Max(b.E, b.S + 1), S, E)).OrderBy(b => b.S));
+        public Bookmarks Bookmarks => new BookmarksClass(Doc, Doc.BookmarkList.Where(b => b.Story == Story && (Doc.ShowHiddenBookmarks || !b.Name.StartsWith("_")) && Story.Touches(b.S, Math.Max(b.E, b.S + 1), S, E)).OrderBy(b => b.S));
         public Hyperlinks Hyperlinks => new HyperlinksClass(Story, Doc.FieldsIn(Story, S, E).Where(f => f.Type == WdFieldType.wdFieldHyperlink));
         public InlineShapes InlineShapes => new InlineShapesClass(Story, Doc.ShapesIn(Story, S, E));
         public ContentControls ContentControls => new ContentControlsClass(Doc, Doc.ControlList.Where(c => c.Story == Story && Story.Touches(c.S, Math.Max(c.E, c.S + 1), S, E)).OrderBy(c => c.S));
@@ -350,7 +350,13 @@ namespace Microsoft.Office.Interop.Word
             {
                 if (range.E > range.S)
                 {
-                    for (int i = range.S; i < range.E; i++) yield return st.Fmt[i];
+                    // Like Word, a range's font is that of its displayed text (a field's result, not its code).
+                    var shown = st.Shown(range.S, range.E, (range as RangeClass)?.Mode.IncludeFieldCodes ?? true);
+                    bool any = shown.Any(x => x);
+                    for (int i = range.S; i < range.E; i++)
+                    {
+                        if (!any || shown[i - range.S]) yield return st.Fmt[i];
+                    }
                 }
                 else if (st.Length > 0)
                 {

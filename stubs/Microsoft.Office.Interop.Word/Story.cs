@@ -127,9 +127,11 @@ namespace Microsoft.Office.Interop.Word
                 s = Math.Max(0, Math.Min(s, Length));
                 e = Math.Max(s, Math.Min(e, Length));
                 text = text ?? string.Empty;
+                Edit edit = null;
                 if (undoable)
                 {
-                    Doc.UndoStack.Push(new Edit { Group = Doc.UndoGroup(), Story = this, Start = s, OldText = Text.ToString(s, e - s), OldFmt = Fmt.GetRange(s, e - s), NewLength = text.Length });
+                    edit = new Edit { Group = Doc.UndoGroup(), Story = this, Start = s, OldText = Text.ToString(s, e - s), OldFmt = Fmt.GetRange(s, e - s), NewLength = text.Length };
+                    Doc.UndoStack.Push(edit);
                 }
                 CharFmt basis = e > s ? Fmt[s] : s > 0 && Text[s - 1] != '\r' ? Fmt[s - 1] : s < Length ? Fmt[s] : s > 0 ? Fmt[s - 1] : new CharFmt();
                 Text.Remove(s, e - s).Insert(s, text);
@@ -166,6 +168,7 @@ namespace Microsoft.Office.Interop.Word
                 if (Type == WdStoryType.wdMainTextStory && (Length == 0 || Text[Length - 1] != '\r'))
                 {
                     Replace(Length, Length, "\r", null, false);
+                    if (edit != null && s + text.Length == Length - 1) edit.NewLength++;
                 }
             }
         }
@@ -216,28 +219,36 @@ namespace Microsoft.Office.Interop.Word
             {
                 s = Math.Max(0, Math.Min(s, Length));
                 e = Math.Max(s, Math.Min(e, Length));
-                var skip = new bool[e - s];
-                foreach (var f in Fields())
-                {
-                    if (f.Begin < s || f.End >= e) continue;
-                    int codeEnd = f.Separator >= 0 ? f.Separator : f.End;
-                    if (!fieldCodes)
-                    {
-                        for (int i = f.Begin; i <= codeEnd; i++) skip[i - s] = true;
-                        skip[f.End - s] = true;
-                    }
-                    else if (f.Separator >= 0)
-                    {
-                        for (int i = f.Separator; i < f.End; i++) skip[i - s] = true;
-                    }
-                }
+                var shown = Shown(s, e, fieldCodes);
                 var sb = new StringBuilder(e - s);
                 for (int i = s; i < e; i++)
                 {
-                    if (!skip[i - s] && (hiddenText || Fmt[i].Hidden == 0)) sb.Append(Text[i]);
+                    if (shown[i - s] && (hiddenText || Fmt[i].Hidden == 0)) sb.Append(Text[i]);
                 }
                 return sb.ToString();
             }
+        }
+
+        /// <summary>Which characters of [s, e) are displayed as far as fields go (see GetText).</summary>
+        public bool[] Shown(int s, int e, bool fieldCodes)
+        {
+            var shown = new bool[e - s];
+            for (int i = 0; i < shown.Length; i++) shown[i] = true;
+            foreach (var f in Fields())
+            {
+                if (f.Begin < s || f.End >= e) continue;
+                int codeEnd = f.Separator >= 0 ? f.Separator : f.End;
+                if (!fieldCodes)
+                {
+                    for (int i = f.Begin; i <= codeEnd; i++) shown[i - s] = false;
+                    shown[f.End - s] = false;
+                }
+                else if (f.Separator >= 0)
+                {
+                    for (int i = f.Separator; i < f.End; i++) shown[i - s] = false;
+                }
+            }
+            return shown;
         }
 
         /// <summary>Whether [a, b) overlaps [s, e), or holds s when [s, e) is collapsed.</summary>
