@@ -8,11 +8,11 @@ namespace Jalsalix.Container
         public static void RegisterServices(SimpleInjector.Container container)
         {
             //singleton instances shared across the application
-            container.RegisterSingle<ClientHostController>();
+            container.RegisterSingleton<ClientHostController>();
             // Both interfaces resolve to the one registered ClientHostController, so sinks
             // registered through one are seen through the other.
-            container.Register<IClientHostOperations>(() => container.GetInstance<ClientHostController>());
-            container.Register<IClientScriptExecutor>(() => container.GetInstance<ClientHostController>());
+            container.RegisterSingleton<IClientHostOperations>(() => container.GetInstance<ClientHostController>());
+            container.RegisterSingleton<IClientScriptExecutor>(() => container.GetInstance<ClientHostController>());
         }
     }
 }

@@ -61,9 +61,7 @@ namespace Jalsalix.Container
             Guid opGuid = new Guid(operationGuid);
             if (!silentOperationsMap.TryRemove(opGuid, out var tcs)) return;
 
-            // The ?? binds to the whole concatenation, so a non-null operationName becomes the
-            // message by itself and the result text only appears when the name is null.
-            tcs.TrySetException(new JavaScriptException(operationName ?? " failure: " + (result == null ? "no result" : result.ToString())));
+            tcs.TrySetException(new JavaScriptException((operationName ?? "") + " failure: " + (result == null ? "no result" : result.ToString())));
         }
 
         public dynamic Call(string operationName, object[] arguments)

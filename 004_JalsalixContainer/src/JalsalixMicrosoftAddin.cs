@@ -229,18 +229,18 @@ namespace Jalsalix.Container
         {
             WindowLocator = new WindowLocator();
             var container = new SimpleInjector.Container();
-            container.RegisterSingle<Utility.ITriadConfig>(JalsalixLocator.Get<Utility.ITriadConfig>());
-            container.RegisterSingle<Utility.IDockable>(JalsalixLocator.Get<Utility.IDockable>());
-            container.RegisterSingle<Jalsalix.Container.Inj.Triad.IObjectLibrary>(JalsalixLocator.Get<Jalsalix.Container.Inj.Triad.IObjectLibrary>());
-            container.RegisterSingle<Utility.IProductsCacher>(JalsalixLocator.Get<Utility.IProductsCacher>());
-            container.RegisterSingle<Utility.IFeaturesStorage>(JalsalixLocator.Get<Utility.IFeaturesStorage>());
-            container.RegisterSingle<Jalsalix.Utility.Dpi.IDpiFormLauncher>(JalsalixLocator.Get<Jalsalix.Utility.Dpi.IDpiFormLauncher>());
-            container.RegisterSingle<WSFLegacyFeatureController>();
-            container.RegisterSingle<WSFHostImposter>();
-            container.RegisterSingle<WindowRibbonWorker>();
+            container.RegisterInstance<Utility.ITriadConfig>(JalsalixLocator.Get<Utility.ITriadConfig>());
+            container.RegisterInstance<Utility.IDockable>(JalsalixLocator.Get<Utility.IDockable>());
+            container.RegisterInstance<Jalsalix.Container.Inj.Triad.IObjectLibrary>(JalsalixLocator.Get<Jalsalix.Container.Inj.Triad.IObjectLibrary>());
+            container.RegisterInstance<Utility.IProductsCacher>(JalsalixLocator.Get<Utility.IProductsCacher>());
+            container.RegisterInstance<Utility.IFeaturesStorage>(JalsalixLocator.Get<Utility.IFeaturesStorage>());
+            container.RegisterInstance<Jalsalix.Utility.Dpi.IDpiFormLauncher>(JalsalixLocator.Get<Jalsalix.Utility.Dpi.IDpiFormLauncher>());
+            container.RegisterSingleton<WSFLegacyFeatureController>();
+            container.RegisterSingleton<WSFHostImposter>();
+            container.RegisterSingleton<WindowRibbonWorker>();
 
-            container.Register<IDpiService, DpiService>();
-            container.Register<IOSVersionService, OSVersionService>();
+            container.RegisterSingleton<IDpiService, DpiService>();
+            container.RegisterSingleton<IOSVersionService, OSVersionService>();
             try
             {
                 container.Verify();
@@ -716,8 +716,21 @@ namespace Jalsalix.Container
             // The control takes the size of its parent window. For example, Left 100 and Right 420
             // give a width of 320. Only the dimensions named in specified are replaced, and x and
             // y are kept.
-            IntPtr firm = DpiService.GetParent(this.Handle);
+            IntPtr firm;
             RECT rBounds;
+            try
+            {
+                firm = DpiService.GetParent(this.Handle);
+            }
+            catch (EntryPointNotFoundException)
+            {
+                // No user32 (Mono): the control keeps the bounds WinForms gives it.
+                firm = IntPtr.Zero;
+            }
+            catch (DllNotFoundException)
+            {
+                firm = IntPtr.Zero;
+            }
 
             if (firm != IntPtr.Zero && DpiService.GetWindowRect(firm, out rBounds))
             {
@@ -766,6 +779,7 @@ namespace Jalsalix.Container
         public async Task ActivateBackgroundProduct(object application, object window,
                                             BackgroundFeature backgroundFeature, nint? handle = null, string taskPaneIdentifier = null)
         {
+            backgroundWindow = window;
             await Task.Run(() =>
             {
                 try
@@ -832,6 +846,39 @@ namespace Jalsalix.Container
             });
 
 
+        }
+
+        /// <summary>
+        /// The word processor window the background product was activated for.
+        /// </summary>
+        private object backgroundWindow;
+
+        /// <summary>
+        /// Tells the product page whether to show its hamburger (menu) icon: the page's function of
+        /// the same name gets the flag (an indexing session or not).
+        /// </summary>
+        public void ToggleHamburgerIconVisibility(bool isIndexingSession)
+        {
+            if (this.ieWebBrowser != null)
+            {
+                this.ieWebBrowser.Document?.InvokeScript("ToggleHamburgerIconVisibility", new object[] { isIndexingSession });
+            }
+            else if (this.webView2 != null && this.webView2.CoreWebView2 != null)
+            {
+                this.webView2.InvokeScript("ToggleHamburgerIconVisibility", isIndexingSession);
+            }
+        }
+
+        /// <summary>
+        /// Once the background navigation has succeeded, switches the background window's side bar
+        /// to the configured visual indication.
+        /// </summary>
+        public void SwitchWindow(bool isNavigated)
+        {
+            if (isNavigated && backgroundWindow != null)
+            {
+                JalsalixLocator.Get<IDockable>().ToggleSideBar((Microsoft.Office.Interop.Word.Window)backgroundWindow, JalsalixLocator.Get<ITriadConfig>().VisualIndication);
+            }
         }
 
         private void LogCoreWebView2ProcessFailed(object sender, CoreWebView2ProcessFailedEventArgs e)

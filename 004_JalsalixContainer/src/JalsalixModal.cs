@@ -8,6 +8,7 @@ namespace Jalsalix.Container
     using Microsoft.Web.WebView2.WinForms;
     using Minerex.Utility;
     using Jalsalix.Container.Inj;
+    using Jalsalix.Container.Inj.Triad;
     using Jalsalix.Utility;
 
     public partial class JalsalixModal : Form

@@ -10,7 +10,7 @@ namespace Jalsalix.Container.Inj
         {
             // Registered as a single shared instance, so every resolve gets the same operations
             // object.
-            container.RegisterSingle<IClientScriptOperations, ClientScriptOperations>();
+            container.RegisterSingleton<IClientScriptOperations, ClientScriptOperations>();
         }
 
     }

@@ -1,12 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
-using Jalsalix.Interop;
 using Jalsalix.Utility;
-using Jalsalix.Utility.Attributes;
-using Jalsalix.Utility.Event;
-using Jalsalix.Utility.Exceptions;
-using Jalsalix.Utility.Kpi;
 
 
 namespace Jalsalix.Container.Inj

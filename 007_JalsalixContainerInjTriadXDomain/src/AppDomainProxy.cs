@@ -9,6 +9,7 @@ namespace Jalsalix.Container.Inj.Triad.XDomain
     using System.Security.Policy;
 
     using Jalsalix.Utility;
+    using Minerex.Utility;
 
     using Microsoft.Office.Interop.Word;
 

@@ -20,18 +20,18 @@ namespace Jalsalix.Container.Word
         {
             HostOperations hostOps = new HostOperations();
             
-            container.RegisterSingle<RibbonV2>();
+            container.RegisterSingleton<RibbonV2>();
             container.Register<IContainerOperations, ContainerOperations>();
             // The single HostOperations built above is registered as an instance, so every resolve
             // of IHostOperations returns that same object.
-            container.RegisterSingle<IHostOperations>(hostOps);
-            container.RegisterSingle<IDockable, Dockable>();
-            container.RegisterSingle<IDocOpenEventSetter, DocOpenEventSetter>();
+            container.RegisterInstance<IHostOperations>(hostOps);
+            container.RegisterSingleton<IDockable, Dockable>();
+            container.RegisterSingleton<IDocOpenEventSetter, DocOpenEventSetter>();
 
             // Captured by the factory below, so the first call fixes the instance and every later
             // call returns it.
             ILegacyWordInterop wordInterop = null; 
-            container.RegisterSingle<Func<ILegacyWordInterop>>(() =>
+            container.RegisterInstance<Func<ILegacyWordInterop>>(() =>
             {
                 // At times the client code (RoamingManager for example) will request this reference even in the rare
                 // cases when Login is not clicked first like when there is no network connection.  We make sure
@@ -46,7 +46,7 @@ namespace Jalsalix.Container.Word
 
             // ILegacyInterop requests are routed through the Word factory, so both delegates yield
             // the same cached object rather than two separate stubs.
-            container.RegisterSingle<Func<ILegacyInterop>>(() => container.GetInstance<Func<ILegacyWordInterop>>());
+            container.RegisterSingleton<Func<ILegacyInterop>>(() => container.GetInstance<Func<ILegacyWordInterop>>());
         }
 
         #region Helper classes

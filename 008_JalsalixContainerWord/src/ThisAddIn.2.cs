@@ -9,8 +9,6 @@ using Jalsalix.Container.Inj.Triad.XDomain;
 using Jalsalix.DocumentShim;
 using Jalsalix.DocumentShim.Word;
 using Jalsalix.ParalegalProcessor;
-using Jalsalix.ParalegalProcessor.Context;
-using Jalsalix.ParalegalProcessor.Logging;
 using Window = Microsoft.Office.Interop.Word.Window;
 
 namespace Jalsalix.Container.Word
@@ -46,7 +44,7 @@ namespace Jalsalix.Container.Word
                         var p =
                             JalsalixLocator
                                 .Get<IObjectLibrary>()
-                                .GetObject("ParalegalProcessor", activeProductId, loadedParalegalAddin.Window) as ParalegalProcessor.ParalegalProcessor;
+                                .GetObject("ParalegalProcessor", activeProductId, (Window)loadedParalegalAddin.Window) as ParalegalProcessor.ParalegalProcessor;
 
                         p?.ProlongSessionTimer();
                     }

@@ -12,6 +12,7 @@ using Jalsalix.Container.Inj.Triad.XDomain;
 using Jalsalix.ParalegalProcessor;
 using Jalsalix.Utility;
 using Application = Microsoft.Office.Interop.Word.Application;
+using CustomTaskPane = Microsoft.Office.Tools.CustomTaskPane;
 using Task = System.Threading.Tasks.Task;
 
 namespace Jalsalix.Container.Word
@@ -52,8 +53,8 @@ namespace Jalsalix.Container.Word
                             // Navigation runs only after activation finishes. ContinueWith also
                             // runs it when activation faulted or was cancelled.
                             _ = ((Task)control.ActivateBackgroundProduct(Application, taskPane.Window, backgroundFeature, control.Handle, tokenKey))
-                                .ContinueWith(task => { control.SetNavigation(backgroundFeature, taskPane).Await(); });
-                            JalsalixLocator.Get<IDockable>().ToggleSideBar(taskPane.Window, triadConfig.VisualIndication);
+                                .ContinueWith(task => { control.SetNavigation(backgroundFeature, taskPane).Wait(); });
+                            JalsalixLocator.Get<IDockable>().ToggleSideBar((Microsoft.Office.Interop.Word.Window)taskPane.Window, triadConfig.VisualIndication);
                             var backgroundState = new Tuple<bool, bool>(true, true);
                             // The flags per window handle are (background analysis on, side bar
                             // opened). A new entry gets (true, true); an existing one only has its
@@ -93,7 +94,7 @@ namespace Jalsalix.Container.Word
                     // with no entry yet gets (false, true).
                     BackgroundAnalysisState.AddOrUpdate(windowHwnd, new Tuple<bool, bool>(false, true), (key, value) => new Tuple<bool, bool>(value.Item1, true));
                     // The switch only happens when no task pane in any window is visible.
-                    if (CustomTaskPanes.Where(x => x.Visible).Count() == 0)
+                    if (CustomTaskPanes.Where(x => x.IsAlive() && x.Visible).Count() == 0)
                     {
                         JalsalixLocator.Get<BackgroundProduct>().IsSessionActive = true;
                         // This is awaited so the interactive session ends before background
@@ -139,11 +140,12 @@ namespace Jalsalix.Container.Word
                             _ = ((Task)control.ActivateBackgroundProduct(Application, taskPane.Window, backgroundFeature, ((JalsalixMicrosoftAddin)taskPane.Control).Handle, taskPane.Control.Name))
                                 .ContinueWith(existingWindow =>
                                 {
+                                    JalsalixLocator.Get<IDockable>().ToggleSideBar((Microsoft.Office.Interop.Word.Window)taskPane.Window, triadConfig.VisualIndication);
                                 });
                         }
                         else
                         {
-                            dispatcher.BeginInvoke(new System.Action(() => ((JalsalixMicrosoftAddin)taskPane.Control).ToggleHamburgerIconVisibility(backgroundFeature.IsIndexingSession)));
+                            dispatcher.BeginInvoke(new System.Action(() => ((JalsalixMicrosoftAddin)taskPane.Control).ToggleHamburgerIconVisibility(((dynamic)backgroundFeature).IsIndexingSession)));
                             var navigationTask = control.SetNavigation(backgroundFeature, taskPane);
                             navigationTask.ContinueWith(existingWindow =>
                             {
@@ -182,7 +184,7 @@ namespace Jalsalix.Container.Word
                     var isSideBarOpened = backgroundState != null ? backgroundState.Item2 : true;
                     if (isSideBarOpened)
                     {
-                        var activeTaskPanes = CustomTaskPanes.Where(x => x.Visible).Count();
+                        var activeTaskPanes = CustomTaskPanes.Where(x => x.IsAlive() && x.Visible).Count();
                         // Processing is switched off only when at most this one pane is visible,
                         // so other visible panes keep it running.
                         if (isBackgroundModeOn && activeTaskPanes <= 1)
@@ -192,7 +194,7 @@ namespace Jalsalix.Container.Word
                             {
                                 string productId = JalsalixLocator.Get<BackgroundProduct>().ProductId;
                                 var objLibrary = JalsalixLocator.Get<IObjectLibrary>();
-                                if (objLibrary.GetObject("ParalegalProcessor", productId, taskPane.Window) is
+                                if (objLibrary.GetObject("ParalegalProcessor", productId, (Microsoft.Office.Interop.Word.Window)taskPane.Window) is
                                         ParalegalProcessor.ParalegalProcessor paralegalProcessor)
                                 {
                                     paralegalProcessor.TurnOffParalegalProcessing();

@@ -297,6 +297,7 @@ namespace Jalsalix.DocumentShim
                 ReferencePosition = paragraph.ReferencePosition,
                 SequenceNumber = sequenceNumber,
                 Range = paragraph.Range,
+                Text = paragraph.Range.Text,
             };
 
             return chunk;
@@ -410,7 +411,7 @@ namespace Jalsalix.DocumentShim
                     {
                         IEnumerable<Chunk> relativeCiteChunks = null;
                         IEnumerable<Chunk> relativeCiteChunksTemp = null;
-                        if (chunk.TextLocation == Chunk.Location.BODY)
+                        if (chunk.TextLocation == Chunk.Location.Body)
                         {
                             if (candidates.Count > 0)
                             {
@@ -537,7 +538,7 @@ namespace Jalsalix.DocumentShim
                                 }
 
                                 IList<WordChunk> relativeCiteChunks = null;
-                                if (chunk.Location == Chunk.Location.BODY)
+                                if (chunk.Location == Chunk.Location.Body)
                                 {
                                     if (candidates.Count > 0)
                                     {

@@ -44,7 +44,7 @@ namespace Jalsalix.DocumentShim
         /// Offsets refer to the body story at index 1 unless a location and index are given.
         /// </summary>
         JalsalixRange GetRange(int start, int end, Chunk.Location location = Chunk.Location.Body, int index = 1);
-        TextRange GetWordRange(WordChunk wordChunk, int offset, int length, Chunk.Location location, int index);
+        Microsoft.Office.Interop.Word.Range GetWordRange(WordChunk wordChunk, int offset, int length, Chunk.Location location, int index);
         /// <summary>
         /// The offset and length count from the start of the given range; table adjustment is off
         /// by default.
@@ -147,14 +147,14 @@ namespace Jalsalix.DocumentShim
 
         IEnumerable<LinkedImage> GetLinkedImagesByRegEx(string regEx,
                                                         string imageFilePath,
-                                                        List<string> otherNonLinkedImages);
+                                                        List<string> otherNonLinkedImages = null);
         /// <summary>
         /// Image links are matched with text links; images not linked go in the list passed in.
         /// </summary>
         IEnumerable<FlagLinkPair> GetLinkedImagesAndMatchWithTextLinks(IEnumerable<JalsalixLink> links, string imageRegEx, string imageFilePath, List<string> otherNonLinkedImages);
         void DeleteLinkedImagesByRegEx(string regEx,
                                        string imageFilePath,
-                                       List<string> otherNonLinkedImagesToDelete);
+                                       List<string> otherNonLinkedImagesToDelete = null);
         void DeleteNonLinkedImages(List<string> images);
         void DeleteLegacyLinks(string regEx, bool keepUnderline = false);
         void DeleteLegacyFlags(string regEx, string imageFilePath);

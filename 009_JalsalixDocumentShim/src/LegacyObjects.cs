@@ -53,7 +53,7 @@ namespace Jalsalix.DocumentShim
         /// after a header line. A null argument gives just the header, or an empty string when no
         /// header is asked for.
         /// </summary>
-        public static string Format(FlagsLinkData flagsLinkData, bool bIncludeHeader)
+        public static string Format(FlagsLinkData flagsLinkData, bool bIncludeHeader = false)
         {
             // The header has no leading newline, but every data row starts with one. Header and
             // row therefore end up on separate lines, and a row alone starts with a blank line.
@@ -126,7 +126,7 @@ namespace Jalsalix.DocumentShim
         /// Same layout as FlagsLinkData.Format, except a single flag takes exactly three columns,
         /// so every row has a fixed width of 14 cells.
         /// </summary>
-        public static string Format(FlagLinkPair flagLinkPair, bool bIncludeHeader)
+        public static string Format(FlagLinkPair flagLinkPair, bool bIncludeHeader = false)
         {
             // The header lists 14 columns, matching placeholders {0} through {13} in the row
             // format below.

@@ -192,8 +192,9 @@ namespace Jalsalix.DocumentShim
             var range = new JalsalixRange() { Start = start, End = start + text2.Length, LocationIndex = toaEntry.LocationIndex, Location = toaEntry.Location, Text = toaEntry.Text };
             var ignoreUnformattedText = true;
             // The range is built from the entry's location, so formatting lands inside the entry
-            // field, not the citation.
-            this.textFormatter.ApplyFormattingSteps(range, steps, locationResolver: null, ignoreUnformattedText: ignoreUnformattedText);
+            // field, not the citation. The entry field is hidden text, so the steps are applied
+            // as hidden-text formatting (by document position).
+            this.textFormatter.ApplyFormattingSteps(range, steps, null, ignoreUnformattedText);
         }
 
         /// <summary>

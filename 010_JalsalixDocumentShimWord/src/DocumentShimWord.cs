@@ -88,10 +88,11 @@ namespace Jalsalix.DocumentShim.Word
         {
             try
             {
-                // The unmanaged pointers are wrapped as typed runtime callable wrappers; if either
-                // conversion fails the error is only logged, leaving the fields null.
-                wordInstance = (Application)Marshal.GetTypedObjectForIUnknown(appPtr, typeof(_Application));
-                window = (Window)Marshal.GetTypedObjectForIUnknown(windowPtr, typeof(Window));
+                // The unmanaged pointers are turned back into the objects behind them and cast to
+                // their types; if either conversion fails the error is only logged, leaving the
+                // fields null.
+                wordInstance = (Application)Marshal.GetObjectForIUnknown(appPtr);
+                window = (Window)Marshal.GetObjectForIUnknown(windowPtr);
                 // Binds to the window's own document rather than the active one, so the shim
                 // follows the window it was created for.
                 document = window.Document;

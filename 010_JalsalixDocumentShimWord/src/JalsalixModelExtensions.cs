@@ -77,11 +77,11 @@ namespace Jalsalix.DocumentShim.Word
             var jalsalixFieldType = JalsalixFieldType.Unknown;
             if (type == WdFieldType.wdFieldTOAEntry)
             {
-                jalsalixFieldType = JalsalixFieldType.TOAEntry;
+                jalsalixFieldType = JalsalixFieldType.ToaEntry;
             }
             else if (type == WdFieldType.wdFieldTOA)
             {
-                jalsalixFieldType = JalsalixFieldType.TOA;
+                jalsalixFieldType = JalsalixFieldType.Toa;
             }
             else
             {

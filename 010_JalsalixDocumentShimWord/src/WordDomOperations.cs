@@ -240,7 +240,7 @@ namespace Jalsalix.DocumentShim.Word
 
         public void HighlightDocumentUsingOffsetAndLength(int offset, int length)
         {
-            JalsalixRange jalsalixRange = GetRange(offset, length);
+            JalsalixRange jalsalixRange = GetRange(offset, offset + length);
 
             (jalsalixRange == null ? document.Content : (Microsoft.Office.Interop.Word.Range)getRange(jalsalixRange)).Select();
         }
@@ -340,7 +340,7 @@ namespace Jalsalix.DocumentShim.Word
             switch (bookmark.StoryType)
             {
                 case WdStoryType.wdFootnotesStory:
-                    location = Chunk.Location.Footnotes;
+                    location = Chunk.Location.Footnote;
                     foreach (Footnote footnote in document.Footnotes)
                     {
                         if (footnote.Range.Paragraphs != null)
@@ -483,7 +483,7 @@ namespace Jalsalix.DocumentShim.Word
                 case Chunk.Location.Body:
                     wordChunkRange = document.Range(start, end);
                     break;
-                case Chunk.Location.Footnotes:
+                case Chunk.Location.Footnote:
                     // In a note story, End is set before Start so Start never goes past the
                     // current End while the range moves inside the note.
                     wordChunkRange = document.Footnotes[chunk.LocationIndex].Range;
@@ -511,7 +511,7 @@ namespace Jalsalix.DocumentShim.Word
                 case Chunk.Location.Body:
                     wordRange = document.Range(ref start, ref end);
                     break;
-                case Chunk.Location.Footnotes:
+                case Chunk.Location.Footnote:
                     wordRange = document.Footnotes[jalsalixRange.LocationIndex].Range;
                     wordRange.End = jalsalixRange.End;
                     wordRange.Start = jalsalixRange.Start;
@@ -578,7 +578,7 @@ namespace Jalsalix.DocumentShim.Word
                 case Chunk.Location.Body:
                     wordRange.SetRange((int)start, (int)end);
                     break;
-                case Chunk.Location.Footnotes:
+                case Chunk.Location.Footnote:
                 case Chunk.Location.Endnote:
                     wordRange.End = (int)end;
                     wordRange.Start = (int)start;
@@ -851,7 +851,7 @@ namespace Jalsalix.DocumentShim.Word
                 case Chunk.Location.Body:
                     returnedRange = document.Range(start, end);
                     break;
-                case Chunk.Location.Footnotes:
+                case Chunk.Location.Footnote:
                     returnedRange = document.Footnotes[index].Range;
                     // End is set before Start so the range never becomes inverted while it moves.
                     returnedRange.End = end;
@@ -862,7 +862,7 @@ namespace Jalsalix.DocumentShim.Word
                     returnedRange.End = end;
                     returnedRange.Start = start;
                     break;
-                case Chunk.Location.TableOfContent:
+                case Chunk.Location.TOC:
                     var foundContent = document.TablesOfContents[index];
                     returnedRange = foundContent.Range;
                     // For a table of contents, SetRange's result is discarded: the TOC's full
@@ -884,7 +884,7 @@ namespace Jalsalix.DocumentShim.Word
             // In a footnote, an ADVANCE field just before the range is pulled into the range by
             // moving Start back to one position before its code, so the field stays attached to
             // the text it shifts. The range passed in is changed.
-            if (location == Chunk.Location.Footnotes && range.Fields != null && range.Fields.Count > 0)
+            if (location == Chunk.Location.Footnote && range.Fields != null && range.Fields.Count > 0)
             {
                 foreach (Microsoft.Office.Interop.Word.Field field in range.Fields)
                 {
@@ -924,7 +924,7 @@ namespace Jalsalix.DocumentShim.Word
         internal JalsalixRange mapJalsalixRangeFromRange(Microsoft.Office.Interop.Word.Range range, Chunk.Location location, int index = 1, int referencePosition = 0, bool fullText = false, bool includeContentControls = false, bool includeBookmarksIds = false, bool? isEndOfRowMark = default, bool includeParentContentControl = false)
         {
             logger.LogInfo("WordDomOperations.mapJalsalixRangeFromRange_Start", "");
-            if (location == Chunk.Location.Footnotes && range.Fields != null && range.Fields.Count > 0)
+            if (location == Chunk.Location.Footnote && range.Fields != null && range.Fields.Count > 0)
             {
                 foreach (Microsoft.Office.Interop.Word.Field field in range.Fields)
                 {
@@ -1184,7 +1184,7 @@ namespace Jalsalix.DocumentShim.Word
             if (range.StoryType != WdStoryType.wdMainTextStory)
             {
                 location = range.StoryType == WdStoryType.wdFootnotesStory
-                    ? Chunk.Location.Footnotes
+                    ? Chunk.Location.Footnote
                     : Chunk.Location.Endnote;
             }
             logger.LogInfo("WordDomOperations.getLocationFor_End", $"location:{location}");
@@ -1194,7 +1194,7 @@ namespace Jalsalix.DocumentShim.Word
         private int getIndexFor(Microsoft.Office.Interop.Word.Range range, Chunk.Location location)
         {
             logger.LogInfo("WordDomOperations.getIndexFor_Start", $"range:{range.Text}, location: {location}");
-            if (location == Chunk.Location.Footnotes)
+            if (location == Chunk.Location.Footnote)
             {
                 String rangeText = null;
                 if (string.IsNullOrEmpty(range.Text))
@@ -1393,7 +1393,7 @@ namespace Jalsalix.DocumentShim.Word
                             Start = field.Code.Start,
                             End = field.Code.End,
                             LocationIndex = footnote.Index,
-                            Location = Chunk.Location.Footnotes,
+                            Location = Chunk.Location.Footnote,
                             Text = field.Code.Text
                         };
                         fieldsAndRanges.Add(new Tuple<object, JalsalixRange>(field, range));
@@ -2171,7 +2171,7 @@ namespace Jalsalix.DocumentShim.Word
                 {
                     foreach (Paragraph paragraph in footnote.Range.Paragraphs)
                     {
-                        paragraphs.Add(createParagraph(paragraph, Chunk.Location.Footnotes, footnote.Index, footnote.Reference.Start));
+                        paragraphs.Add(createParagraph(paragraph, Chunk.Location.Footnote, footnote.Index, footnote.Reference.Start));
                     }
                 }
 
@@ -2204,7 +2204,7 @@ namespace Jalsalix.DocumentShim.Word
                 foreach (Paragraph paragraph in footnote.Range.Paragraphs)
                 {
                     token.ThrowIfCancellationRequested();
-                    paragraphs.Add(createWordParagraph(paragraph, Chunk.Location.Footnotes, footnote.Index, footnote.Reference.Start));
+                    paragraphs.Add(createWordParagraph(paragraph, Chunk.Location.Footnote, footnote.Index, footnote.Reference.Start));
                 }
             }
 
@@ -2250,7 +2250,7 @@ namespace Jalsalix.DocumentShim.Word
                 // included.
                 if (!isBetweenBookmarks || (rangeBetweenBookmarks != null && footnoteItem.Reference.InRange(rangeBetweenBookmarks)))
                 {
-                    jalsalixRange = mapJalsalixRangeFromRange(footnoteItem.Range, Chunk.Location.Footnotes, footnoteItem.Index, footnoteItem.Reference.Start, includeContentControls:true);
+                    jalsalixRange = mapJalsalixRangeFromRange(footnoteItem.Range, Chunk.Location.Footnote, footnoteItem.Index, footnoteItem.Reference.Start, includeContentControls:true);
                     jalsalixRangeList.Add(jalsalixRange);
                 }
             }
@@ -2362,13 +2362,12 @@ namespace Jalsalix.DocumentShim.Word
         {
             var chunks = new List<JalsalixRange>();
 
-            // The loop stops one short of Count, so the last table of contents is not returned;
-            // with a single table of contents the result is empty.
-            for (int index = 1; index < document.TablesOfContents.Count; index++)
+            // Word's collection is one-based, so the loop runs from 1 up to and including Count.
+            for (int index = 1; index <= document.TablesOfContents.Count; index++)
             {
                 var tableOfContent = document.TablesOfContents[index];
-                var rng = getRange(tableOfContent.Range.Start, tableOfContent.Range.End, Chunk.Location.TableOfContent, index);
-                chunks.Add(mapJalsalixRangeFromRange(rng, Chunk.Location.TableOfContent, index, tableOfContent.Range.Start));
+                var rng = getRange(tableOfContent.Range.Start, tableOfContent.Range.End, Chunk.Location.TOC, index);
+                chunks.Add(mapJalsalixRangeFromRange(rng, Chunk.Location.TOC, index, tableOfContent.Range.Start));
             }
 
             return chunks;
@@ -2587,12 +2586,15 @@ namespace Jalsalix.DocumentShim.Word
                 }
             }
 
+            // The link's range is taken before the link is deleted, since a deleted hyperlink has no
+            // range to read.
+            var linkRange = h.Range;
             h.Delete();
 
             // Reset the link color and underline Word left on the text before re-applying the
             // saved runs.
-            h.Range.Font.Color = WdColor.wdColorAutomatic;
-            h.Range.Font.Underline = WdUnderline.wdUnderlineNone;
+            linkRange.Font.Color = WdColor.wdColorAutomatic;
+            linkRange.Font.Underline = WdUnderline.wdUnderlineNone;
 
             setFormatting(savedHyperlinkFormattingSteps, savedUnderlineList);
         }
@@ -2743,7 +2745,7 @@ namespace Jalsalix.DocumentShim.Word
                     try
                     {
                         DeleteLink(hyperlink);
-                        ranges.Add(mapJalsalixRangeFromRange(hyperlink.Range, Chunk.Location.Footnotes, footnote.Index));
+                        ranges.Add(mapJalsalixRangeFromRange(hyperlink.Range, Chunk.Location.Footnote, footnote.Index));
                     }
                     catch (Exception e)
                     {
@@ -2794,9 +2796,9 @@ namespace Jalsalix.DocumentShim.Word
             //delete any existing link
             if (range.Hyperlinks.Count > 0)
             {
-                foreach (Hyperlink existingHyperLink in range.Hyperlinks)
+                foreach (Hyperlink hyperLinkToDelete in range.Hyperlinks)
                 {
-                    DeleteLink(existingHyperLink);
+                    DeleteLink(hyperLinkToDelete);
                 }
             }
 
@@ -3108,7 +3110,7 @@ namespace Jalsalix.DocumentShim.Word
             switch (hyperlink.Range.StoryType)
             {
                 case WdStoryType.wdFootnotesStory:
-                    location = Chunk.Location.Footnotes;
+                    location = Chunk.Location.Footnote;
                     foreach (Footnote footnote in document.Footnotes)
                     {
                         // The note is found by its text, so the first note containing the link
@@ -3259,12 +3261,12 @@ namespace Jalsalix.DocumentShim.Word
                     return null;
                 }
                 // A later piece that is found before the end of the previous piece is searched
-                // again.
+                // again, until it is found after it; a piece found past the range gives null.
                 if (foundRangeEnd != 0)
                 {
                     while (tmpRange.Start < foundRangeEnd)
                     {
-                        if (tmpRange.Start < range.End)
+                        if (tmpRange.Start >= range.End)
                         {
                             return null;
                         }
@@ -3350,7 +3352,7 @@ namespace Jalsalix.DocumentShim.Word
 
             foreach (Microsoft.Office.Interop.Word.Footnote fn in doc.Footnotes)
             {
-                inlineShapeList.AddRange(GetInlineShapesWithRange(imageRegEx, fn.Range.InlineShapes, otherNonLinkedImages, Chunk.Location.Footnotes));
+                inlineShapeList.AddRange(GetInlineShapesWithRange(imageRegEx, fn.Range.InlineShapes, otherNonLinkedImages, Chunk.Location.Footnote));
             }
 
             foreach (var pair in linkFlagPairs)

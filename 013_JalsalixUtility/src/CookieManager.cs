@@ -131,7 +131,7 @@ namespace Jalsalix.Utility
                 TaskCompletionSource<bool> tcsCookies = null;
                 // Cookie access runs on the dispatcher thread at Send priority because
                 // CoreWebView2 must be used from its owning thread.
-                await Dispatcher.InvokeAsync(async () =>
+                await Dispatcher.BeginInvoke(DispatcherPriority.Send, new Func<Task>(async () =>
                 {
                     if (webView.CoreWebView2 != null)
                     {
@@ -145,7 +145,7 @@ namespace Jalsalix.Utility
 
                         tcsCookies.SetResult(true);
                     }
-                }, DispatcherPriority.Send);
+                })).Task;
 
                 // Stays null when CoreWebView2 is not yet created, and an empty container is
                 // returned.
@@ -225,7 +225,7 @@ namespace Jalsalix.Utility
             var webView = JalsalixLocator.Get<WebView2ByWindow>().Invoke();
             if (webView != null)
             {
-                Dispatcher.Invoke(() =>
+                Dispatcher.Invoke(DispatcherPriority.Send, new Action(() =>
                 {
                     if (webView.CoreWebView2 != null)
                     {
@@ -236,7 +236,7 @@ namespace Jalsalix.Utility
                         cookie.Expires = expireDate;
                         webView.CoreWebView2.CookieManager.AddOrUpdateCookie(cookie);
                     }
-                }, DispatcherPriority.Send);
+                }));
 
                 // The WebView2 path always reports accept, whatever happens on the dispatcher.
                 return InternetCookieState.COOKIE_STATE_ACCEPT;

@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using Microsoft.Web.WebView2.Core;
 using Microsoft.Web.WebView2.WinForms;
 using Minerex.Utility;
-using Jalsalix.Interop;
 using Jalsalix.Utility;
 using Jalsalix.Utility.Dpi;
 

@@ -31,7 +31,7 @@ namespace Jalsalix.DocumentShim.DocumentBookmark
         /// <param name="jalsalixBookmark"> Bookmark object </param>
         /// <param name="bIncludeHeader">  Whether or not to include the header </param>
         /// <returns></returns>
-        public static string Format(JalsalixBookmark jalsalixBookmark, bool bIncludeHeader)
+        public static string Format(JalsalixBookmark jalsalixBookmark, bool bIncludeHeader = false)
         {
             // The header line has no leading newline, and each record starts with one. A null
             // bookmark gives only the header, or an empty string.

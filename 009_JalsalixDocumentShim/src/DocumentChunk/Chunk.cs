@@ -96,7 +96,7 @@ namespace Jalsalix.DocumentShim.DocumentChunk
 		/// Builds one tab-separated line, with an optional header line. Text is quoted but not
 		/// escaped, and a null chunk gives only the header.
 		/// </summary>
-		public static string Format(Chunk chunk, bool bIncludeHeader)
+		public static string Format(Chunk chunk, bool bIncludeHeader = false)
 		{
 			var sHeader = bIncludeHeader ? "Chunk Information (TABBED DATA):\nSequence Number:\tText Location:\tPosition Start:\tPosition End:\tLength:\tText:\tIndex:\tPage:\tReference Position:" : "";
 			if (chunk != null)

@@ -26,7 +26,7 @@ namespace Jalsalix.DocumentShim.DocumentChunk
 		/// Reads Range.Start, Range.End and Range.Text through COM. A null Range or Range.Text
 		/// throws. Length is the length of Range.Text, not of Text.
 		/// </summary>
-		public static string Format(WordChunk chunk, bool bIncludeHeader)
+		public static string Format(WordChunk chunk, bool bIncludeHeader = false)
 		{
 			var sHeader = bIncludeHeader ? "Chunk Information (TABBED DATA):\nSequence Number:\tText Location:\tPosition Start:\tPosition End:\tLength:\tText:\tIndex:\tReference Position:" : "";
 			if (chunk != null)

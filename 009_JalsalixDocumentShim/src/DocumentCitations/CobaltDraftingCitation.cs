@@ -1,5 +1,5 @@
 using Microsoft.Office.Interop.Word;
-using Jalsalix.DocumentShim.DocumentChunk.Chunk;
+using static Jalsalix.DocumentShim.DocumentChunk.Chunk;
 using Newtonsoft.Json;
 using System;
 

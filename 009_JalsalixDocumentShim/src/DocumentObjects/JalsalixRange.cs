@@ -103,7 +103,7 @@ namespace Jalsalix.DocumentShim.DocumentObjects
 		/// header, or an empty string. Text goes in quotes but is not escaped, so tabs or newlines
 		/// in Text break the columns.
 		/// </summary>
-		public static string Format(JalsalixRange jalsalixRange, bool bIncludeHeader)
+		public static string Format(JalsalixRange jalsalixRange, bool bIncludeHeader = false)
 		{
 			var sHeader = bIncludeHeader ? "Range Information (TABBED DATA):\nLocation:\tLocation Index:\tBookmark Ids:\tPage:\tText:\tStart:\tEnd:" : "";
 			if (jalsalixRange != null)

@@ -5,15 +5,10 @@ using Jalsalix.ParalegalProcessor.LayerdWindow;
 using WdLineSpacing = Microsoft.Office.Interop.Word.WdLineSpacing;
 using Jalsalix.ParalegalProcessor.LayeredWindowManager.Struct;
 using System.Threading;
-using Jalsalix.ParalegalProcessor.Interface;
 using WinRECT = System.Windows.Rect;
 using System.Windows.Controls;
 using System.Windows.Media;
-using Jalsalix.ParalegalProcessor.Citations;
-using Jalsalix.ParalegalProcessor.Document;
-using Jalsalix.ParalegalProcessor.Document.ServiceMessages;
 using Jalsalix.DocumentShim;
-using Jalsalix.ParalegalProcessor.EventManager;
 
 namespace Jalsalix.ParalegalProcessor.LayeredWindowManager
 {

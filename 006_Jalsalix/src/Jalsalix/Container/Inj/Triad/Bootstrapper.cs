@@ -25,19 +25,21 @@ namespace Jalsalix.Container.Inj.Triad
             objecteLibrary.AddGlobalObjectRetriever(new ObjectRetriever(() => JalsalixLocator.Get<IHostOperations>()), "HostOps");
 
             // file store
-            container.RegisterSingle<IFileStore>(fileStore);
+            container.RegisterInstance<IFileStore>(fileStore);
 
             // register services
-            container.RegisterSingle<IObjectLibrary>(objecteLibrary);
+            container.RegisterInstance<IObjectLibrary>(objecteLibrary);
             // Same instance as IObjectLibrary, so initialising it affects the library that is
             // handed out.
-            container.RegisterSingle<ILibraryInitializer>(objecteLibrary);
-            container.RegisterSingle<IInjectorFactory>(new TriadInjectorFactory());
-            container.RegisterSingle<GlobalRibbonWorker>();
-            container.RegisterSingle<ManifestStorage>();
+            container.RegisterInstance<ILibraryInitializer>(objecteLibrary);
+            container.RegisterInstance<IInjectorFactory>(new TriadInjectorFactory());
+            container.RegisterSingleton<GlobalRibbonWorker>();
+            container.RegisterSingleton<ManifestStorage>();
             // Transient: every resolve gets a new loader, unlike the singletons around it.
             container.Register<IManifestLoader, ManifestLoader>();
-            container.RegisterSingle<BackgroundProduct>();
+            container.RegisterSingleton<BackgroundProduct>();
+            // Resolved by the add-in when it signs on in the background.
+            container.Register<ProductAuthManager>();
         }
     }
 }

@@ -140,7 +140,7 @@ namespace Jalsalix.Container.Inj.Triad
 
                         // Objects are created only after all package files are registered, so the
                         // config can refer to assemblies from this package.
-                        CreateObjects(productId, packageVersion, resourceModel.Id, library);
+                        CreateObjects(productId, productVersion, resourceModel.Id, library);
                     }
 
                     if (string.Equals(type, "PlainFile", StringComparison.OrdinalIgnoreCase))
@@ -387,7 +387,7 @@ namespace Jalsalix.Container.Inj.Triad
                 var client = new Jalsalix.NuGetClient.NuGetClient();
 
                 //downloading nuget packages
-                return client.GetPackage(packageId, packageVersion, source, packageInstallPath, includePrerelease: false);
+                return client.GetPackage(packageId, packageVersion, source, packageInstallPath, prerelease: false);
             }
             catch (Exception ex)
             {

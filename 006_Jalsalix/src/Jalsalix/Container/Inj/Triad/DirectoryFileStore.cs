@@ -35,7 +35,7 @@ namespace Jalsalix.Container.Inj.Triad
             foreach (var folder in subFolders)
             {
                 Console.WriteLine(folder);
-                var productId = folder.Split('\\').Last();
+                var productId = Path.GetFileName(folder);
                 // The version is always reported as "1.0.0" here, whatever the stored folders
                 // hold.
                 var product = new ProductInfo() { ProductId = productId, ProductVersion = "1.0.0" };

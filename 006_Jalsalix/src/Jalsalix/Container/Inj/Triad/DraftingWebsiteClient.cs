@@ -166,13 +166,16 @@ namespace Jalsalix.Container.Inj.Triad
             HttpWebRequest request = WebRequest.Create((string.Format(signOnTokenUri.ToString(), userData.AccessToken, userData.RegKey))) as HttpWebRequest;
             request.Method = "GET";
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
-            HttpWebResponse response = SendAsync(request, (int)TimeSpan.FromSeconds(10).TotalMilliseconds).Result;
-            if (response.StatusCode != HttpStatusCode.OK)
+            // Closed when read, or it holds its connection and the site's later requests wait for one.
+            using (HttpWebResponse response = SendAsync(request, (int)TimeSpan.FromSeconds(10).TotalMilliseconds).Result)
             {
-                return string.Empty;
-            }
+                if (response.StatusCode != HttpStatusCode.OK)
+                {
+                    return string.Empty;
+                }
 
-            return response.StatusDescription;
+                return response.StatusDescription;
+            }
         }
 
         public string GetSignOnUrl(string signOnToken, Uri signOnUri, Uri siteUri)

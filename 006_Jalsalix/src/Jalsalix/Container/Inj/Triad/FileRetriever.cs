@@ -18,7 +18,6 @@ namespace Jalsalix.Container.Inj.Triad
 
         public void Retrieve(Retrieved retrieved)
         {
-            char[] trim = new char[] { '\\', '/' };
             foreach (string uri in downloadUris)
             {
                 Uri location = new Uri(uri);
@@ -54,7 +53,7 @@ namespace Jalsalix.Container.Inj.Triad
                 else if (location.IsFile)
                 {
                     // Local path
-                    string path = Uri.UnescapeDataString(location.AbsolutePath).Trim(trim);
+                    string path = location.LocalPath;
                     if (File.Exists(path))
                     {
                         retrieved(true, new FileStream(path, System.IO.FileMode.Open, System.IO.FileAccess.Read));

@@ -40,7 +40,7 @@ namespace Jalsalix.Container.Inj.Triad
             var versionManager = JalsalixLocator.Get<VersionManager>();
             // The injector starts with no document shim and no processor; those are supplied
             // lazily through the children below.
-            var injector = new Injector(null, null, dockable, docOpenEventSetter, globalClientHost, handle, feature, identifier);
+            var injector = new Injector(null, null, dockable, docOpenEventSetter, globalClientHost, handle, feature, identifier: identifier);
             return new TriadInjector(
                 injector,
 
@@ -184,7 +184,7 @@ namespace Jalsalix.Container.Inj.Triad
         {
             // This minimal injector carries a given document shim and exposes only Triad.LogJS to
             // the page.
-            Injector injector = new Injector(docShim, null, null, null, host);
+            Injector injector = new Injector(docShim, null, null, null, host, IntPtr.Zero);
             return new TriadInjector(
                 injector,
 
@@ -217,7 +217,7 @@ namespace Jalsalix.Container.Inj.Triad
             var versionManager = JalsalixLocator.Get<VersionManager>();
             // This web-view variant mirrors Create but exposes more legacy methods and resolves
             // several members lazily.
-            var injector = new Injector(null, null, dockable, docOpenEventSetter, globalClientHost, handle, feature, identifier);
+            var injector = new Injector(null, null, dockable, docOpenEventSetter, globalClientHost, handle, feature, identifier: identifier);
 
             return new TriadInjector(
                 injector,

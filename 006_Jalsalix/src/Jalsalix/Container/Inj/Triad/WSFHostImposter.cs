@@ -113,7 +113,7 @@ var config = JalsalixLocator.Get<ITriadConfig>();
                     new InjectoidObject(
                         "Triad",
                         new TriadInterface(),
-                        new InjectoidMethod("LogJS", JalsalixLocator.Get<LoggerJS>(), (IInjectoid[])null)
+                        new InjectoidMethod("LogJS", JalsalixLocator.Get<LoggerJS>(), null)
                         )
                     );
 
@@ -197,7 +197,7 @@ var config = JalsalixLocator.Get<ITriadConfig>();
 
             // Reads the Saved flag through IReflect on the current document, passing the
             // application object as the target.
-            return (bool)((IReflect)this.CurrentDocument).GetProperty("Saved", BindingFlags.Public).GetValue(app);
+            return (bool)((IReflect)this.CurrentDocument).GetProperty("Saved", BindingFlags.Public | BindingFlags.Instance).GetValue(app);
             
         }
 
@@ -284,14 +284,14 @@ var config = JalsalixLocator.Get<ITriadConfig>();
             {
                 IObjectLibrary objectLibrary = JalsalixLocator.Get<IObjectLibrary>();
                 object app = objectLibrary.GetObject("App");
-                object doc = app.GetType().InvokeMember("ActiveDocument", BindingFlags.GetProperty | BindingFlags.Public, null, app, null);
+                object doc = app.GetType().InvokeMember("ActiveDocument", BindingFlags.GetProperty | BindingFlags.Public | BindingFlags.Instance, null, app, null);
 
                 string Id = string.Empty;
                 // Any failure reading the stored id is swallowed so a missing property falls
                 // through to creation below.
                 try
                 {
-                    object props = doc.GetType().InvokeMember("CustomDocumentProperties", BindingFlags.GetProperty | BindingFlags.Public, null, doc, null);
+                    object props = doc.GetType().InvokeMember("CustomDocumentProperties", BindingFlags.GetProperty | BindingFlags.Public | BindingFlags.Instance, null, doc, null);
                     object item = props.GetType().InvokeMember("Item", BindingFlags.GetProperty, null, props, new object[] { "WSI_DOC_ID" });
                     Id = item.GetType().InvokeMember("Value", BindingFlags.GetProperty, null, item, new object[] { }).ToString();
                 }
@@ -304,7 +304,7 @@ var config = JalsalixLocator.Get<ITriadConfig>();
                 if (Id == string.Empty)
                 {
                     string newId = Guid.NewGuid().ToString();
-                    object props = doc.GetType().InvokeMember("CustomDocumentProperties", BindingFlags.GetProperty | BindingFlags.Public, null, doc, null);
+                    object props = doc.GetType().InvokeMember("CustomDocumentProperties", BindingFlags.GetProperty | BindingFlags.Public | BindingFlags.Instance, null, doc, null);
                     // The property is added as not linked to content, with type code 4 and the new
                     // GUID as its value.
                     props.GetType()
@@ -347,7 +347,7 @@ var config = JalsalixLocator.Get<ITriadConfig>();
                 IObjectLibrary objectLibrary = JalsalixLocator.Get<IObjectLibrary>();
                 object app = objectLibrary.GetObject("App");
                 // Yields null if the Version property is not a string.
-                return app.GetType().InvokeMember("Version", BindingFlags.GetProperty | BindingFlags.Public, null, app, null) as string;
+                return app.GetType().InvokeMember("Version", BindingFlags.GetProperty | BindingFlags.Public | BindingFlags.Instance, null, app, null) as string;
             }
         }
 

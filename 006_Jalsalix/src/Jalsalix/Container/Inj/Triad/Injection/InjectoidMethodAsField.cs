@@ -19,12 +19,13 @@ namespace Jalsalix.Container.Inj.Triad.Injection
         {
             this.MemberType = MemberType.Field;
             this.CallableName = callableName ?? name;
+            // Without a CallableMethod, the field's value is the result of the wrapped object's
+            // public method named by the callable name.
+            this.Method = () => wrapped.GetType().GetMethod(this.CallableName).Invoke(wrapped, null);
         }
 
         protected override object GetWrappedObject()
         {
-            // Built with the constructor that takes no CallableMethod, Method stays null and this
-            // throws.
             return this.Method.Invoke();
         }
 

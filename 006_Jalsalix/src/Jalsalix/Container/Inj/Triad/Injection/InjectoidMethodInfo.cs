@@ -90,9 +90,8 @@ namespace Jalsalix.Container.Inj.Triad.Injection
 
         public override ParameterInfo[] GetParameters()
         {
-            // If no public instance method has the callable name, GetMethod returns null and this
-            // throws.
-            return this.type.GetMethod(this.internalName, BindingFlags.Instance | BindingFlags.Public).GetParameters();
+            // A callable name with no public instance method behind it has no parameters.
+            return this.type.GetMethod(this.internalName, BindingFlags.Instance | BindingFlags.Public)?.GetParameters() ?? new ParameterInfo[0];
         }
 
         /// <summary>
@@ -105,7 +104,8 @@ namespace Jalsalix.Container.Inj.Triad.Injection
           object[] parameters,
           CultureInfo culture)
         {
-            return this.type.GetMethod(this.internalName, BindingFlags.Instance | BindingFlags.Public).Invoke(this.obj, invokeAttr, binder, parameters, culture);
+            // Like InjectoidMethod.Resolve, a callable name with no public instance method gives null.
+            return this.type.GetMethod(this.internalName, BindingFlags.Instance | BindingFlags.Public)?.Invoke(this.obj, invokeAttr, binder, parameters, culture);
         }
 
         public override bool IsDefined(System.Type attributeType, bool inherit)

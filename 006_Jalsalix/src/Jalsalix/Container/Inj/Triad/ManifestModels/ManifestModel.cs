@@ -47,17 +47,17 @@ namespace Jalsalix.Container.Inj.Triad.ManifestModels
     {
         /// <summary>
         /// The converter lets the manifest give either one object or an array; both end up as a
-        /// list.
+        /// list; an absent key leaves it empty.
         /// </summary>
         [JsonProperty("webapi")]
         [JsonConverter(typeof(SingleOrArrayConverter<Jalsalix.Container.Inj.Triad.ManifestModels.SignOffModels.WebApiSignOffModel>))]
-        public List<Jalsalix.Container.Inj.Triad.ManifestModels.SignOffModels.WebApiSignOffModel> WebApiMethods { get; set; }
+        public List<Jalsalix.Container.Inj.Triad.ManifestModels.SignOffModels.WebApiSignOffModel> WebApiMethods { get; set; } = new List<Jalsalix.Container.Inj.Triad.ManifestModels.SignOffModels.WebApiSignOffModel>();
 
         /// <summary>
         /// Same single-or-array handling as the web API methods above.
         /// </summary>
         [JsonProperty("clearcookie")]
         [JsonConverter(typeof(SingleOrArrayConverter<Jalsalix.Container.Inj.Triad.ManifestModels.SignOffModels.ClearCookieSignOffModel>))]
-        public List<Jalsalix.Container.Inj.Triad.ManifestModels.SignOffModels.ClearCookieSignOffModel> ClearCookieMethods { get; set; }
+        public List<Jalsalix.Container.Inj.Triad.ManifestModels.SignOffModels.ClearCookieSignOffModel> ClearCookieMethods { get; set; } = new List<Jalsalix.Container.Inj.Triad.ManifestModels.SignOffModels.ClearCookieSignOffModel>();
     }
 }

@@ -31,7 +31,7 @@ namespace Jalsalix.Container.Inj.Triad.ManifestModels.SignOffModels
             {
                 // A past expiry date makes the cookie stale, so it is removed on its next use;
                 // Url, Path and Domain must match the stored cookie for the call to replace it.
-                if (CookieManager.SetCookie(Url, name, Path, Domain, "Fri, 31 Dec 1999 23:59:59 GMT") != CookieManager.InternetCookieState.HttpCookieAccepted)
+                if (CookieManager.SetCookie(Url, name, Path, Domain, "Fri, 31 Dec 1999 23:59:59 GMT") != CookieManager.InternetCookieState.COOKIE_STATE_ACCEPT)
                 {
                     ok = false;
                 }
