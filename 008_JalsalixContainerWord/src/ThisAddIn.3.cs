@@ -145,7 +145,7 @@ namespace Jalsalix.Container.Word
                         }
                         else
                         {
-                            dispatcher.BeginInvoke(new System.Action(() => ((JalsalixMicrosoftAddin)taskPane.Control).ToggleHamburgerIconVisibility(((dynamic)backgroundFeature).IsIndexingSession)));
+                            dispatcher.BeginInvoke(new System.Action(() => ((JalsalixMicrosoftAddin)taskPane.Control).ToggleHamburgerIconVisibility(backgroundFeature.IsIndexingSession)));
                             var navigationTask = control.SetNavigation(backgroundFeature, taskPane);
                             navigationTask.ContinueWith(existingWindow =>
                             {

@@ -4107,13 +4107,13 @@ namespace Jalsalix.DocumentShim.Word
             catch (Exception)
             {
                 // Always release any COM handles, regardless of the error or exception
-                if (doc != null)
+                if (doc != null && Marshal.IsComObject(doc))
                 {
                     comRefCount = Marshal.ReleaseComObject(doc);
                     logger.LogDebug(methodName, "Opened document COM reference count: {}", comRefCount);
                     doc = null;
                 }
-                if (docs != null)
+                if (docs != null && Marshal.IsComObject(docs))
                 {
                     comRefCount = Marshal.ReleaseComObject(docs);
                     logger.LogDebug(methodName, "Documents Collection COM reference count: {}", comRefCount);
@@ -4123,13 +4123,13 @@ namespace Jalsalix.DocumentShim.Word
             }
 
             // If no exception/error was thrown, clean up the COM handles we created
-            if (doc != null)
+            if (doc != null && Marshal.IsComObject(doc))
             {
                 comRefCount = Marshal.ReleaseComObject(doc);
                 logger.LogDebug(methodName, "Opened document COM reference count: {}", comRefCount);
                 doc = null;
             }
-            if (docs != null)
+            if (docs != null && Marshal.IsComObject(docs))
             {
                 comRefCount = Marshal.ReleaseComObject(docs);
                 logger.LogDebug(methodName, "Documents Collection COM reference count: {}", comRefCount);

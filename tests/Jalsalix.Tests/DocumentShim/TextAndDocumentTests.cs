@@ -58,9 +58,7 @@ namespace Jalsalix.Tests.DocumentShim
 
             var other = Path.Combine(Path.GetTempPath(), "ds_other_" + Guid.NewGuid().ToString("N") + ".txt");
             File.WriteAllText(other, ShimDocument.Second);
-            // The document opens; releasing its handle with ReleaseComObject afterwards then fails,
-            // since the stand-in's objects are managed objects, not COM wrappers.
-            Assert.Throws<ArgumentException>(() => d.Shim.Open(other));
+            d.Shim.Open(other);
             Assert.Equal(2, d.App.Documents.Count);
             Assert.Equal(other, d.App.ActiveDocument.FullName);
 

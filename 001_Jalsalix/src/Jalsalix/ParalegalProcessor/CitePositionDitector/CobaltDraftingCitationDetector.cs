@@ -601,14 +601,13 @@ namespace Jalsalix.ParalegalProcessor.CitePositionDitector
                                     // Top is the bottom edge of the adjusted word rectangle,
                                     // relative to the window.
                                     item.Top = (int)(wordRect.Bottom - windowRect.Top);
-                                    // Width holds the right edge relative to the window's left
-                                    // side, not the word's width.
-                                    item.Width = (int)(wordRect.Right - windowRect.Left);
+                                    // Right is the right edge relative to the window's left side.
+                                    item.Right = (int)(wordRect.Right - windowRect.Left);
                                     list.Add(new CiteCoordinates
                                     {
                                         Left = item.Left,
                                         Top = item.Top,
-                                        Width = item.Width,
+                                        Width = item.Right,
                                         Height = item.Height
                                     });
                                 }

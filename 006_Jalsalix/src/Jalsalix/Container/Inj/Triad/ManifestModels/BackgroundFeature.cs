@@ -30,5 +30,8 @@ namespace Jalsalix.Container.Inj.Triad.ManifestModels
 
         [JsonProperty]
         public Uri SignOnUri { get; set; }
+
+        [JsonProperty]
+        public bool IsIndexingSession { get; set; }
     }
 }
