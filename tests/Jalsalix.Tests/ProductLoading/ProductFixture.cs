@@ -132,7 +132,7 @@ namespace Jalsalix.Tests.ProductLoading
             }
 
             // The data files the packed assemblies read beside themselves (logging, cite lists).
-            foreach (var data in Directory.GetFiles(bin, "*.dat").Concat(new[] { Path.Combine(bin, "log4net.config"), DataFile(PackageId + ".json") }))
+            foreach (var data in Directory.GetFiles(bin, "*.dat").Concat(new[] { Path.Combine(bin, "log4net.config"), Path.Combine(bin, PackageId + ".json") }))
             {
                 builder.Files.Add(new PhysicalPackageFile { SourcePath = data, TargetPath = Path.GetFileName(data) });
             }
