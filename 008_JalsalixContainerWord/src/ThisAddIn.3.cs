@@ -94,7 +94,7 @@ namespace Jalsalix.Container.Word
                     // with no entry yet gets (false, true).
                     BackgroundAnalysisState.AddOrUpdate(windowHwnd, new Tuple<bool, bool>(false, true), (key, value) => new Tuple<bool, bool>(value.Item1, true));
                     // The switch only happens when no task pane in any window is visible.
-                    if (CustomTaskPanes.Where(x => x.IsAlive() && x.Visible).Count() == 0)
+                    if (CustomTaskPanes.Where(x => x.Visible).Count() == 0)
                     {
                         JalsalixLocator.Get<BackgroundProduct>().IsSessionActive = true;
                         // This is awaited so the interactive session ends before background
@@ -184,7 +184,7 @@ namespace Jalsalix.Container.Word
                     var isSideBarOpened = backgroundState != null ? backgroundState.Item2 : true;
                     if (isSideBarOpened)
                     {
-                        var activeTaskPanes = CustomTaskPanes.Where(x => x.IsAlive() && x.Visible).Count();
+                        var activeTaskPanes = CustomTaskPanes.Where(x => x.Visible).Count();
                         // Processing is switched off only when at most this one pane is visible,
                         // so other visible panes keep it running.
                         if (isBackgroundModeOn && activeTaskPanes <= 1)

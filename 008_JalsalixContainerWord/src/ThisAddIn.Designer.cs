@@ -11,7 +11,6 @@ namespace Jalsalix.Container.Word
         public ThisAddIn(global::Microsoft.Office.Tools.Word.ApplicationFactory factory, global::System.IServiceProvider serviceProvider)
             : base(factory, serviceProvider, "AddIn", "ThisAddIn")
         {
-            Globals.Factory = factory;
         }
 
         protected override void Initialize()
@@ -35,7 +34,5 @@ namespace Jalsalix.Container.Word
         }
 
         internal static ThisAddIn ThisAddIn { get; set; }
-
-        internal static global::Microsoft.Office.Tools.Word.ApplicationFactory Factory { get; set; }
     }
 }

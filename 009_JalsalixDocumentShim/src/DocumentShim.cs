@@ -1209,11 +1209,11 @@ namespace Jalsalix.DocumentShim
 
         public void Open(string docPath, bool asUnsaved = true) 
         {
-            // Open always opens the document visible and never read-only; only asUnsaved comes
-            // from the caller.
-            var visible = true;
+            // Open always asks about format conversions and never opens read-only; only asUnsaved
+            // comes from the caller.
+            var confirmConversions = true;
             var readOnly = false;
-            DomOperations.OpenDocument(docPath,visible,readOnly,asUnsaved);
+            DomOperations.OpenDocument(docPath,confirmConversions,readOnly,asUnsaved);
         }
 
         public int GetNumOpenDocs() 

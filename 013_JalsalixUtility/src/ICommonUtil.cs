@@ -7,8 +7,6 @@ namespace Jalsalix.Utility
     /// </summary>
     public interface ICommonUtil
     {
-        Uri ShowRequestedRoutingUrl(string routeUri);
-
         void ConfigureEnvironmentSetter();
 
         void ConfigureBackgroundSetter();

@@ -27,7 +27,6 @@ namespace Jalsalix.Utility
 
         void LogWarn(string message, Exception ex);
 
-        void LogWarnOnce(string message, Exception ex);
     }
 
     /// <summary>

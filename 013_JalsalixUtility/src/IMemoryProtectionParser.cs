@@ -1,4 +1,3 @@
-using System.IO;
 using System.Security.Cryptography;
 
 namespace Jalsalix.Utility
@@ -11,13 +10,5 @@ namespace Jalsalix.Utility
         void StoreUserData(UserData userData, string productCode, MemoryProtectionScope memoryScope, DataProtectionScope dataScope);
 
         UserData RetrieveUserData(string productCode, MemoryProtectionScope memoryScope, DataProtectionScope dataScope);
-
-        void EncryptInMemoryData(byte[] buffer, MemoryProtectionScope scope);
-
-        void DecryptInMemoryData(byte[] buffer, MemoryProtectionScope scope);
-
-        int EncryptDataToStream(byte[] buffer, DataProtectionScope scope, Stream s);
-
-        byte[] DecryptDataFromStream(DataProtectionScope scope, Stream s, int length);
     }
 }

@@ -10,7 +10,5 @@ namespace Jalsalix.Utility
         IEnumerable<Feature> GetProductsFromCache();
 
         void CacheProducts(IEnumerable<Feature> products);
-
-        void ClearCache();
     }
 }

@@ -6,7 +6,7 @@ using System.Windows.Forms;
 namespace Jalsalix.Utility.Dpi
 {
     /// <summary>
-    /// The Win32 DPI calls of IDpiService, made through user32 and shcore.
+    /// The Win32 DPI calls of IDpiService, made through user32.
     /// </summary>
     public class DpiService : IDpiService
     {

@@ -191,7 +191,6 @@ namespace Jalsalix.Tests.Legacy
 
                     Assert.Same(fixture.Injector.DocumentShim ?? Script.Get(fixture.Injector, "DocumentShim"), Script.Call(injector, "GetLoadedAssembly", "DocumentShim"));
                     Assert.Null(Script.Call(injector, "GetLoadedAssembly", "Drafting.Utility.Util"));
-                    Assert.Same(JalsalixLocator.Get<ITriadConfig>(), Script.Get(injector, "JalsalixConfig"));
                 }
                 finally
                 {

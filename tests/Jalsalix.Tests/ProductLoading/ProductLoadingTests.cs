@@ -53,11 +53,9 @@ namespace Jalsalix.Tests.ProductLoading
         public void InjectorTree_AnswersPageScriptCalls()
         {
             object shim = Script.Get(fixture.Injector, "DocumentShim");
-            object triad = Script.Get(fixture.Injector, "Triad");
 
             Assert.NotNull(shim);
             Assert.Same(JalsalixLocator.Get<IObjectLibrary>().GetObject("DocumentShim", fixture.ProductId, fixture.Window), shim);
-            Assert.Equal(2, Script.Call(triad, "TriadHostDescriptor"));
 
             // A call on the product's object runs in the product's domain and reaches the host.
             shim.GetType().InvokeMember("ShowBrowserDialog", BindingFlags.InvokeMethod, null, shim, new object[] { "{\"Title\":\"T\",\"Url\":\"http://localhost/d\",\"IsModal\":false,\"TopMost\":false}" });

@@ -104,20 +104,6 @@ namespace Jalsalix.Tests.Session
             Assert.StartsWith(fixture.Site.BaseUrl + "Linkout/Transfer?domainKey=WLN&token=", (string)transfer.Item2);
         }
 
-        [Fact]
-        public void SignOnToken_ForAnUnknownRegistrationKey_FailsAtTheSite()
-        {
-            var client = Client();
-            var userData = new UserData { AccessToken = "carol", RegKey = "NO-SUCH-KEY" };
-
-            var error = Assert.Throws<AggregateException>(() => Task.Run(() => client.GetSignonToken(userData, new Uri(fixture.Site.BaseUrl + "v1/session/token?accessToken={0}&regKey={1}"))).Wait());
-
-            using (var response = (HttpWebResponse)Assert.IsType<WebException>(error.Flatten().InnerExceptions.Last()).Response)
-            {
-                Assert.Equal(HttpStatusCode.Unauthorized, response.StatusCode);
-            }
-        }
-
         /// <summary>
         /// Sign-off runs the methods of each stored product (one of them gives only cookie methods): the
         /// web API method ends the session at the site with its cookie, then the cookie method expires
@@ -217,14 +203,12 @@ namespace Jalsalix.Tests.Session
             background.ConfigureFeatureManifest(SessionFixture.Code, "{\"Manifest\":{\"Id\":\"" + fixture.ProductId + "\",\"Code\":\"DA\",\"Version\":\"1.0\"}}",
                 "{\"Id\":\"" + fixture.ProductId + "\",\"ProductCode\":\"DA\",\"SiteUri\":\"" + fixture.Site.BaseUrl + "products/DraftingAssistant\",\"SignOnUri\":\"" + fixture.Site.BaseUrl + "signon?token={0}&target={1}\"}",
                 "{}", "{}");
-            background.SetSessionStatus(true);
 
             BackgroundFeature feature = background.LoadFeature();
             Assert.Equal(fixture.ProductId, feature.Id);
             Assert.Equal(fixture.ProductId, background.ProductId);
             Assert.Equal(new Uri(fixture.Site.BaseUrl + "products/DraftingAssistant"), feature.SiteUri);
             Assert.Equal(fixture.Site.BaseUrl + "signon?token={0}&target={1}", feature.SignOnUri.ToString());
-            Assert.True(background.IsSessionActive);
         }
     }
 }

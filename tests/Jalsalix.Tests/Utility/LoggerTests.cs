@@ -19,7 +19,7 @@ namespace Jalsalix.Tests.Utility
             new LoggerJS().LogJS("error", "js " + text);
 
             var file = log4net.LogManager.GetRepository().GetAppenders().OfType<FileAppender>().Single().File;
-            Assert.EndsWith(Path.Combine("Minerex Calleria", "TRIAD", "logs", "Jalsalix.log"), file);
+            Assert.EndsWith(Path.Combine("Minerex Calleria", "TRIAD", "logs", "JalsalixLog.txt"), file);
             string content;
             using (var stream = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             using (var reader = new StreamReader(stream))

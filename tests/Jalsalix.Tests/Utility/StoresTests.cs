@@ -26,9 +26,6 @@ namespace Jalsalix.Tests.Utility
             Assert.Equal(new[] { "p1", "p2" }, cached.Select(f => f.Id));
             Assert.Equal(new Uri("http://localhost:8081/demo"), cached[0].SiteUri);
             Assert.Null(cached[0].RibbonId);
-
-            cacher.ClearCache();
-            Assert.Empty(cacher.GetProductsFromCache());
         }
 
         [Fact]

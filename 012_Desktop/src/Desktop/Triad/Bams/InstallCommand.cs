@@ -46,11 +46,8 @@ internal class InstallCommand : Command
 
     public override async Task ExecAsync(CancellationToken token)
     {
-        // Without Source the enabled feeds of the config are used.
         var configured = Context.SourceProvider.LoadPackageSources().ToList();
-        var sources = Source.Count > 0
-            ? Source.Select(s => PackageSourceProviderExtensions.ResolveSource(configured, s)).ToList()
-            : configured.Where(s => s.IsEnabled).ToList();
+        var sources = Source.Select(s => PackageSourceProviderExtensions.ResolveSource(configured, s)).ToList();
         var repositories = sources.Select(s => Repository.Factory.GetCoreV3(s)).ToList();
         var version = string.IsNullOrEmpty(Version) ? null : NuGetVersion.Parse(Version);
 

@@ -19,14 +19,6 @@ namespace Jalsalix.Container.Inj.Triad
             products[product.Manifest.Id] = product;
         }
 
-        public IList<ProductModel> Products
-        {
-            get
-            {
-                return products.Values.ToList();
-            }
-        }
-
         /// <summary>
         /// Runs the sign-off methods of every stored product; true when all of them succeeded.
         /// </summary>

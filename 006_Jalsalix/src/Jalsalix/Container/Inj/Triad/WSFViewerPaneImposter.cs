@@ -63,14 +63,6 @@ namespace Jalsalix.Container.Inj.Triad
             }
         }
 
-        public string Url
-        {
-            get
-            {
-                return webBrowser.Url?.AbsoluteUri;
-            }
-        }
-
         public void SetSize(int width, int height, bool center)
         {
             ClientSize = new Size(width, height);
