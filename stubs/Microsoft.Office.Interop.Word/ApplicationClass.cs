@@ -21,22 +21,10 @@ namespace Microsoft.Office.Interop.Word
         internal WindowClass Active;
         private readonly OptionsClass options = new OptionsClass();
         private int blankDocuments;
-        private ApplicationEvents4_QuitEventHandler quit;
 
-        public event ApplicationEvents4_DocumentChangeEventHandler DocumentChange;
         public event ApplicationEvents4_DocumentOpenEventHandler DocumentOpen;
-        public event ApplicationEvents4_NewDocumentEventHandler NewDocument;
         public event ApplicationEvents4_DocumentBeforeCloseEventHandler DocumentBeforeClose;
-        public event ApplicationEvents4_DocumentBeforeSaveEventHandler DocumentBeforeSave;
         public event ApplicationEvents4_WindowActivateEventHandler WindowActivate;
-        public event ApplicationEvents4_WindowDeactivateEventHandler WindowDeactivate;
-        public event ApplicationEvents4_WindowSelectionChangeEventHandler WindowSelectionChange;
-
-        event ApplicationEvents4_QuitEventHandler ApplicationEvents4_Event.Quit
-        {
-            add => quit += value;
-            remove => quit -= value;
-        }
 
         public Document ActiveDocument => Active?.Doc ?? throw Error("This command is not available because no document is open.", NoDocument);
         public Window ActiveWindow => Active ?? throw Error("This command is not available because no document is open.", NoDocument);
@@ -54,16 +42,6 @@ namespace Microsoft.Office.Interop.Word
         public string Version => "16.0";
         public string Build => "16.0.0";
         public float InchesToPoints(float Inches) => Inches * 72f;
-
-        /// <summary>Closes every document (an add-in may cancel in DocumentBeforeClose), then raises Quit.</summary>
-        public void Quit(ref object SaveChanges, ref object OriginalFormat, ref object RouteDocument)
-        {
-            foreach (var doc in DocumentList.ToList())
-            {
-                doc.Close(ref SaveChanges, ref OriginalFormat, ref RouteDocument);
-            }
-            Raise(() => quit?.Invoke());
-        }
 
         internal static string ReadText(string path) => string.Join("\r", File.ReadAllLines(path));
 
@@ -88,7 +66,6 @@ namespace Microsoft.Office.Interop.Word
         {
             var doc = new DocumentClass(this, "Document" + Interlocked.Increment(ref blankDocuments), null);
             Add(doc, visible);
-            Raise(() => NewDocument?.Invoke(doc));
             ActivateWindow(doc.WindowObj);
             return doc;
         }
@@ -102,11 +79,8 @@ namespace Microsoft.Office.Interop.Word
         internal void ActivateWindow(WindowClass window)
         {
             if (window == null || window == Active) return;
-            var old = Active;
-            if (old != null) Raise(() => WindowDeactivate?.Invoke(old.Doc, old));
             Active = window;
             Raise(() => WindowActivate?.Invoke(window.Doc, window));
-            Raise(() => DocumentChange?.Invoke());
         }
 
         internal void Remove(DocumentClass doc)
@@ -115,10 +89,8 @@ namespace Microsoft.Office.Interop.Word
             DocumentList.Remove(doc);
             doc.WindowObj = null;
             if (Active != window) return;
-            Raise(() => WindowDeactivate?.Invoke(doc, window));
             Active = null;
             if (DocumentList.Count > 0) ActivateWindow(DocumentList[DocumentList.Count - 1].WindowObj);
-            else Raise(() => DocumentChange?.Invoke());
         }
 
         internal void RaiseDocumentBeforeClose(DocumentClass doc, ref bool cancel)
@@ -127,16 +99,6 @@ namespace Microsoft.Office.Interop.Word
             Raise(() => DocumentBeforeClose?.Invoke(doc, ref c));
             cancel = c;
         }
-
-        internal void RaiseDocumentBeforeSave(DocumentClass doc, ref bool saveAsUI, ref bool cancel)
-        {
-            bool ui = saveAsUI, c = cancel;
-            Raise(() => DocumentBeforeSave?.Invoke(doc, ref ui, ref c));
-            saveAsUI = ui;
-            cancel = c;
-        }
-
-        internal void RaiseSelectionChange(SelectionClass selection) => Raise(() => WindowSelectionChange?.Invoke(selection));
 
         /// <summary>An add-in's handler failing does not stop Word; the error is traced.</summary>
         private static void Raise(Action raise)
@@ -179,7 +141,7 @@ namespace Microsoft.Office.Interop.Word
     {
         internal WindowsClass(IEnumerable<WindowClass> items) : base(items) { }
 
-        protected override string NameOf(WindowClass item) => item.Caption;
+        protected override string NameOf(WindowClass item) => item.Doc.Name;
         public Window this[object Index] => (Window)At(Index);
     }
 
@@ -189,7 +151,6 @@ namespace Microsoft.Office.Interop.Word
         internal readonly ViewClass ViewObj = new ViewClass();
         internal readonly SelectionClass SelectionObj;
         private readonly PaneClass pane;
-        private string caption;
 
         internal WindowClass(DocumentClass doc, int hwnd)
         {
@@ -199,12 +160,10 @@ namespace Microsoft.Office.Interop.Word
             pane = new PaneClass(this);
         }
 
-        public string Caption { get => caption ?? Doc.Name; set => caption = value; }
         public Document Document => Doc;
         public Application Application => Doc.App;
         public int Hwnd { get; }
         public int Index => Doc.App.DocumentList.IndexOf(Doc) + 1;
-        public WdWindowState WindowState { get; set; } = WdWindowState.wdWindowStateMaximize;
         public View View => ViewObj;
         public Pane ActivePane => pane;
         public Selection Selection => SelectionObj;
@@ -215,17 +174,6 @@ namespace Microsoft.Office.Interop.Word
         public int Height { get; set; } = 768;
 
         private float Zoom => ViewObj.ZoomObj.Percentage / 100f;
-
-        /// <summary>A collapsed range at the character drawn under the screen point (see Layout for the drawing).</summary>
-        public object RangeFromPoint(int x, int y)
-        {
-            var layout = Doc.GetLayout();
-            int line = Math.Max(0, Math.Min(layout.LineStarts.Count - 1, (int)((y - Top - Layout.Margin) / (Layout.LineHeight * Zoom))));
-            int col = Math.Max(0, (int)((x - Left - Layout.Margin) / (Layout.CharWidth * Zoom)));
-            int lineEnd = line + 1 < layout.LineStarts.Count ? layout.LineStarts[line + 1] : layout.Length;
-            int pos = Math.Min(layout.LineStarts[line] + col, Math.Max(layout.LineStarts[line], lineEnd - 1));
-            return new RangeClass(Doc.Main, pos, pos);
-        }
 
         public void GetPoint(out int ScreenPixelsLeft, out int ScreenPixelsTop, out int ScreenPixelsWidth, out int ScreenPixelsHeight, object obj)
         {
@@ -424,7 +372,6 @@ namespace Microsoft.Office.Interop.Word
         internal void SetTo(Story story, int start, int end)
         {
             R = new RangeClass(story, start, end);
-            window.Doc.App.RaiseSelectionChange(this);
         }
 
         public string Text { get => R.Text; set => R.Text = value; }

@@ -86,9 +86,6 @@ namespace Microsoft.Office.Interop.Word
 
         public void Save()
         {
-            bool saveAsUI = false, cancel = false;
-            App.RaiseDocumentBeforeSave(this, ref saveAsUI, ref cancel);
-            if (cancel) return;
             if (!System.IO.Path.IsPathRooted(fullName))
             {
                 fullName = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), fullName + ".txt");
@@ -441,10 +438,9 @@ namespace Microsoft.Office.Interop.Word
             set => Rewrite(value, SubAddress, ScreenTip, Target);
         }
 
-        public string SubAddress { get => Field.Switch("\\l") ?? string.Empty; set => Rewrite(Address, value, ScreenTip, Target); }
+        private string SubAddress => Field.Switch("\\l") ?? string.Empty;
         public string ScreenTip { get => Field.Switch("\\o") ?? string.Empty; set => Rewrite(Address, SubAddress, value, Target); }
         public string Target { get => Field.Switch("\\t") ?? string.Empty; set => Rewrite(Address, SubAddress, ScreenTip, value); }
-        public string TextToDisplay { get => Field.Result.Text; set => Field.Result.Text = value; }
         public WdHyperlinkType Type => Field.Result.Text.IndexOf(Story.Picture) >= 0 ? WdHyperlinkType.wdHyperlinkInlineShape : WdHyperlinkType.wdHyperlinkRange;
 
         /// <summary>Removes the field around the displayed text; the text stays.</summary>
@@ -632,7 +628,6 @@ namespace Microsoft.Office.Interop.Word
 
         public string SourceName => System.IO.Path.GetFileName(data.FileName);
         public string SourcePath => System.IO.Path.GetDirectoryName(data.FileName);
-        public string SourceFullName { get => data.FileName; set => data.FileName = value; }
     }
 
     internal sealed class InlineShapeClass : WordObject, InlineShape

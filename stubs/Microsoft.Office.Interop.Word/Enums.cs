@@ -84,8 +84,6 @@ namespace Microsoft.Office.Interop.Word
         wdFormatSurroundingFormattingWithEmphasis = 20, wdFormatPlainText = 22,
     }
 
-    public enum WdWindowState { wdWindowStateNormal = 0, wdWindowStateMaximize = 1, wdWindowStateMinimize = 2 }
-
     public enum WdViewType
     {
         wdNormalView = 1, wdOutlineView = 2, wdPrintView = 3, wdPrintPreview = 4, wdMasterView = 5,

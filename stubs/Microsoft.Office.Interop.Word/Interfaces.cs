@@ -28,31 +28,18 @@ namespace Microsoft.Office.Interop.Word
         string Version { get; }
         string Build { get; }
         float InchesToPoints(float Inches);
-        void Quit([Optional] ref object SaveChanges, [Optional] ref object OriginalFormat, [Optional] ref object RouteDocument);
     }
 
-    public delegate void ApplicationEvents4_QuitEventHandler();
-    public delegate void ApplicationEvents4_DocumentChangeEventHandler();
     public delegate void ApplicationEvents4_DocumentOpenEventHandler(Document Doc);
-    public delegate void ApplicationEvents4_NewDocumentEventHandler(Document Doc);
     public delegate void ApplicationEvents4_DocumentBeforeCloseEventHandler(Document Doc, ref bool Cancel);
-    public delegate void ApplicationEvents4_DocumentBeforeSaveEventHandler(Document Doc, ref bool SaveAsUI, ref bool Cancel);
     public delegate void ApplicationEvents4_WindowActivateEventHandler(Document Doc, Window Wn);
-    public delegate void ApplicationEvents4_WindowDeactivateEventHandler(Document Doc, Window Wn);
-    public delegate void ApplicationEvents4_WindowSelectionChangeEventHandler(Selection Sel);
 
     /// <summary>Word's application events; the stand-in raises them as documents open, close and activate.</summary>
     public interface ApplicationEvents4_Event
     {
-        event ApplicationEvents4_QuitEventHandler Quit;
-        event ApplicationEvents4_DocumentChangeEventHandler DocumentChange;
         event ApplicationEvents4_DocumentOpenEventHandler DocumentOpen;
-        event ApplicationEvents4_NewDocumentEventHandler NewDocument;
         event ApplicationEvents4_DocumentBeforeCloseEventHandler DocumentBeforeClose;
-        event ApplicationEvents4_DocumentBeforeSaveEventHandler DocumentBeforeSave;
         event ApplicationEvents4_WindowActivateEventHandler WindowActivate;
-        event ApplicationEvents4_WindowDeactivateEventHandler WindowDeactivate;
-        event ApplicationEvents4_WindowSelectionChangeEventHandler WindowSelectionChange;
     }
 
     [ComImport, Guid("0A1E0002-57A1-4C1B-9E6D-3B2A1C0D9E8F"), CoClass(typeof(ApplicationClass))]
@@ -112,15 +99,13 @@ namespace Microsoft.Office.Interop.Word
         Document Add([Optional] ref object Template, [Optional] ref object NewTemplate, [Optional] ref object DocumentType, [Optional] ref object Visible);
     }
 
-    [ComImport, Guid("0A1E0006-57A1-4C1B-9E6D-3B2A1C0D9E8F"), DefaultMember("Caption")]
+    [ComImport, Guid("0A1E0006-57A1-4C1B-9E6D-3B2A1C0D9E8F")]
     public interface Window
     {
-        string Caption { get; set; }
         Document Document { get; }
         Application Application { get; }
         int Hwnd { get; }
         int Index { get; }
-        WdWindowState WindowState { get; set; }
         View View { get; }
         Pane ActivePane { get; }
         Selection Selection { get; }
@@ -129,8 +114,6 @@ namespace Microsoft.Office.Interop.Word
         int Top { get; set; }
         int Width { get; set; }
         int Height { get; set; }
-        /// <summary>Returns the range under a screen point (as Word does, typed object).</summary>
-        object RangeFromPoint(int x, int y);
         /// <summary>Screen rectangle, in pixels, of the range or shape passed as obj.</summary>
         void GetPoint(out int ScreenPixelsLeft, out int ScreenPixelsTop, out int ScreenPixelsWidth, out int ScreenPixelsHeight, object obj);
         void SetFocus();
@@ -261,7 +244,6 @@ namespace Microsoft.Office.Interop.Word
         void SetRange(int Start, int End);
         void Collapse([Optional] ref object Direction);
         int Expand([Optional] ref object Unit);
-        int MoveStart([Optional] ref object Unit, [Optional] ref object Count);
         int MoveEnd([Optional] ref object Unit, [Optional] ref object Count);
         Range Next([Optional] ref object Unit, [Optional] ref object Count);
         Range Previous([Optional] ref object Unit, [Optional] ref object Count);
@@ -431,10 +413,8 @@ namespace Microsoft.Office.Interop.Word
         /// <summary>The whole HYPERLINK field; its text is the displayed text.</summary>
         Range Range { get; }
         string Address { get; set; }
-        string SubAddress { get; set; }
         string ScreenTip { get; set; }
         string Target { get; set; }
-        string TextToDisplay { get; set; }
         WdHyperlinkType Type { get; }
         void Delete();
     }
@@ -525,7 +505,6 @@ namespace Microsoft.Office.Interop.Word
     {
         string SourceName { get; }
         string SourcePath { get; }
-        string SourceFullName { get; set; }
     }
 
     [ComImport, Guid("0A1E002A-57A1-4C1B-9E6D-3B2A1C0D9E8F")]
@@ -648,7 +627,6 @@ namespace Microsoft.Office.Interop.Word
         WdFindWrap Wrap { get; set; }
         bool Format { get; set; }
         bool MatchCase { get; set; }
-        bool MatchWholeWord { get; set; }
         bool Found { get; }
         /// <summary>Formatting to look for; members left at 9999999 (undefined) are not looked at.</summary>
         Font Font { get; set; }

@@ -219,14 +219,6 @@ namespace Microsoft.Office.Interop.Word
             return E - S - before;
         }
 
-        public int MoveStart(ref object Unit, ref object Count)
-        {
-            int old = S;
-            S = Step(UnitOf(Unit, WdUnits.wdCharacter), S, Given(Count) ? Convert.ToInt32(Count) : 1);
-            if (E < S) E = S;
-            return S - old;
-        }
-
         public int MoveEnd(ref object Unit, ref object Count)
         {
             int old = E;
@@ -560,7 +552,6 @@ namespace Microsoft.Office.Interop.Word
         public WdFindWrap Wrap { get; set; } = WdFindWrap.wdFindStop;
         public bool Format { get; set; }
         public bool MatchCase { get; set; }
-        public bool MatchWholeWord { get; set; }
         public bool Found { get; private set; }
         public Font Font { get => font; set { font = new FontClass(null); font.CopyFrom(value); } }
         public Replacement Replacement { get; } = new ReplacementClass();
@@ -577,7 +568,7 @@ namespace Microsoft.Office.Interop.Word
             ref object MatchKashida, ref object MatchDiacritics, ref object MatchAlefHamza, ref object MatchControl)
         {
             string pattern = Pattern(Arg(FindText, Text));
-            bool matchCase = Arg(MatchCase, this.MatchCase), wholeWord = Arg(MatchWholeWord, this.MatchWholeWord);
+            bool matchCase = Arg(MatchCase, this.MatchCase), wholeWord = Arg(MatchWholeWord, false);
             bool forward = Arg(Forward, this.Forward), format = Arg(Format, this.Format) && font.AnySet;
             var wrap = Given(Wrap) ? (WdFindWrap)Convert.ToInt32(Wrap) : this.Wrap;
             var replace = Given(Replace) ? (WdReplace)Convert.ToInt32(Replace) : WdReplace.wdReplaceNone;

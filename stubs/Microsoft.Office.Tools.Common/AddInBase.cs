@@ -19,8 +19,6 @@ namespace Microsoft.Office.Tools
     {
         /// <summary>Gives the add-in's ribbon (IRibbonExtensibility) when asked for that interface's Guid, else null.</summary>
         object RequestService(Guid serviceGuid);
-        /// <summary>The object the add-in exposes to other programs through its COM add-in entry, or null.</summary>
-        object RequestComAddInAutomationService();
     }
 
     public abstract class AddInBase : IEntryPoint, IAddInExtension
@@ -31,14 +29,11 @@ namespace Microsoft.Office.Tools
         protected AddInBase(Factory factory, IServiceProvider serviceProvider, string primaryCookie, string identifier)
         {
             hostContext = serviceProvider;
-            Identifier = identifier;
             CustomTaskPanes = factory?.CreateCustomTaskPaneCollection(serviceProvider, null, "CustomTaskPanes", "CustomTaskPanes", this) ?? new CustomTaskPaneCollection();
         }
 
         public event EventHandler Startup;
         public event EventHandler Shutdown;
-
-        public string Identifier { get; }
 
         /// <summary>The add-in's task panes.</summary>
         public CustomTaskPaneCollection CustomTaskPanes { get; protected set; }
@@ -65,8 +60,6 @@ namespace Microsoft.Office.Tools
 
         protected virtual IRibbonExtensibility CreateRibbonExtensibilityObject() => null;
 
-        protected virtual object RequestComAddInAutomationService() => null;
-
         protected virtual object RequestService(Guid serviceGuid) => serviceGuid == typeof(IRibbonExtensibility).GUID ? CreateRibbonExtensibilityObject() : null;
 
         void IEntryPoint.Initialize(IServiceProvider hostContext)
@@ -78,6 +71,5 @@ namespace Microsoft.Office.Tools
         void IEntryPoint.FinishInitialization() => FinishInitialization();
         void IEntryPoint.OnShutdown() => OnShutdown();
         object IAddInExtension.RequestService(Guid serviceGuid) => RequestService(serviceGuid);
-        object IAddInExtension.RequestComAddInAutomationService() => RequestComAddInAutomationService();
     }
 }

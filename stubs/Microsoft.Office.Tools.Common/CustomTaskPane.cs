@@ -14,11 +14,6 @@ namespace Microsoft.Office.Tools
     {
         private readonly List<CustomTaskPane> panes = new List<CustomTaskPane>();
 
-        public int Count => panes.Count;
-        public CustomTaskPane this[int index] => panes[index];
-
-        public CustomTaskPane Add(UserControl control, string title) => Add(control, title, null);
-
         /// <summary>Adds a pane for control in the given host window (the active one when null); it starts hidden.</summary>
         public CustomTaskPane Add(UserControl control, string title, object window)
         {
@@ -33,8 +28,6 @@ namespace Microsoft.Office.Tools
             customTaskPane.Dispose();
             return true;
         }
-
-        public void RemoveAt(int index) => Remove(panes[index]);
 
         public IEnumerator<CustomTaskPane> GetEnumerator() => panes.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
@@ -61,14 +54,12 @@ namespace Microsoft.Office.Tools
         }
 
         public event EventHandler VisibleChanged;
-        public event EventHandler DockPositionChanged;
 
         /// <summary>Throws once the pane is removed, as a dead Office pane does.</summary>
         public string Title => disposed ? throw new ObjectDisposedException(nameof(CustomTaskPane)) : title;
         public UserControl Control { get; }
         /// <summary>The host window the pane belongs to (a Word Window).</summary>
         public object Window { get; }
-        public MsoCTPDockPositionRestrict DockPositionRestrict { get; set; }
 
         public bool Visible
         {
@@ -91,12 +82,10 @@ namespace Microsoft.Office.Tools
                 if (dockPosition == value) return;
                 dockPosition = value;
                 Place();
-                DockPositionChanged?.Invoke(this, EventArgs.Empty);
             }
         }
 
         public int Width { get => width; set { width = value; Place(); } }
-        public int Height { get => height; set { height = value; Place(); } }
 
         private void Show()
         {

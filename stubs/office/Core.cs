@@ -12,15 +12,6 @@ namespace Microsoft.Office.Core
         msoCTPDockPositionFloating = 4,
     }
 
-    /// <summary>Which docking changes a custom task pane allows.</summary>
-    public enum MsoCTPDockPositionRestrict
-    {
-        msoCTPDockPositionRestrictNone = 0,
-        msoCTPDockPositionRestrictNoChange = 1,
-        msoCTPDockPositionRestrictNoHorizontal = 2,
-        msoCTPDockPositionRestrictNoVertical = 3,
-    }
-
     /// <summary>Language identifiers (Windows LCIDs) as Office reports them.</summary>
     public enum MsoLanguageID
     {
@@ -46,14 +37,6 @@ namespace Microsoft.Office.Core
         msoLanguageIDEnglishIndia = 16393,
     }
 
-    /// <summary>What a hyperlink is attached to.</summary>
-    public enum MsoHyperlinkType
-    {
-        msoHyperlinkRange = 0,
-        msoHyperlinkShape = 1,
-        msoHyperlinkInlineShape = 2,
-    }
-
     /// <summary>Implemented by an add-in that supplies ribbon XML to the host.</summary>
     public interface IRibbonExtensibility
     {
@@ -73,10 +56,6 @@ namespace Microsoft.Office.Core
     public interface IRibbonUI
     {
         void Invalidate();
-        void InvalidateControl(string ControlID);
-        void InvalidateControlMso(string ControlID);
         void ActivateTab(string ControlID);
-        void ActivateTabMso(string ControlID);
-        void ActivateTabQ(string ControlID, string Namespace);
     }
 }

@@ -182,15 +182,7 @@ namespace WordStandIn
                 host.RibbonXml = host.Ribbon.GetCustomUI("Microsoft.Word.Document");
             }
 
-            public void InvalidateControl(string ControlID) => Invalidate();
-
-            public void InvalidateControlMso(string ControlID) => Invalidate();
-
             public void ActivateTab(string ControlID) => ActiveTab = ControlID;
-
-            public void ActivateTabMso(string ControlID) => ActiveTab = ControlID;
-
-            public void ActivateTabQ(string ControlID, string Namespace) => ActiveTab = ControlID;
         }
     }
 }
