@@ -67,8 +67,9 @@ namespace Microsoft.Office.Interop.Word
             get => Story.GetText(S, E, Mode.IncludeFieldCodes, Mode.IncludeHiddenText);
             set
             {
-                int s = S;
-                Story.Replace(S, E, value);
+                int s = S, e = E;
+                Story.TakeWholeFields(ref s, ref e);
+                Story.Replace(s, e, value);
                 S = s;
                 E = Math.Min(s + (value ?? string.Empty).Length, Story.Length);
             }
@@ -247,7 +248,9 @@ namespace Microsoft.Office.Interop.Word
         {
             if (E > S)
             {
-                Story.Replace(S, E, string.Empty);
+                int s = S, e = E;
+                Story.TakeWholeFields(ref s, ref e);
+                Story.Replace(s, e, string.Empty);
                 return 1;
             }
             int count = CountOf(Count);

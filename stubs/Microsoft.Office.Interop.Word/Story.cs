@@ -209,6 +209,24 @@ namespace Microsoft.Office.Interop.Word
             }
         }
 
+        /// <summary>Widens [s, e) to the whole of each field it holds one end mark of, as Word deletes a field whole.</summary>
+        public void TakeWholeFields(ref int s, ref int e)
+        {
+            for (bool widened = true; widened;)
+            {
+                widened = false;
+                foreach (var f in Fields())
+                {
+                    if ((f.Begin >= s && f.Begin < e) != (f.End >= s && f.End < e))
+                    {
+                        s = Math.Min(s, f.Begin);
+                        e = Math.Max(e, f.End + 1);
+                        widened = true;
+                    }
+                }
+            }
+        }
+
         /// <summary>
         /// The text of [s, e) as Word returns it: a field wholly inside the span shows its result, or with
         /// field codes its code between the begin and end characters; hidden text is left out unless asked for.

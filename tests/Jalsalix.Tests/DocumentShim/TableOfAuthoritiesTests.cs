@@ -56,7 +56,7 @@ namespace Jalsalix.Tests.DocumentShim
             Assert.False(d.Shim.DoesToaExist());
             Assert.Equal(0, d.Doc.Fields.Count);
             Assert.DoesNotContain("Table of Authorities", d.Text);
-            Assert.StartsWith(text.TrimEnd('\r'), d.Text);
+            Assert.Equal(text, d.Text);
         }
     }
 }
