@@ -31,7 +31,7 @@ namespace Jalsalix.Tests.AddIn
             Assert.Equal(new Uri(Site.BaseUrl + "login"), features[ThisAddIn.LoginRibbonId].SiteUri);
 
             var buttons = XDocument.Parse(Host.RibbonXml).Descendants().Where(e => e.Name.LocalName == "button").ToList();
-            Assert.Equal(new[] { "btnLogin", "btnDraftingAssistant", "btnCiteCheck" }, buttons.Select(b => (string)b.Attribute("id")));
+            Assert.Equal(new[] { "btnLogin", "btnDraftingAssistant", "btnCiteCheck", "btnDEMO" }, buttons.Select(b => (string)b.Attribute("id")));
             Assert.Equal("Drafting Assistant", (string)buttons[1].Attribute("label"));
         }
 

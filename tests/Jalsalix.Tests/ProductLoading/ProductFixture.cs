@@ -86,8 +86,7 @@ namespace Jalsalix.Tests.ProductLoading
 
         public void Dispose()
         {
-            // The product domains are unloaded before the process ends (Mono aborts when it frees a
-            // domain still holding the host's Word objects at exit).
+            // The product domains are unloaded before the process ends.
             library.UnloadDomains();
             Directory.Delete(Feed, true);
         }
