@@ -151,7 +151,9 @@ namespace Jalsalix.Utility
                 // returned.
                 if (tcsCookies != null)
                 {
-                    var retValue = tcsCookies.Task.Result;
+                    // Awaited, not blocked on: the inner read resumes on the dispatcher thread, which
+                    // may be this caller's own.
+                    var retValue = await tcsCookies.Task;
                     return cookies;
                 }
                 else

@@ -79,11 +79,14 @@ namespace Jalsalix.Utility
                 foreach (string file in Directory.GetFiles(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "TRIAD", tmpDir), "log4net.config", System.IO.SearchOption.AllDirectories))
                     DebuggingModeHelper.RestoreFile(file, remove: remove);
             }
-            // Throws DirectoryNotFoundException when the BinaryCache folder does not exist.
-            foreach (string file in Directory.GetFiles(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "TRIAD", "BinaryCache"), "dealproof.config", System.IO.SearchOption.AllDirectories))
-                DebuggingModeHelper.RestoreFile(file, remove: remove);
-            foreach (string file in Directory.GetFiles(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "TRIAD", "BinaryCache"), "log4net.config", System.IO.SearchOption.AllDirectories))
-                DebuggingModeHelper.RestoreFile(file, remove: remove);
+            // A BinaryCache folder that was never created holds nothing to restore.
+            if (Directory.Exists(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "TRIAD", "BinaryCache")))
+            {
+                foreach (string file in Directory.GetFiles(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "TRIAD", "BinaryCache"), "dealproof.config", System.IO.SearchOption.AllDirectories))
+                    DebuggingModeHelper.RestoreFile(file, remove: remove);
+                foreach (string file in Directory.GetFiles(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "TRIAD", "BinaryCache"), "log4net.config", System.IO.SearchOption.AllDirectories))
+                    DebuggingModeHelper.RestoreFile(file, remove: remove);
+            }
         }
 
         private static void RestoreFile(string file, bool remove = true)

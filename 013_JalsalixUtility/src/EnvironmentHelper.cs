@@ -333,7 +333,8 @@ namespace Jalsalix.Utility
             {
                 string className;
                 // Windows 7 and older expose Office licensing through a different WMI class.
-                if (Environment.OSVersion.Version <= Win7Version)
+                // Only major and minor are compared: Windows 7 reports a build number, e.g. 6.1.7601.
+                if (new Version(Environment.OSVersion.Version.Major, Environment.OSVersion.Version.Minor) <= Win7Version)
                     className = "OfficeSoftwareProtectionProduct";
                 else
                     className = "SoftwareLicensingProduct";

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Security;
 using System.Text;
 
 namespace Jalsalix.Utility
@@ -27,7 +28,7 @@ namespace Jalsalix.Utility
 
             // The opening tag is always built; when the group is not active the whole result is
             // discarded.
-            StringBuilder result = new StringBuilder(string.Format(groupXmlTemplate, this.Id, this.Label));
+            StringBuilder result = new StringBuilder(string.Format(groupXmlTemplate, SecurityElement.Escape(this.Id), SecurityElement.Escape(this.Label)));
 
             foreach (var item in this.Values.OrderBy(s => s.SortOrder))
             {

@@ -41,8 +41,8 @@ namespace Jalsalix.Utility
                     // Add the new node to the document.
                     XmlElement root = xmlDocument.DocumentElement;
                     xmlDocument.InsertBefore(xmldecl, root);
-                    // Throws if the settings folder does not exist; the error is only logged and
-                    // the in-memory default stays.
+                    // The shared settings folder may not exist yet on a first run.
+                    Directory.CreateDirectory(configurationFolder);
                     xmlDocument.Save(configurationPath);
                 }
                 else

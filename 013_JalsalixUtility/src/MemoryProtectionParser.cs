@@ -75,7 +75,8 @@ namespace Jalsalix.Utility
             }
             catch (Exception e)
             {
-                LoggerFactory.GetLogger().LogError("There was a problem in storing access token", e);               
+                LoggerFactory.GetLogger().LogError("There was a problem in storing access token", e);
+                throw;
             }
         }
 

@@ -30,9 +30,12 @@ namespace Jalsalix.Utility
         /// </summary>
         public static IPictureDisp FileToPictureDisp(string fileName)
         {   
-            // Image.FromFile keeps the file locked until the image is disposed, and the image is
-            // not disposed here.
-            return PictureConverter.ImageToPictureDisp(Image.FromFile(fileName));
+            // Image.FromFile keeps the file locked until the image is disposed; the picture holds
+            // its own copy of the bitmap.
+            using (Image image = Image.FromFile(fileName))
+            {
+                return PictureConverter.ImageToPictureDisp(image);
+            }
         }
     }
 }

@@ -17,9 +17,8 @@ namespace Jalsalix.Utility
 
         private void SetBrowserFeatureControlKey(string feature, string appName, uint value)
         {
-            // On a 64-bit OS the path goes under WOW6432Node, so the key is written where the
-            // 32-bit view of HKCU reads it.
-            string FBrowserPath = (Environment.Is64BitOperatingSystem) ? @"Software\WOW6432Node\" : @"Software\";
+            // HKCU\Software is shared by the 32-bit and 64-bit views, so no WOW6432Node is used.
+            string FBrowserPath = @"Software\";
             using (RegistryKey key = Registry.CurrentUser.CreateSubKey(FBrowserPath + @"Microsoft\Internet Explorer\Main\FeatureControl\" + feature,
                 RegistryKeyPermissionCheck.ReadWriteSubTree))
             {
@@ -31,9 +30,9 @@ namespace Jalsalix.Utility
 
         public void SetLegacyJavascriptEngine(UseLegacyJavaScriptEngine useLegacyJScriptEngine, string applicationName)
         {
-            string FBrowserPath = (Environment.Is64BitOperatingSystem) ? @"Software\WOW6432Node\" : @"Software\";
-            // Uses the same WOW6432Node rule as SetBrowserFeatureControlKey, so both settings land
-            // in the same registry view.
+            string FBrowserPath = @"Software\";
+            // Uses the same path as SetBrowserFeatureControlKey, so both settings land in the same
+            // registry view.
             using (RegistryKey key = Registry.CurrentUser.CreateSubKey(FBrowserPath + @"Microsoft\Internet Explorer\MAIN\FeatureControl\FEATURE_USE_LEGACY_JSCRIPT\",
                 RegistryKeyPermissionCheck.ReadWriteSubTree))
             {

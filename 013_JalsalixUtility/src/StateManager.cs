@@ -70,24 +70,33 @@ namespace Jalsalix.Utility
         /// </summary>
         public void SubscribeOnInitialized(Window window, InitializedHandler handler)
         {
-            if (InitializingWindow == null)
+            Window initializingWindow;
+            lock (lockObj)
             {
-                throw new Exception("Tried to subscribe while no window is initializing.");
-            }
+                initializingWindow = InitializingWindow;
+                if (initializingWindow == null)
+                {
+                    throw new Exception("Tried to subscribe while no window is initializing.");
+                }
 
-            onInitialized[window] = handler;
+                onInitialized[window] = handler;
+            }
             // Brings the initializing window forward and opens its side bar, whichever window
             // subscribed.
-            InitializingWindow.SetFocus();
-            dockable.ToggleSideBar(InitializingWindow, true);
+            initializingWindow.SetFocus();
+            dockable.ToggleSideBar(initializingWindow, true);
         }
 
         /// <summary>
-        /// Returns false when the window had no handler.
+        /// Returns false when the window had no handler. Waits while SetInitialized runs the
+        /// handlers on another thread.
         /// </summary>
         public bool UnsubscribeOnInitialized(Window window)
         {
-            return onInitialized.Remove(window);
+            lock (lockObj)
+            {
+                return onInitialized.Remove(window);
+            }
         }
     }
 }

@@ -339,9 +339,9 @@ namespace Jalsalix.Utility
             {
                 foreach (XmlNode node in envNode.ChildNodes)
                 {
-                    // Children without an env attribute or text are skipped; a duplicate env value
-                    // makes Add throw and stops the constructor.
-                    string key = node.Attributes["env"] != null ? node.Attributes["env"].InnerText : string.Empty;
+                    // Children without an env attribute or text (comments too) are skipped; a
+                    // duplicate env value makes Add throw and stops the constructor.
+                    string key = node.Attributes?["env"] != null ? node.Attributes["env"].InnerText : string.Empty;
                     string value = node.InnerText;
 
                     if (!string.IsNullOrWhiteSpace(key) && !string.IsNullOrWhiteSpace(value))

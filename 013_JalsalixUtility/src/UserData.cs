@@ -40,9 +40,9 @@ namespace Jalsalix.Utility
 
         public override string ToString()
         {
-            int totalLength = AccessToken.Length + RegKey.Length;
+            int totalLength = (AccessToken?.Length ?? 0) + (RegKey?.Length ?? 0);
             // Pads with 1 to 16 delimiters so the total length is a multiple of 16, e.g. lengths
-            // 10+3=13 give 3 pipes; both parts must be non-null.
+            // 10+3=13 give 3 pipes; a null part is written as empty.
             int charCountByNeeded = ByteLength - totalLength % ByteLength;
 
             return AccessToken + String.Concat(Enumerable.Repeat(delimeter, charCountByNeeded)) + RegKey;

@@ -27,6 +27,11 @@ namespace Jalsalix.Utility
             // Reads every *.Xml file in the machine-wide ProgramData folder
             // CyvaVio\Settings\Options.
             var directoryInfo = new System.IO.DirectoryInfo(System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData), "CyvaVio", "Settings", "Options"));
+            // No options folder means no options.
+            if (!directoryInfo.Exists)
+            {
+                return _productOptionsArrayList;
+            }
 
             foreach (FileInfo file in directoryInfo.GetFiles("*.Xml"))
             {

@@ -45,6 +45,7 @@ namespace Jalsalix.Utility.Dpi
                         var width = rect.Right - rect.Left;
                         var height = rect.Bottom - rect.Top;
                         this.Left = rect.Left;
+                        this.Top = rect.Top;
 
                         // Ratio of the suggested size to the current size, for example 1500 / 1200
                         // = 1.25 when moving to a 125% monitor.

@@ -25,7 +25,7 @@ namespace Jalsalix.Utility.Dpi
             Form form;
             if (bestContextForCurrentThread != DPI_AWARENESS_CONTEXT.DPI_AWARENESS_CONTEXT_INVALID)
             {
-                form = RunFormInThread(formCreateFunc, bestContextForCurrentThread);
+                form = RunFormInThread(formCreateFunc, bestContextForCurrentThread, isModal);
             }
             else
             {
@@ -46,7 +46,7 @@ namespace Jalsalix.Utility.Dpi
             return form;
         }
 
-        private Form RunFormInThread(System.Func<Form> formCreateFunc, DPI_AWARENESS_CONTEXT context)
+        private Form RunFormInThread(System.Func<Form> formCreateFunc, DPI_AWARENESS_CONTEXT context, bool isModal)
         {
             Form form = null;
             ManualResetEventSlim mres = new ManualResetEventSlim(false);
@@ -86,8 +86,13 @@ namespace Jalsalix.Utility.Dpi
             thread.IsBackground = true;
             thread.Start();
 
-            // The caller gets the form back while it is already running on the other thread.
+            // The caller gets the form back while it is already running on the other thread; a
+            // modal caller only once the form has closed.
             mres.Wait();
+            if (isModal)
+            {
+                thread.Join();
+            }
 
             return form;
         }

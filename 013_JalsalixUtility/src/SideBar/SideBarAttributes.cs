@@ -15,12 +15,12 @@ namespace Jalsalix.Utility.SideBar
         }
 
         /// <summary>
-        /// System scale enters twice; for example factor 1.0, system 1.25, zoom 1.0 gives 156.25,
-        /// which rounds to 156.
+        /// The sign-on scale times the user zoom; for example factor 1.0, system 1.25, zoom 1.0
+        /// gives 125.
         /// </summary>
         public int CalculateWebBrowserScale(float systemScale, float scaleFactor, float zoom)
         {
-            return (int)Math.Round(scaleFactor * systemScale * systemScale * zoom * 100, MidpointRounding.AwayFromZero);
+            return (int)Math.Round(scaleFactor * systemScale * zoom * 100, MidpointRounding.AwayFromZero);
         }
 
         /// <summary>

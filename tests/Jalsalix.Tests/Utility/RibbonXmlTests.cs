@@ -32,5 +32,12 @@ namespace Jalsalix.Tests.Utility
         {
             Assert.Equal(string.Empty, new FeatureGroup().ToRibbonXml());
         }
+
+        [Fact]
+        public void GroupLabelIsEscaped()
+        {
+            Assert.Equal("<group id=\"grp\" label=\"Cite &amp; &quot;Check&quot; &lt;1&gt;\"></group>",
+                new FeatureGroup { Id = "grp", Label = "Cite & \"Check\" <1>" }.ToRibbonXml());
+        }
     }
 }

@@ -62,6 +62,29 @@ namespace Jalsalix.Tests.Utility
         }
 
         [Fact]
+        public void UserDataWithoutTokenIsStoredAndAFailedStoreThrows()
+        {
+            WriteProductsMap();
+            var parser = NewContainer().GetInstance<IMemoryProtectionParser>();
+
+            parser.StoreUserData(new UserData { RegKey = "REG-9" }, DemoCode, MemoryProtectionScope.SameProcess, DataProtectionScope.CurrentUser);
+
+            var data = parser.RetrieveUserData(DemoCode, MemoryProtectionScope.SameProcess, DataProtectionScope.CurrentUser);
+            Assert.Null(data.AccessToken);
+            Assert.Equal("REG-9", data.RegKey);
+            Assert.Throws<ArgumentException>(() => parser.StoreUserData(new UserData { AccessToken = "t", RegKey = "k" }, "UNKNOWN",
+                MemoryProtectionScope.SameProcess, DataProtectionScope.CurrentUser));
+        }
+
+        [Fact]
+        public void ProductsMapIsSeededOnAFreshProfile()
+        {
+            new ProductsMap();
+
+            Assert.True(System.IO.File.Exists(System.IO.Path.Combine(TriadFolder, "products.xml")));
+        }
+
+        [Fact]
         public void VersionManagerSetsAndReadsTargetAndCurrentVersions()
         {
             var versions = NewContainer().GetInstance<VersionManager>();

@@ -35,5 +35,23 @@ namespace Jalsalix.Tests.Utility
             var backup = Assert.Single(Directory.GetFiles(TriadFolder, "TriadConfig *.xml.bak"));
             Assert.Equal("<settings><container>", File.ReadAllText(backup));
         }
+    
+        [Fact]
+        public void CommentInEnvironmentIsSkipped()
+        {
+            Directory.CreateDirectory(TriadFolder);
+            File.WriteAllText(Path.Combine(TriadFolder, "TriadConfig.xml"),
+                "<settings><environment defaultEnvironment=\"prod\"><!-- local site --><url env=\"prod\">http://localhost:8081/</url></environment></settings>");
+
+            Assert.Equal("http://localhost:8081/", NewContainer().GetInstance<ITriadConfig>().GetCurrentUrl());
+        }
+
+        [Fact]
+        public void ConfigsAreRestoredWithoutBinaryCache()
+        {
+            Directory.CreateDirectory(TriadFolder);
+
+            Assert.Null(Record.Exception(() => DebuggingModeHelper.RestoreConfigs(false)));
+        }
     }
 }
