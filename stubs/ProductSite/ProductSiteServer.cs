@@ -115,7 +115,7 @@ namespace ProductSite
                     }
                 case "GET /v1/session/token":
                     {
-                        // The sign-on token is handed out in the status line, where GetSignonToken reads it.
+                        // The sign-on token is the response body, where GetSignonToken reads it.
                         string regKey = query["regKey"];
                         if (string.IsNullOrEmpty(query["accessToken"]) || !Products().Any(p => (string)p["regKey"] == regKey))
                         {
@@ -124,7 +124,7 @@ namespace ProductSite
                         }
                         string token = Guid.NewGuid().ToString("N");
                         signOnTokens[token] = query["accessToken"];
-                        Write(response, 200, "text/plain", token, token);
+                        Write(response, 200, "text/plain", token);
                         return;
                     }
                 case "GET /signon":
@@ -203,14 +203,10 @@ namespace ProductSite
             return "<!DOCTYPE html><html><head><title>" + HttpUtility.HtmlEncode(title) + "</title></head><body>" + body + "</body></html>";
         }
 
-        private static void Write(HttpListenerResponse response, int status, string contentType, string text, string statusDescription = null)
+        private static void Write(HttpListenerResponse response, int status, string contentType, string text)
         {
             byte[] bytes = Encoding.UTF8.GetBytes(text);
             response.StatusCode = status;
-            if (statusDescription != null)
-            {
-                response.StatusDescription = statusDescription;
-            }
             response.ContentType = contentType + "; charset=utf-8";
             response.ContentLength64 = bytes.Length;
             response.OutputStream.Write(bytes, 0, bytes.Length);

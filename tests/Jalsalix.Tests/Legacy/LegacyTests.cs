@@ -6,6 +6,7 @@ using System.Threading;
 using System.Windows.Forms;
 using Jalsalix.Container.Inj;
 using Jalsalix.Container.Inj.Triad;
+using Jalsalix.Container.Inj.Triad.Injection;
 using Jalsalix.Tests.ProductLoading;
 using Jalsalix.Utility;
 using Jalsalix.Utility.Spinner;
@@ -139,19 +140,23 @@ namespace Jalsalix.Tests.Legacy
         }
 
         [Fact]
-        public void FileWatcher_ReportsACreatedFileToTheScriptCallback()
+        public void FileWatcher_ReportsACreatedFileToItsFoldersCallbackOnly()
         {
             string folder = Path.Combine(Path.GetTempPath(), "jx-watch-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
+            Directory.CreateDirectory(folder + "-other");
             try
             {
+                var other = new WatchHandler();
                 var handler = new WatchHandler();
+                Script.Call(Script.Get(fixture.Injector, "host"), "AddFileWatcherCallBack", other, folder + "-other");
                 Script.Call(Script.Get(fixture.Injector, "host"), "AddFileWatcherCallBack", handler, folder);
 
                 string file = Path.Combine(folder, "brief.txt");
                 File.WriteAllText(file, "text");
 
                 Assert.True(handler.Done.Wait(TimeSpan.FromSeconds(20)));
+                Assert.NotEqual(file, other.Path);
                 Assert.Equal(file, handler.Path);
                 Assert.Equal("Created", handler.Change);
                 Assert.True(handler.IsFile);
@@ -159,6 +164,7 @@ namespace Jalsalix.Tests.Legacy
             finally
             {
                 Directory.Delete(folder, true);
+                Directory.Delete(folder + "-other", true);
             }
         }
 
@@ -217,6 +223,26 @@ namespace Jalsalix.Tests.Legacy
             Assert.Empty(missing.GetParameters());
             Assert.Null(missing.Invoke(null, BindingFlags.InvokeMethod, null, new object[0], null));
             Assert.Equal(3, methods.Single(m => m.Name == "SetStaticContentPath").GetParameters().Length);
+        }
+
+        public class Overloads
+        {
+            public string Echo() => "none";
+
+            public string Echo(string text) => text;
+        }
+
+        /// <summary>A method or method-as-field child whose name the wrapped type overloads is listed and called.</summary>
+        [Fact]
+        public void MethodChildren_OfAnOverloadedName_AreListedAndCalled()
+        {
+            var parent = new InjectoidObject("parent", null, new InjectoidMethod("Echo", new Overloads()), new InjectoidMethodAsField("Last", new Overloads(), "Echo"));
+
+            MethodInfo echo = ((IReflect)parent).GetMethods(BindingFlags.Public | BindingFlags.Instance).Single(m => m.Name == "Echo");
+
+            Assert.Empty(echo.GetParameters());
+            Assert.Equal("none", echo.Invoke(null, BindingFlags.InvokeMethod, null, new object[0], null));
+            Assert.Equal("none", ((IInjectoid)Script.Get(parent, "Last")).WrappedObject);
         }
     }
 }

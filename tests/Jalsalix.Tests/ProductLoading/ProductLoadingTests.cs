@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.Remoting;
@@ -76,14 +78,60 @@ namespace Jalsalix.Tests.ProductLoading
             Assert.Equal(1, callback.Calls);
         }
 
-        [Fact]
-        public void LoadManifest_ThatIsNoProduct_ReachesTheCallback()
+        [Theory]
+        [InlineData("[]")]
+        [InlineData("{\"Manifest\":}")]
+        public void LoadManifest_ThatIsNoProduct_ReachesTheCallback(string json)
         {
             var callback = new ScriptFunction();
 
-            new ManifestParser().LoadManifest("DSH", "[]", callback);
+            new ManifestParser().LoadManifest("DSH", json, callback);
 
             Assert.Equal(1, callback.Calls);
+        }
+
+        /// <summary>A resource that fails to load leaves the product's current version as it was.</summary>
+        [Fact]
+        public void LoadManifest_WhoseResourceFails_KeepsTheCurrentVersion()
+        {
+            string id = Guid.NewGuid().ToString("D");
+            var versions = JalsalixLocator.Get<Jalsalix.Utility.VersionManager>();
+            versions.SetCurrentProductVersion(id, "1.0");
+            versions.SetTargetProductVersion(id, "2.0");
+            var callback = new ScriptFunction();
+
+            new ManifestParser().LoadManifest("X", "{\"Manifest\":{\"Id\":\"" + id + "\"},\"Metadata\":{\"Resources\":{\"Id\":\"a.txt\",\"Type\":\"PlainFile\"}}}", callback);
+
+            Assert.True(callback.Done.Wait(TimeSpan.FromSeconds(20)));
+            Assert.Equal("1.0", versions.GetCurrentProductVersion(id));
+        }
+
+        /// <summary>
+        /// The store hands the callback a file it can read, needs no callback, and its version file
+        /// holds only the latest line; the retriever passes over an address that fails.
+        /// </summary>
+        [Fact]
+        public void StoreFile_WritesTheFileBeforeTheCallbackAndNeedsNone()
+        {
+            var store = JalsalixLocator.Get<IFileStore>();
+            string source = Path.GetTempFileName();
+            File.WriteAllText(source, "v1");
+            string read = null, readDll = null;
+
+            store.StoreFile("jx-store", "notes/a.txt", "1.0", new FileRetriever(new[] { "http://localhost:1/a.txt", source }), true, "", (ok, path) => read = ok ? File.ReadAllText(path) : "failed");
+            store.StoreFile("jx-store", "notes/a.txt", "1.0", new FileRetriever(new[] { source }));
+            store.StoreFile("jx-store", new AssemblyName("b"), "1.0", new FileRetriever(new[] { source }));
+            store.StoreFile("jx-store", new AssemblyName("b"), "1.0", new FileRetriever(new[] { source }));
+            store.StoreFile("jx-store", new AssemblyName("b"), "1.0", new FileRetriever(new[] { source }), true, (ok, path) => readDll = File.ReadAllText(path));
+
+            Assert.Equal("v1", read);
+            Assert.Equal("v1", readDll);
+            string versionFile = Path.Combine(store.GetRootPath("1.0", "jx-store"), ".jx-store.vi");
+            MethodInfo write = typeof(DirectoryFileStore).GetMethod("WriteVersionInfo", BindingFlags.NonPublic | BindingFlags.Instance);
+            write.Invoke(store, new object[] { versionFile, "a.txt", "1.0.10" });
+            write.Invoke(store, new object[] { versionFile, "a.txt", "1.1" });
+            Assert.Equal(new[] { "a.txt%1.1" }, File.ReadAllLines(versionFile));
+            File.Delete(source);
         }
 
         [Theory]

@@ -6,6 +6,7 @@ using System.Runtime.InteropServices;
 using System.Threading.Tasks;
 using Jalsalix.Container.Inj;
 using Jalsalix.Container.Inj.Triad;
+using Jalsalix.Container.Inj.Triad.Injection;
 using Jalsalix.Container.Inj.Triad.ManifestModels;
 using Jalsalix.Utility;
 using Minerex.Utility;
@@ -99,9 +100,15 @@ namespace Jalsalix.Tests.Session
             Assert.Contains("bob", fixture.Site.Sessions.Values);
             var client = Client();
             Assert.Equal(Tuple.Create("success", (object)true), Outcome((success, failure) => client.HasActiveSessionJavaScript(10000, success, failure)));
-            var transfer = Outcome((success, failure) => client.GetTransferTokenJavaScript(10000, "WLN", "/Document/1", success, failure));
+            var transfer = Outcome((success, failure) => client.GetTransferTokenJavaScript(10000, "WLN", "/Document/1?view=full&part=2", success, failure));
             Assert.Equal("success", transfer.Item1);
             Assert.StartsWith(fixture.Site.BaseUrl + "Linkout/Transfer?domainKey=WLN&token=", (string)transfer.Item2);
+            var browser = (HttpWebRequest)WebRequest.Create((string)transfer.Item2);
+            browser.AllowAutoRedirect = false;
+            using (var response = (HttpWebResponse)browser.GetResponse())
+            {
+                Assert.Equal(fixture.Site.BaseUrl + "Document/1?view=full&part=2", response.Headers[HttpResponseHeader.Location]);
+            }
         }
 
         /// <summary>
@@ -135,6 +142,35 @@ namespace Jalsalix.Tests.Session
             var client = Client("http://localhost:1/");
 
             Assert.Equal("failure", Outcome((success, failure) => client.HasActiveSessionJavaScript(10000, success, failure)).Item1);
+        }
+
+        /// <summary>In WebView2 mode script functions are called through their default dispatch member.</summary>
+        [Fact]
+        public void TransferToken_InWebView2Mode_ReachesTheScriptFunction()
+        {
+            var config = JalsalixLocator.Get<ITriadConfig>();
+            config.WebView2Mode = true;
+            try
+            {
+                var client = Client("http://localhost:1/");
+                Func<Action<object>, object> disp = action => new InjectoidObject("function", null, new InjectoidMethod("", action, "Invoke"));
+
+                Assert.Equal("failure", Outcome((success, failure) => client.GetTransferTokenJavaScript(10000, "WLN", "/Document/1", disp(success), disp(failure))).Item1);
+            }
+            finally
+            {
+                config.WebView2Mode = false;
+            }
+        }
+
+        /// <summary>A sign-off web method is sent with the manifest's verb.</summary>
+        [Fact]
+        public void SignOff_SendsTheManifestsVerb()
+        {
+            var product = JsonConvert.DeserializeObject<ProductModel>("{\"Manifest\":{\"Id\":\"status\"},\"Bootstrap\":{\"SignoffMethods\":{\"webapi\":{\"verb\":\"GET\",\"url\":\""
+                + fixture.Site.BaseUrl + "v1/session/status\"}}}}");
+
+            Assert.True(Task.Run(() => product.SignOff()).Result);
         }
 
         public class LogSink

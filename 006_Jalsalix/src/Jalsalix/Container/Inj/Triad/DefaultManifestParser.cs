@@ -56,8 +56,9 @@ namespace Jalsalix.Container.Inj.Triad
         public void Process(Jalsalix.Container.Inj.Triad.ManifestModels.ProductModel manifest, string productVersion, string productId, ILibraryInitializer library, IFileStore fileStore)
         {
             // The manifest is read in a fixed order: resources first, then settings copy, then the
-            // target version is marked current. Failures inside LoadResources and CopySettings are
-            // logged and swallowed, so SetTargetToCurrent still runs after a failed load.
+            // target version is marked current. A failure inside LoadResources is logged and
+            // rethrown, so a failed load leaves the current version as it was; a failure inside
+            // CopySettings is logged and swallowed.
             s_logger.LogInfo(nameof(Process), $"Starting manifest handling. Product id: {productId}.");
             var watch = Stopwatch.StartNew();
 
@@ -113,7 +114,7 @@ namespace Jalsalix.Container.Inj.Triad
                     var source = resourceModel.Url;
 
                     // One resource without a URL aborts the whole loop, so resources after it are
-                    // not loaded either; the outer catch only logs it.
+                    // not loaded either; the outer catch logs and rethrows it.
                     if (string.IsNullOrEmpty(source))
                     {
                         throw new Exception("Resources are specified in manifest, but source is null or empty.");
@@ -154,8 +155,9 @@ namespace Jalsalix.Container.Inj.Triad
             catch (Exception ex)
             {
                 // Any failure, including AddFileToLibraryException and PackageDownloadException,
-                // ends the remaining resources and is only logged; the caller is not told.
+                // ends the remaining resources and is logged, then passed on to the caller.
                 s_logger.LogError(nameof(LoadResources), $"Failed to load resources for {productId} with eroor:" + ex.Message);
+                throw;
             }
         }
 

@@ -233,8 +233,7 @@ namespace Jalsalix.Container.Inj.Triad
             // An existing file counts as stored, with no version check, unless overwrite is set.
             if (overwrite || !this.FileExists(filename))
             {
-                // The callback may run later; stored is called from inside it and must not be
-                // null, or the call throws.
+                // The callback may run later; stored, when given, is called from inside it.
                 retriever.Retrieve((success, stream) =>
                 {
                     if (success)
@@ -247,21 +246,21 @@ namespace Jalsalix.Container.Inj.Triad
                             {
                                 stream.CopyTo(s);
                             }
-
-                            // The callback runs before the target FileStream is disposed, so the
-                            // file may still be held open at that point.
-                            stored(true, filename);
                         }
+
+                        // The callback runs once the target FileStream is disposed, so the file is
+                        // written and closed by then.
+                        stored?.Invoke(true, filename);
                     }
                     else
                     {
-                        stored(false, filename);
+                        stored?.Invoke(false, filename);
                     }
                 });
                 return;
             }
 
-            stored(true, filename);
+            stored?.Invoke(true, filename);
         }
 
         private bool FileExists(string file)
@@ -322,9 +321,9 @@ namespace Jalsalix.Container.Inj.Triad
 
                 versionInfo[name] = fileVersion;
 
-                // The file is rewritten from the start without truncation; if the new content is
-                // shorter, the old trailing bytes stay.
+                // The file is emptied and rewritten from the start, so no old trailing bytes stay.
                 s.Seek(0, SeekOrigin.Begin);
+                s.SetLength(0);
 
                 StreamWriter writer = new StreamWriter(s);
                 foreach (var pair in versionInfo)
@@ -380,19 +379,19 @@ namespace Jalsalix.Container.Inj.Triad
                             {
                                 stream.CopyTo(s);
                             }
-                            stored(true, filename);
                         }
+                        stored?.Invoke(true, filename);
                     }
                     else
                     {
-                        stored(false, filename);
+                        stored?.Invoke(false, filename);
                     }
                 });
 
                 return;
             }
 
-            stored(true, filename);
+            stored?.Invoke(true, filename);
         }
     }
 }

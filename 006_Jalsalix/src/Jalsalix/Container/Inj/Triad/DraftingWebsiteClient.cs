@@ -102,7 +102,7 @@ namespace Jalsalix.Container.Inj.Triad
                 new UriBuilder(activatingBaseUri)
                 {
                     Path = "/Linkout/TransferUrl",
-                    Query = "domainKey=" + domainKey + "&uri=" + relativeLinkoutPath
+                    Query = "domainKey=" + HttpUtility.UrlEncode(domainKey) + "&uri=" + HttpUtility.UrlEncode(relativeLinkoutPath)
                 }
                 .ToString()) as HttpWebRequest;
 
@@ -130,21 +130,32 @@ namespace Jalsalix.Container.Inj.Triad
         public void GetTransferTokenJavaScript(int timeoutInMs, string domainKey, string relativeLinkoutPath
             , dynamic successFunction, dynamic failureFunction)
         {
-
+            bool WebView2Mode = JalsalixLocator.Get<ITriadConfig>().WebView2Mode;
             GetTransferToken(TimeSpan.FromMilliseconds(timeoutInMs), domainKey, relativeLinkoutPath).ContinueWith(task => {
                 if (task.IsCanceled)
                 {
-                    failureFunction("Operation timeout or cancellation");
+                    if (WebView2Mode)
+                        Task.Run(() => { InvokeMemberHelper.InvokeDispMethod(failureFunction, null, "Operation timeout or cancellation"); });
+                    else
+                        failureFunction("Operation timeout or cancellation");
+
                     return;
                 }
 
                 if (task.IsFaulted)
                 {
-                    failureFunction(task.Exception.Message);
+                    if (WebView2Mode)
+                        Task.Run(() => { InvokeMemberHelper.InvokeDispMethod(failureFunction, null, task.Exception.Message); });
+                    else
+                        failureFunction(task.Exception.Message);
+
                     return;
                 }
 
-                successFunction(task.Result);
+                if (WebView2Mode)
+                    Task.Run(() => { InvokeMemberHelper.InvokeDispMethod(successFunction, null, task.Result); });
+                else
+                    successFunction(task.Result);
             }, scheduler);
         }
 
@@ -174,7 +185,10 @@ namespace Jalsalix.Container.Inj.Triad
                     return string.Empty;
                 }
 
-                return response.StatusDescription;
+                using (var stream = new StreamReader(response.GetResponseStream()))
+                {
+                    return stream.ReadToEnd();
+                }
             }
         }
 
@@ -199,7 +213,15 @@ namespace Jalsalix.Container.Inj.Triad
                 }
             }
 
-            return Task.Factory.FromAsync(request.BeginGetResponse, asyncResult => request.EndGetResponse(asyncResult) as HttpWebResponse, null).Result;
+            // request.Timeout covers synchronous calls only: the response is awaited at most timeout
+            // ms, then the request is aborted and Result throws the abort's WebException.
+            var response = Task.Factory.FromAsync(request.BeginGetResponse, asyncResult => request.EndGetResponse(asyncResult) as HttpWebResponse, null);
+            if (!response.Wait(timeout))
+            {
+                request.Abort();
+            }
+
+            return response.Result;
         }
 
         private static class JsonSerializer<TType> where TType : class

@@ -18,6 +18,8 @@ namespace Jalsalix.Container.Inj.Triad
 
         public void Retrieve(Retrieved retrieved)
         {
+            // A failed http source is reported only when no later source can be retrieved.
+            Stream failure = null;
             foreach (string uri in downloadUris)
             {
                 Uri location = new Uri(uri);
@@ -31,13 +33,12 @@ namespace Jalsalix.Container.Inj.Triad
                         if (response.StatusCode == HttpStatusCode.OK)
                         {
                             retrieved(true, response.GetResponseStream());
+                            return;
                         }
-                        return;
                     }
                     catch (WebException webEx)
                     {
-                        retrieved(false, new MemoryStream(Encoding.UTF8.GetBytes(webEx.Message)));
-                        return;
+                        failure = new MemoryStream(Encoding.UTF8.GetBytes(webEx.Message));
                     }
                 }
                 else if (location.IsUnc)
@@ -61,7 +62,7 @@ namespace Jalsalix.Container.Inj.Triad
                     }
                 }
             }
-            retrieved(false, null);
+            retrieved(false, failure);
         }
     }
 }

@@ -33,7 +33,7 @@ namespace Jalsalix.Container.Inj.Triad {
 			ProductModel productModel;
 			try {
 				productModel = JsonConvert.DeserializeObject<ProductModel>(json);
-			} catch (JsonSerializationException ex) {
+			} catch (JsonException ex) {
 				s_logger.LogFatal("LoadManifest", "Failed to deserialize manifest for the product. Product Code: " + productCode + ".", null, ex);
 				if (useWebView2Mode) {
 					// Signalled on a pool thread, so the caller returns before the callback runs.

@@ -1,4 +1,4 @@
-using System.Collections.Generic;
+using System.Collections.Concurrent;
 using System;
 using System.IO;
 using Minerex.Utility;
@@ -10,15 +10,13 @@ namespace Jalsalix.Container.Inj.Triad
     public class WSFFileWatcher
     {
         /// <summary>
-        /// Multicast delegate that every registered callback is added to, so any watcher's event
-        /// reaches all callbacks.
+        /// Each watcher's callback, so a watcher's event reaches only the callback registered with
+        /// it.
         /// </summary>
-        private FileWatcherEventDelegate OnFileChange;
-        private Dictionary<string, FileWatcherEventDelegate> _filewatcher_event_map = new Dictionary<string, FileWatcherEventDelegate>();
+        private ConcurrentDictionary<FileSystemWatcher, FileWatcherEventDelegate> _filewatcher_event_map = new ConcurrentDictionary<FileSystemWatcher, FileWatcherEventDelegate>();
 
         /// <summary>
-        /// Watchers are only ever added; none is removed or disposed, and the map's keys are never
-        /// read.
+        /// Watchers are only ever added; none is removed or disposed.
         /// </summary>
         [System.Diagnostics.CodeAnalysis.SuppressMessage("CodeQuality", "IDE0060:Remove unused parameter", Justification = ">6.2.0")]
         public void AddFileWatcherCallBack(object o, string pathToWatch)
@@ -43,12 +41,9 @@ namespace Jalsalix.Container.Inj.Triad
             {
                 jsCallable.Call(source, changeType, isFile);
             };
-             
-            // A fresh key on each call prevents duplicate-key errors when the same callback is
-            // registered twice.
-            string key = Guid.NewGuid().ToString("N");
-            OnFileChange += method;
-            _filewatcher_event_map.Add(key, method);
+
+            // The watcher is the key, so registering the same callback twice gives two entries.
+            _filewatcher_event_map[fileSystemWatcher] = method;
         }
 
 
@@ -57,7 +52,8 @@ namespace Jalsalix.Container.Inj.Triad
         /// </summary>
         private void OnFileWatcherEvent(object source, FileSystemEventArgs e)
         {
-                if (OnFileChange != null)
+                FileWatcherEventDelegate onFileChange;
+                if (_filewatcher_event_map.TryGetValue((FileSystemWatcher)source, out onFileChange))
                 {
                     FileInfo fileInfo = new FileInfo(e.FullPath);
                     // Events are skipped only when the attributes are exactly Hidden plus Archive;
@@ -67,7 +63,7 @@ namespace Jalsalix.Container.Inj.Triad
                         // For a deleted or renamed-away path this is false, because the file is no
                         // longer at that location.
                         bool isFile = File.Exists(e.FullPath);
-                        OnFileChange(e.FullPath.ToString(), e.ChangeType.ToString(), isFile);
+                        onFileChange(e.FullPath.ToString(), e.ChangeType.ToString(), isFile);
                     }
                 }
 

@@ -199,10 +199,9 @@ namespace Jalsalix.Container.Inj.Triad
         {
             if(featureCallbacks.ContainsKey(featureName))
             { 
-                // Enumerating the live dictionary means a callback that adds or removes a callback
-                // for this same feature throws InvalidOperationException and stops the remaining
-                // callbacks.
-                foreach(WSFJSCallable callback in featureCallbacks[featureName].Values)
+                // A copy is enumerated, so a callback may add or remove a callback for this same
+                // feature; the callbacks present when this started all run.
+                foreach(WSFJSCallable callback in new List<WSFJSCallable>(featureCallbacks[featureName].Values))
                 {
                     if(config.WebView2Mode)
                     {

@@ -1,3 +1,4 @@
+using System;
 using System.Globalization;
 using System.Reflection;
 
@@ -20,8 +21,8 @@ namespace Jalsalix.Container.Inj.Triad.Injection
             this.MemberType = MemberType.Field;
             this.CallableName = callableName ?? name;
             // Without a CallableMethod, the field's value is the result of the wrapped object's
-            // public method named by the callable name.
-            this.Method = () => wrapped.GetType().GetMethod(this.CallableName).Invoke(wrapped, null);
+            // public parameterless method named by the callable name.
+            this.Method = () => wrapped.GetType().GetMethod(this.CallableName, Type.EmptyTypes).Invoke(wrapped, null);
         }
 
         protected override object GetWrappedObject()

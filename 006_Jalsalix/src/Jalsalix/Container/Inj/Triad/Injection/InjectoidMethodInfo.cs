@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using System.Linq;
 using System.Reflection;
 
 namespace Jalsalix.Container.Inj.Triad.Injection
@@ -90,8 +91,9 @@ namespace Jalsalix.Container.Inj.Triad.Injection
 
         public override ParameterInfo[] GetParameters()
         {
-            // A callable name with no public instance method behind it has no parameters.
-            return this.type.GetMethod(this.internalName, BindingFlags.Instance | BindingFlags.Public)?.GetParameters() ?? new ParameterInfo[0];
+            // A callable name with no public instance method behind it has no parameters; of
+            // overloads, the first one counts, as in InjectoidBase.GetMethods.
+            return this.type.GetMethods(BindingFlags.Instance | BindingFlags.Public).FirstOrDefault(m => m.Name == this.internalName)?.GetParameters() ?? new ParameterInfo[0];
         }
 
         /// <summary>
@@ -104,8 +106,9 @@ namespace Jalsalix.Container.Inj.Triad.Injection
           object[] parameters,
           CultureInfo culture)
         {
-            // Like InjectoidMethod.Resolve, a callable name with no public instance method gives null.
-            return this.type.GetMethod(this.internalName, BindingFlags.Instance | BindingFlags.Public)?.Invoke(this.obj, invokeAttr, binder, parameters, culture);
+            // Like InjectoidMethod.Resolve, a callable name with no public instance method gives null,
+            // and the first of its overloads is called.
+            return this.type.GetMethods(BindingFlags.Instance | BindingFlags.Public).FirstOrDefault(m => m.Name == this.internalName)?.Invoke(this.obj, invokeAttr, binder, parameters, culture);
         }
 
         public override bool IsDefined(System.Type attributeType, bool inherit)

@@ -19,7 +19,7 @@ namespace Jalsalix.Container.Inj.Triad.ManifestModels.SignOffModels
         /// </summary>
         public async Task<bool> SignOff()
         {
-            // The call always sends DELETE, whatever the verb field holds.
+            // The call sends the verb field's method, DELETE when the field is absent.
             return (await SendAsync(Url, Protocol)).IsSuccessStatusCode;
         }
         async private Task<HttpResponseMessage> SendAsync(string url, string method)
@@ -33,7 +33,7 @@ namespace Jalsalix.Container.Inj.Triad.ManifestModels.SignOffModels
 
             HttpClient httpClient = new HttpClient(httpHandler);
 
-            return await httpClient.DeleteAsync(url);
+            return await httpClient.SendAsync(new HttpRequestMessage(new HttpMethod(method ?? "DELETE"), url));
         }
     }
 }
