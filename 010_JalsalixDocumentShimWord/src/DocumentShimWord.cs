@@ -32,12 +32,12 @@ namespace Jalsalix.DocumentShim.Word
         private Window window;
 
         /// <summary>
-        /// Collaborators are created lazily on first use and then cached, so each wraps whatever
-        /// DomOperations returned at that moment.
+        /// Collaborators are created lazily on first use and then cached; while DomOperations is
+        /// null none is created, so the next access tries again.
         /// </summary>
-        protected override IDocumentChunker DocumentChunker => chunker ?? (chunker = new DocumentChunker(DomOperations));
-        protected override IBookmarkManager BookmarkManager => bookmarkManager ?? (bookmarkManager = new WordBookmarkManager(wordInstance, DomOperations));
-        protected override ITextFormatter TextFormatter => textFormatter ?? (textFormatter = new TextFormatter(DomOperations));
+        protected override IDocumentChunker DocumentChunker => chunker ?? (DomOperations is IDomOperations dom ? chunker = new DocumentChunker(dom) : null);
+        protected override IBookmarkManager BookmarkManager => bookmarkManager ?? (DomOperations is IDomOperations dom ? bookmarkManager = new WordBookmarkManager(wordInstance, dom) : null);
+        protected override ITextFormatter TextFormatter => textFormatter ?? (DomOperations is IDomOperations dom ? textFormatter = new TextFormatter(dom) : null);
 
         /// <summary>
         /// Caches the first successful result; any failure is logged and yields null without
@@ -70,16 +70,15 @@ namespace Jalsalix.DocumentShim.Word
                 catch (Exception ex)
                 {
                     logger.LogError("Error in DocumentShimWord DomOperations.", ex);
-                    // Callers of the lazy properties receive null here and may pass it on into the
-                    // collaborators they construct.
+                    // Callers of the lazy properties receive null here and build no collaborator.
                     return null;
                 }
             }
         }
 
-        protected override ITableOfAuthoritiesManager TableOfAuthoritiesManager => toaManager ?? (toaManager = new TableOfAuthoritiesManager(DomOperations, BookmarkManager, TextFormatter));
-        protected override IHyperLink HyperLink => hyperLink ?? (hyperLink = new WordHyperLink(DomOperations));
-        protected override Jalsalix.DocumentShim.HyperlinkManager.IHyperlinkManager HyperlinkManager => hyperlinkManager ?? (hyperlinkManager = new Jalsalix.DocumentShim.HyperlinkManager.HyperlinkManager(DomOperations, TextFormatter));
+        protected override ITableOfAuthoritiesManager TableOfAuthoritiesManager => toaManager ?? (DomOperations is IDomOperations dom ? toaManager = new TableOfAuthoritiesManager(dom, BookmarkManager, TextFormatter) : null);
+        protected override IHyperLink HyperLink => hyperLink ?? (DomOperations is IDomOperations dom ? hyperLink = new WordHyperLink(dom) : null);
+        protected override Jalsalix.DocumentShim.HyperlinkManager.IHyperlinkManager HyperlinkManager => hyperlinkManager ?? (DomOperations is IDomOperations dom ? hyperlinkManager = new Jalsalix.DocumentShim.HyperlinkManager.HyperlinkManager(dom, TextFormatter) : null);
 
         /// <summary>
         /// Constructor

@@ -100,8 +100,7 @@ namespace Jalsalix.DocumentShim.Word
                 case "dashes":
                     return WdTabLeader.wdTabLeaderDashes;
                 case "underscores":
-                    // Underscores are drawn with the heavy leader style.
-                    return WdTabLeader.wdTabLeaderHeavy;
+                    return WdTabLeader.wdTabLeaderLines;
                 case "none":
                     // No leader is represented by the spaces style.
                     return WdTabLeader.wdTabLeaderSpaces;

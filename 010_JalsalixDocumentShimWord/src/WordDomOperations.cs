@@ -759,10 +759,10 @@ namespace Jalsalix.DocumentShim.Word
                     firstLetter.End = range.Characters[1].End;
                     if (RangeHasFormat(firstLetter, searchForFont))
                     {
-                        int endPosition = range.End;
-                        if (beforeMarksEnd.End < range.End)
+                        int endPosition = beforeMarksEnd.End;
+                        if (beforeMarksEnd.End > range.End)
                         {
-                            endPosition = beforeMarksEnd.End;
+                            endPosition = range.End;
                             beforeMarksEnd.MoveEnd(WdUnits.wdCharacter, range.End - beforeMarksEnd.End);
                         }
                         // This step always starts at position range.Start - rangeStart, which is 0
@@ -1655,7 +1655,7 @@ namespace Jalsalix.DocumentShim.Word
                                 {
                                     // "passim" has no single page, so it links to the first mapped
                                     // page of the citation, if there is one.
-                                    if (pageValue == "passim")
+                                    if (pageValue == "passim" && pageRangeMaps.Count > 0)
                                     {
                                         var firstValueIfExists = pageRangeMaps.FirstOrDefault();
                                         pageRangeMap = firstValueIfExists.Value;
@@ -1664,7 +1664,7 @@ namespace Jalsalix.DocumentShim.Word
                                     {
                                         logger.LogError($"{nameof(TableOfAuthoritiesManager)}.{nameof(InsertLinksToPageNumbersInTableOfAuthorities)}",
                                             $"Page '{pageValue}' link isn't added for {citeText}");
-                                        // the pageValue is a value other than 'passim' and a mapping does not exist to link to, so don't insert a link.
+                                        // no mapping exists to link the pageValue to, so don't insert a link.
                                         continue;
                                     }
                                 }
@@ -2796,7 +2796,7 @@ namespace Jalsalix.DocumentShim.Word
             //delete any existing link
             if (range.Hyperlinks.Count > 0)
             {
-                foreach (Hyperlink hyperLinkToDelete in range.Hyperlinks)
+                foreach (Hyperlink hyperLinkToDelete in range.Hyperlinks.Cast<Hyperlink>().ToList())
                 {
                     DeleteLink(hyperLinkToDelete);
                 }
@@ -2892,7 +2892,7 @@ namespace Jalsalix.DocumentShim.Word
 
                 // Live link ranges are captured before any flag is inserted, because Word ranges
                 // move with inserted content while stored positions would not. index below walks
-                // this list, and is only advanced when a link succeeds.
+                // this list, one entry for each link, whether or not it goes in.
                 var flagJalsalixLinkRanges = new List<Microsoft.Office.Interop.Word.Range>();
                 StringBuilder logData = new StringBuilder();
                 logData.Append(FlagLinkPair.Format(null, true));
@@ -2924,7 +2924,7 @@ namespace Jalsalix.DocumentShim.Word
                     {
                         try
                         {
-                            var rangeWithFormatting = flagJalsalixLinkRanges[index];
+                            var rangeWithFormatting = flagJalsalixLinkRanges[index++];
                             Jalsalix.DocumentShim.DocumentObjects.JalsalixTextRetrievalMode origMode = new Jalsalix.DocumentShim.DocumentObjects.JalsalixTextRetrievalMode();
                             origMode.IncludeFieldCodes = rangeWithFormatting.TextRetrievalMode.IncludeFieldCodes;
                             origMode.IncludeHiddenText = rangeWithFormatting.TextRetrievalMode.IncludeHiddenText;
@@ -2953,7 +2953,6 @@ namespace Jalsalix.DocumentShim.Word
                             }
 
                             setTextRetrievalMode(rangeWithFormatting, origMode);
-                            index++;
                         }
                         catch (System.Exception e)
                         {
@@ -3028,7 +3027,7 @@ namespace Jalsalix.DocumentShim.Word
                     {
                         try
                         {
-                            var rangeWithFormatting = flagJalsalixLinkRanges[index];
+                            var rangeWithFormatting = flagJalsalixLinkRanges[index++];
                             var origMode = new JalsalixTextRetrievalMode();
                             origMode.IncludeFieldCodes = rangeWithFormatting.TextRetrievalMode.IncludeFieldCodes;
                             origMode.IncludeHiddenText = rangeWithFormatting.TextRetrievalMode.IncludeHiddenText;
@@ -3053,7 +3052,6 @@ namespace Jalsalix.DocumentShim.Word
                             }
 
                             setTextRetrievalMode(rangeWithFormatting, origMode);
-                            index++;
                         }
                         catch (System.Exception e)
                         {
@@ -3936,7 +3934,8 @@ namespace Jalsalix.DocumentShim.Word
             string methodName = "OpenDocument";
             logger.LogDebug(methodName, "Entering");
 
-            // repair makes COM errors while saving the current document's save state non-fatal.
+            // repair makes COM errors while saving the current document's save state non-fatal, and
+            // lets a corrupted document be opened again with open-and-repair.
             bool repair = true;
 
 
@@ -3964,9 +3963,8 @@ namespace Jalsalix.DocumentShim.Word
 
                 try
                 {
-                    var documentMustNotExist = false;
                     // Open the requested (local) document from the file system (new or existing)
-                    this.OpenDocument(docPath, visible, readOnly, documentMustNotExist, asUnsaved);
+                    this.OpenDocument(docPath, visible, readOnly, repair, asUnsaved);
 
                     // Restore the save state for the prior current document, if it was marked as dirty
                     if (markedAsDirtyDoc)
@@ -4055,7 +4053,7 @@ namespace Jalsalix.DocumentShim.Word
             object missing = System.Reflection.Missing.Value;
             object addToRecent = 0;
             object noEncodingDialog = 1;
-            object repairNow = repair ? 1 : 0;
+            object repairNow = 0;
 
             // COM handles we're declaring here to confirm proper releasing later
             Document doc = null;

@@ -128,7 +128,11 @@ namespace Microsoft.Office.Interop.Word
             ref object WritePasswordTemplate, ref object Format, ref object Encoding, ref object Visible, ref object OpenAndRepair,
             ref object DocumentDirection, ref object NoEncodingDialog, ref object XMLTransform)
         {
-            return app.Open(Convert.ToString(FileName), !Given(Visible) || Convert.ToBoolean(Visible));
+            // A file holding a NUL character stands for a corrupted document: it opens only with OpenAndRepair.
+            string path = Convert.ToString(FileName);
+            if (!(Given(OpenAndRepair) && Convert.ToBoolean(OpenAndRepair)) && File.Exists(path) && File.ReadAllText(path).Contains("\0"))
+                throw Error("The file appears to be corrupted.", unchecked((int)0x800A16A0));
+            return app.Open(path, !Given(Visible) || Convert.ToBoolean(Visible));
         }
 
         public Document Add(ref object Template, ref object NewTemplate, ref object DocumentType, ref object Visible)

@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using Jalsalix.DocumentShim.DocumentBookmark;
 using Jalsalix.DocumentShim.DocumentObjects;
@@ -54,6 +55,27 @@ namespace Jalsalix.Tests.DocumentShim
             d.Shim.DeleteBookmarksByPrefix("dabmci,,dabmck");
             Assert.Equal(0, d.Doc.Bookmarks.Count);
             Assert.Contains(ShimDocument.Brown, d.Text);
+        }
+
+        /// <summary>
+        /// A shim whose document was closed, leaving none open, fails only until the next document
+        /// opens, and then works on that one.
+        /// </summary>
+        [Fact]
+        public void AShimWorksOnTheNextDocumentAfterItsOwnClosed()
+        {
+            var d = new ShimDocument();
+            object missing = Type.Missing;
+            d.Doc.Close(ref missing, ref missing, ref missing);
+            Assert.ThrowsAny<Exception>(() => d.Shim.GetBookmarksByPrefix("dabmci", false));
+
+            var next = d.App.Documents.Add();
+            next.Range(0, 0).InsertBefore(ShimDocument.Second);
+            int roe = ShimDocument.Second.IndexOf(ShimDocument.Roe, StringComparison.Ordinal);
+            next.Bookmarks.Add("dabmci_2", next.Range(roe, roe + ShimDocument.Roe.Length));
+
+            var read = JArray.Parse(d.Shim.GetBookmarksByPrefix("dabmci", false));
+            Assert.Equal(ShimDocument.Roe, (string)read.Single()["Range"]["Text"]);
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -7,6 +8,7 @@ using Jalsalix.DocumentShim.DocumentObjects;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using Word = Microsoft.Office.Interop.Word;
 
 namespace Jalsalix.Tests.DocumentShim
 {
@@ -85,6 +87,38 @@ namespace Jalsalix.Tests.DocumentShim
 
             Assert.Equal(new[] { "red", "yellow", "km" }, JArray.Parse(d.Shim.GetLinkedImagesByRegEx("keycite")).Select(i => (string)i["Tooltip"]));
             Assert.Contains("followed \u0001\u0001 " + ShimDocument.Roe + " \u0001.", d.Text);
+        }
+
+        /// <summary>
+        /// A link that fails to go in (its range has no text to find) leaves the link after it on
+        /// its own citation, not on the failed one's, in both flag-and-link calls.
+        /// </summary>
+        [Fact]
+        public void ALinkThatFailsLeavesTheNextLinkOnItsOwnCitation()
+        {
+            foreach (bool multiple in new[] { false, true })
+            {
+                var d = new ShimDocument(ShimDocument.First + "\rAgain " + ShimDocument.Brown + ".");
+                int first = d.At(ShimDocument.Brown), again = d.Text.LastIndexOf(ShimDocument.Brown, StringComparison.Ordinal);
+                var links = new[]
+                {
+                    new JalsalixLink { Range = new JalsalixRange { Start = again, End = again + ShimDocument.Brown.Length }, Url = "https://example.com/cite/again" },
+                    new JalsalixLink { Range = RangeOf(d, ShimDocument.Brown), Url = "https://example.com/cite/brown" }
+                };
+                if (multiple)
+                {
+                    d.Shim.InsertMultipleFlagsAndALink(JsonConvert.SerializeObject(links.Select(l => new FlagsLinkData { Range = l.Range, Link = l, Flags = new List<LinkedImage>() })), false, true);
+                }
+                else
+                {
+                    d.Shim.InsertFlagsAndLinks(JsonConvert.SerializeObject(links.Select(l => new FlagLinkPair { Range = l.Range, Link = l })));
+                }
+                WaitForFlags(d);
+
+                var link = d.Doc.Hyperlinks.Cast<Word.Hyperlink>().Single();
+                Assert.Equal("https://example.com/cite/brown", link.Address);
+                Assert.Equal(first, link.Range.Start);
+            }
         }
     }
 }

@@ -1,5 +1,7 @@
+using System;
 using System.Linq;
 using Jalsalix.DocumentShim.TableOfAuthority;
+using Jalsalix.DocumentShim.Word;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -57,6 +59,37 @@ namespace Jalsalix.Tests.DocumentShim
             Assert.Equal(0, d.Doc.Fields.Count);
             Assert.DoesNotContain("Table of Authorities", d.Text);
             Assert.Equal(text, d.Text);
+        }
+
+        /// <summary>
+        /// A "passim" line whose citation has no bookmarked page gets no link, and the lines after
+        /// it are still linked to their pages.
+        /// </summary>
+        [Fact]
+        public void PageLinksGoOnPastAPassimLineWithNoMappedPage()
+        {
+            var d = new ShimDocument(string.Join("\f", Enumerable.Range(1, 5).Select(p => "Page " + p + " cites " + ShimDocument.Brown + (p == 1 ? " and " + ShimDocument.Roe : "") + ".")) + "\r");
+            string text = d.Text;
+            int roe = d.At(ShimDocument.Roe);
+            d.Doc.Bookmarks.Add("dabmci_2", d.Doc.Range(roe, roe + ShimDocument.Roe.Length));
+            object type = Word.WdFieldType.wdFieldTOAEntry, missing = Type.Missing;
+            var cites = Enumerable.Range(0, text.Length).Where(i => string.CompareOrdinal(text, i, ShimDocument.Brown, 0, ShimDocument.Brown.Length) == 0)
+                .Select(i => (at: i, text: ShimDocument.Brown)).Concat(new[] { (at: roe, text: ShimDocument.Roe) }).OrderByDescending(c => c.at).ToList();
+            foreach (var cite in cites)
+            {
+                object code = "\\l \"" + cite.text + "\" \\c 1";
+                d.Doc.Fields.Add(d.Doc.Range(cite.at, cite.at), ref type, ref code, ref missing);
+            }
+            object toaType = Word.WdFieldType.wdFieldTOA, toaCode = "\\h \\c \"1\" \\p";
+            int end = d.Doc.Content.End - 1;
+            d.Doc.Fields.Add(d.Doc.Range(end, end), ref toaType, ref toaCode, ref missing);
+            Assert.Contains(ShimDocument.Brown + "\tpassim\r", d.Doc.TablesOfAuthorities[1].Range.Text);
+            var toa = JsonConvert.DeserializeObject<Toa>(Model((1, "Cases", "dabmci_1", ShimDocument.Brown, null), (1, "Cases", "dabmci_2", ShimDocument.Roe, null)));
+
+            new WordDomOperations(d.App, d.Doc, d.Doc.ActiveWindow).InsertLinksToPageNumbersInTableOfAuthorities(toa);
+
+            var link = d.Doc.Hyperlinks.Cast<Word.Hyperlink>().Single();
+            Assert.Equal("1", link.Range.Text);
         }
     }
 }

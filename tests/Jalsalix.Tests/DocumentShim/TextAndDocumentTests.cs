@@ -67,5 +67,21 @@ namespace Jalsalix.Tests.DocumentShim
             d.Shim.OpenBrowserWindow("http://localhost/help");
             Assert.Equal(new[] { "dialog Cite http://localhost/cite True False ", "window http://localhost/help" }, d.Host.Calls);
         }
+
+        /// <summary>
+        /// A corrupted document (the stand-in reads a file holding a NUL character as one) is
+        /// opened by the open-and-repair retry.
+        /// </summary>
+        [Fact]
+        public void ACorruptedDocumentOpensByRepair()
+        {
+            var d = new ShimDocument();
+            var path = Path.Combine(Path.GetTempPath(), "ds_corrupt_" + Guid.NewGuid().ToString("N") + ".txt");
+            File.WriteAllText(path, ShimDocument.Second + "\0");
+
+            d.Shim.Open(path);
+
+            Assert.Equal(path, d.App.ActiveDocument.FullName);
+        }
     }
 }
