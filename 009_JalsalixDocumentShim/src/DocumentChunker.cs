@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.ExceptionServices;
 using System.Text;
 using System.Threading;
 using Jalsalix.DocumentShim.DocumentChunk;
@@ -70,7 +71,8 @@ namespace Jalsalix.DocumentShim
         /// <summary>
         /// Chunking runs on a separate lowest-priority thread, but Join blocks the caller until it
         /// finishes. The result is returned synchronously, so the caller sees no concurrency. The
-        /// token is checked once, before chunking starts.
+        /// token is checked once, before chunking starts. An exception on that thread, cancellation
+        /// included, is thrown again to the caller after Join.
         /// </summary>
         public IEnumerable<WordChunk> GetChunksAsync(CancellationToken cancellationToken = default(CancellationToken))
         {
@@ -80,12 +82,28 @@ namespace Jalsalix.DocumentShim
                 cancelToken.ThrowIfCancellationRequested();
                 return this.ChunkDocumentAsync().Where(c => c.Location != Chunk.Location.TOC);
             };
-            var newThread = new Thread(() => wordChunks = chunksDelegate(cancellationToken))
+            Exception chunkingException = null;
+            var newThread = new Thread(() =>
+            {
+                try
+                {
+                    wordChunks = chunksDelegate(cancellationToken);
+                }
+                catch (Exception exp)
+                {
+                    chunkingException = exp;
+                }
+            })
             {
                 Priority = ThreadPriority.Lowest
             };
             newThread.Start();
             newThread.Join();
+
+            if (chunkingException != null)
+            {
+                ExceptionDispatchInfo.Capture(chunkingException).Throw();
+            }
 
             return wordChunks;
         }
@@ -597,8 +615,8 @@ namespace Jalsalix.DocumentShim
 
         /// <summary>
         /// Two candidates intersect if they share a start, share an end, touch end to start, or
-        /// either one starts inside the other. Each side is first shifted by its chunk's start and
-        /// end. When a chunk is null, no shift is applied.
+        /// either one starts inside the other. Each side's start and end are first shifted by its
+        /// chunk's start. When a chunk is null, no shift is applied.
         /// </summary>
         private bool IsIntersection(CiteCandidate candidateFirst, CiteCandidate candidateSecond, Chunk chunkCorrectedFirst = null, Chunk chunkCorrectedSecond = null)
         {
@@ -611,13 +629,13 @@ namespace Jalsalix.DocumentShim
             if (chunkCorrectedFirst != null)
             {
                 firstCorrection = chunkCorrectedFirst.PositionStart;
-                firstCorrectionEnd = chunkCorrectedFirst.PositionEnd;
+                firstCorrectionEnd = chunkCorrectedFirst.PositionStart;
             }
 
             if (chunkCorrectedSecond != null)
             {
                 secondCorrection = chunkCorrectedSecond.PositionStart;
-                secondCorrectionEnd = chunkCorrectedSecond.PositionEnd;
+                secondCorrectionEnd = chunkCorrectedSecond.PositionStart;
             }
 
            
@@ -683,8 +701,8 @@ namespace Jalsalix.DocumentShim
                 int textLength = candidate.Length;
 
                 // A candidate with a history phrase is extended to the end of the following
-                // candidates, and those candidates are skipped. The loop stops when the last
-                // candidate is reached.
+                // candidate, and that candidate is skipped. The run goes on while the candidate
+                // taken in has a history phrase of its own, and stops at the last candidate.
                 if (candidate.HistoryPhrase != "")
                 {
                     if (candidates.Items.Count > i + 1)
@@ -692,9 +710,9 @@ namespace Jalsalix.DocumentShim
                         bool historyLoop = true;
                         do
                         {
-                            textLength = candidates.Items.ElementAt(i + 1).EndCharCount - candidate.StartPosition;
+                            textLength = candidates.Items.ElementAt(i + 1).EndCharCount - candidate.StartPosition + 1;
                             i++;
-                            if (candidate.HistoryPhrase == "" || candidates.Items.Count <= i + 1)
+                            if (candidates.Items.ElementAt(i).HistoryPhrase == "" || candidates.Items.Count <= i + 1)
                             {
                                 historyLoop = false;
                             }
@@ -761,10 +779,12 @@ namespace Jalsalix.DocumentShim
                 if (chunkCorrected != null)
                 {
                     correction = chunkCorrected.PositionStart;
-                    // Counts the characters removed at or before the chunk start. The cleaned
-                    // offset is shifted back by that amount. For removals at {3, 7} and a chunk
-                    // start of 10, the candidate is moved 2 characters later.
-                    documentCorrectionValue = removedCharacters?.Where(x => x <= correction).Count() ?? 0;
+                    // Counts the characters removed before the candidate: the k-th removal (from 0)
+                    // at x lies before it when x - k, its place in the cleaned text, is at or
+                    // before the candidate's start. The cleaned offset is shifted back by that
+                    // amount. For removals at {3, 7} and a candidate at 10, the candidate is moved
+                    // 2 characters later.
+                    documentCorrectionValue = removedCharacters?.Where((x, k) => x - k <= candidate.StartPosition).Count() ?? 0;
                 }
 
                 int chunkOffsetJumpstart = candidate.StartPosition - correction + documentCorrectionValue;
@@ -780,9 +800,9 @@ namespace Jalsalix.DocumentShim
                         do
                         {
                             cancellationToken.ThrowIfCancellationRequested();
-                            textLength = candidates.Items.ElementAt(i + 1).EndCharCount - candidate.StartPosition;
+                            textLength = candidates.Items.ElementAt(i + 1).EndCharCount - candidate.StartPosition + 1;
                             i++;
-                            if (candidate.HistoryPhrase == "" || candidates.Items.Count <= i + 1)
+                            if (candidates.Items.ElementAt(i).HistoryPhrase == "" || candidates.Items.Count <= i + 1)
                             {
                                 historyLoop = false;
                             }

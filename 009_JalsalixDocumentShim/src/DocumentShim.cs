@@ -231,8 +231,8 @@ namespace Jalsalix.DocumentShim
 				}
 
 				// Chunks are cleaned in parallel. sbMessage is a StringBuilder shared by every
-				// worker and is not thread-safe. Chunks is keyed by SequenceNumber, so a later
-				// chunk with the same number replaces the earlier one.
+				// worker, so each append takes its lock. Chunks is keyed by SequenceNumber, so a
+				// later chunk with the same number replaces the earlier one.
 				Parallel.ForEach(
 					wordChunks,
 					(docChunk) =>
@@ -240,7 +240,10 @@ namespace Jalsalix.DocumentShim
 							docChunk.Text = TextProcessing.GetCleanText(docChunk.Text, false);
 							if (LoggerFactory.LogDebugEnabled)
 							{
-								sbMessage.Append(WordChunk.Format(docChunk));
+								lock (sbMessage)
+								{
+									sbMessage.Append(WordChunk.Format(docChunk));
+								}
 							}
 							this.Chunks[docChunk.SequenceNumber] = docChunk;
 						});
@@ -789,10 +792,10 @@ namespace Jalsalix.DocumentShim
 				flagsLinksTask.ContinueWith(
                     t =>
                     {
-                        if (flagsLinksTask.IsFaulted)
+                        if (t.IsFaulted)
                         {
-                            LoggerFactory.GetLogger().LogError("Error in InsertFlagsAndLinks", flagsLinksTask.Exception);
-                            foreach (var ex in flagsLinksTask.Exception.InnerExceptions)
+                            LoggerFactory.GetLogger().LogError("Error in InsertFlagsAndLinks", t.Exception);
+                            foreach (var ex in t.Exception.InnerExceptions)
                             {
                                 LoggerFactory.GetLogger().LogError("Additional error information for InsertFlagsAndLinks", ex);
                             }
@@ -820,10 +823,10 @@ namespace Jalsalix.DocumentShim
                 flagsLinksTask.ContinueWith(
                     t =>
                     {
-                        if (flagsLinksTask.IsFaulted)
+                        if (t.IsFaulted)
                         {
-                            LoggerFactory.GetLogger().LogError("Error in InsertMultipleFlagsAndALink", flagsLinksTask.Exception);
-                            foreach (var ex in flagsLinksTask.Exception.InnerExceptions)
+                            LoggerFactory.GetLogger().LogError("Error in InsertMultipleFlagsAndALink", t.Exception);
+                            foreach (var ex in t.Exception.InnerExceptions)
                             {
                                 LoggerFactory.GetLogger().LogError("Additional error information for InsertMultipleFlagsAndALink", ex);
                             }
@@ -844,10 +847,10 @@ namespace Jalsalix.DocumentShim
                 flagsLinksTask.ContinueWith(
                     t =>
                     {
-                        if (flagsLinksTask.IsFaulted)
+                        if (t.IsFaulted)
                         {
-                            LoggerFactory.GetLogger().LogError("Error in InsertFlagsAndLinks", flagsLinksTask.Exception);
-                            foreach (var ex in flagsLinksTask.Exception.InnerExceptions)
+                            LoggerFactory.GetLogger().LogError("Error in InsertFlagsAndLinks", t.Exception);
+                            foreach (var ex in t.Exception.InnerExceptions)
                             {
                                 LoggerFactory.GetLogger().LogError("Additional error information for InsertFagsAndlInks", ex);
                             }

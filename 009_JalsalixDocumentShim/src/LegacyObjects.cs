@@ -61,22 +61,22 @@ namespace Jalsalix.DocumentShim
             if (flagsLinkData != null)
             {
                 string flags = null;
-                // Flags is dereferenced without a null check here and again for the count column
-                // below, so a null list throws rather than writing an empty row. With an empty
-                // list, flags stays null and string.Format writes it as an empty cell.
-                if (flagsLinkData.Flags.Count > 0)
+                // A null Flags list is written like an empty one: a count of 0, and flags stays
+                // null, which string.Format writes as an empty cell.
+                if (flagsLinkData.Flags != null && flagsLinkData.Flags.Count > 0)
                 {
                     foreach (LinkedImage flag in flagsLinkData.Flags)
                     {
-                        // Each flag adds three cells, each closed by a tab, so the expanded group
-                        // already ends with a separator before the {5} placeholder. A null entry
-                        // still adds three empty cells, which keeps later columns aligned.
+                        // Each flag adds three cells, each closed by a tab; the last tab is dropped
+                        // below, as the row format puts one before the {5} placeholder. A null
+                        // entry still adds three empty cells, which keeps later columns aligned.
                         flags += string.Format(CultureInfo.InvariantCulture,
                             "{0}\t{1}\t{2}\t",
                             flag != null ? flag.ImageUrl : "",
                             flag != null ? flag.LinkUrl : "",
                             flag != null && flag.WPBoxNumber != null ? flag.WPBoxNumber.BoxNumber.ToString() : "");
                     }
+                    flags = flags.Remove(flags.Length - 1);
                 }
                 // Pieces are joined in column order, and the count column tells readers how many
                 // image triples follow. Example: two flags give a count of 2 and then six
@@ -86,7 +86,7 @@ namespace Jalsalix.DocumentShim
                     flagsLinkData.KmFlag != null ? flagsLinkData.KmFlag.ImageUrl : "",
                     flagsLinkData.KmFlag != null ? flagsLinkData.KmFlag.LinkUrl : "",
                     flagsLinkData.KmFlag != null && flagsLinkData.KmFlag.WPBoxNumber != null ? flagsLinkData.KmFlag.WPBoxNumber.BoxNumber.ToString() : "",
-                    flagsLinkData.Flags.Count(),
+                    flagsLinkData.Flags?.Count ?? 0,
                     flags,
                     flagsLinkData.Link != null ? flagsLinkData.Link.Url : "",
                     flagsLinkData.Range != null ? flagsLinkData.Range.Location.ToString() : "",

@@ -299,8 +299,8 @@ namespace Jalsalix.DocumentShim
         }
 
         /// <summary>
-        /// Parses the \l, \c and \s switches of a TOA entry field; a malformed tag is logged and
-        /// null is returned.
+        /// Parses the \l, \c and \s switches of a TOA entry field; a field without \l gets no long
+        /// form, and a malformed tag is logged and null is returned.
         /// </summary>
         public ToaTag CreateJalsalixTATagObject(JalsalixRange field)
         {
@@ -311,14 +311,17 @@ namespace Jalsalix.DocumentShim
                 // Long Form
                 string fullText = field.Text;
                 string cleanRegex = @"[\n\t\f\r\v]";
-                // If "\l \"" is missing, IndexOf gives -1, pos1 becomes 3, and the substring reads
-                // the wrong span or throws.
+                // If "\l \"" is missing, IndexOf gives -1 and pos1 becomes 3: the long form is
+                // then left unset.
                 int pos1 = fullText.IndexOf("\\l \"") + 4;
                 int pos2 = fullText.IndexOf("\"", pos1);
-                var longForm = fullText.Substring(pos1, pos2 - pos1);
-                toaTag.LongForm = Regex.Replace(longForm, cleanRegex, " ");
-                var longFormFormatted = this.domOperations.GetFormattedText(pos1, pos2, field);
-                toaTag.LongFormFormatted = Regex.Replace(longFormFormatted, cleanRegex, " ");
+                if (pos1 > 3)
+                {
+                    var longForm = fullText.Substring(pos1, pos2 - pos1);
+                    toaTag.LongForm = Regex.Replace(longForm, cleanRegex, " ");
+                    var longFormFormatted = this.domOperations.GetFormattedText(pos1, pos2, field);
+                    toaTag.LongFormFormatted = Regex.Replace(longFormFormatted, cleanRegex, " ");
+                }
 
                 // Category
                 pos1 = fullText.IndexOf("\\c ") + 3;

@@ -22,7 +22,11 @@ namespace Jalsalix.DocumentShim.DocumentChunk
 
 		public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
 		{
-			// Reading JSON null here makes ToList throw ArgumentNullException.
+			// JSON null reads as a null Chunks.
+			if (reader.TokenType == JsonToken.Null)
+			{
+				return null;
+			}
 			var chunks = serializer.Deserialize<Chunk[]>(reader).ToList();
 			var tempChunks = new Chunks();
 			tempChunks.AddRange(chunks);

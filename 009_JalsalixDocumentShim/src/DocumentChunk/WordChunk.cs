@@ -51,11 +51,12 @@ namespace Jalsalix.DocumentShim.DocumentChunk
 		}
 
 		/// <summary>
-		/// The hash is per instance, so it does not match Equals.
+		/// The hash is made from Location and the live Range's Start and End, so equal chunks hash
+		/// alike.
 		/// </summary>
 		public override int GetHashCode()
 		{
-			return base.GetHashCode();
+			return ((int)Location * 397 ^ Range.Start) * 397 ^ Range.End;
 		}
 	}
 }

@@ -28,10 +28,10 @@ namespace Jalsalix.DocumentShim.DocumentCitations
         [JsonProperty]
         public string Text { get; set; }
         /// <summary>
-        /// Word interop Range is a COM object. Serializing it with Newtonsoft reads its properties
-        /// through COM.
+        /// Word interop Range is a COM object, so it is left out of JSON: serializing it would walk
+        /// the live object graph through COM.
         /// </summary>
-        [JsonProperty]
+        [JsonIgnore]
         public Range Range { get; set; }
         [JsonProperty]
         public Location Location { get; set; }

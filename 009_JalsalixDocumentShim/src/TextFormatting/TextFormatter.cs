@@ -189,7 +189,7 @@ namespace Jalsalix.DocumentShim.TextFormatting
             for (var index = 0; index < end; index++)
             {
                 // get a 1 range subrange...
-                var inner = ops.GetRange(jalsalixRange.Start + index, jalsalixRange.Start + index, jalsalixRange.Location, 1);
+                var inner = ops.GetRange(jalsalixRange.Start + index, jalsalixRange.Start + index + 1, jalsalixRange.Location, jalsalixRange.LocationIndex);
 
                 ResolveFormattingStep(inner.Italic, ref italicStep, typeof(ItalicHtmlFormattingToken), index, steps);
                 // Any underline style other than None counts as underlined. On read-back every

@@ -1,4 +1,7 @@
+using System;
 using System.Linq;
+using System.Threading;
+using Jalsalix.DocumentShim.Word;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -56,6 +59,40 @@ namespace Jalsalix.Tests.DocumentShim
             var texts = chunks.Select(c => (string)c["Text"]).ToList();
             Assert.Contains(ShimDocument.Brown, texts);
             Assert.Contains(ShimDocument.Roe, texts);
+        }
+
+        /// <summary>
+        /// A cite with a history phrase runs on to the end of the cite after it and no further;
+        /// optional hyphens (removed by cleaning) before a cite don't move it; a cite found with a
+        /// longer name in the whole text than in its paragraph is reported once.
+        /// </summary>
+        [Fact]
+        public void LocalCitesAreEachReportedOnceWithTheirOwnText()
+        {
+            const string affirmed = ShimDocument.Brown + ", aff'd, 349 U.S. 294 (1955)";
+            var d = new ShimDocument(affirmed + "; " + ShimDocument.Roe + ".");
+            var expected = new[] { affirmed, ShimDocument.Roe };
+            Assert.Equal(expected, JArray.Parse(d.Shim.GetDocumentChunksV2(true, "US", "view")).Select(c => (string)c["Text"]));
+            JArray async = null;
+            d.Shim.GetDocumentChunksAsync(true, "US", "view", new Callback(json => async = JArray.Parse(json)));
+            Assert.Equal(expected, async.Select(c => (string)c["Text"]));
+
+            d = new ShimDocument("The ex\u001fcel\u001flent court in " + ShimDocument.Brown + " held.");
+            d.Shim.GetDocumentChunksAsync(true, "US", "view", new Callback(json => async = JArray.Parse(json)));
+            Assert.Equal(ShimDocument.Brown, (string)async.Single()["Text"]);
+
+            d = new ShimDocument("Cal. Penal Code, \u00a7 187 applies.\rIn Texas, " + ShimDocument.Roe + " applies.");
+            var texts = JArray.Parse(d.Shim.GetDocumentChunksV2(true, "CA", "view")).Select(c => (string)c["Text"]).ToList();
+            Assert.Equal(new[] { ShimDocument.Roe }, texts.Where(t => t.Contains("Roe")));
+        }
+
+        /// <summary>A failure on the chunking thread is thrown to the caller instead of ending the process.</summary>
+        [Fact]
+        public void ChunkingFailuresReachTheCaller()
+        {
+            var d = new ShimDocument();
+            var chunker = new Jalsalix.DocumentShim.DocumentChunker(new WordDomOperations(d.App, d.Doc, d.Doc.ActiveWindow));
+            Assert.Throws<OperationCanceledException>(() => chunker.GetChunksAsync(new CancellationToken(true)));
         }
 
         /// <summary>The page script's callback: its "call" method gets the receiver and the JSON.</summary>

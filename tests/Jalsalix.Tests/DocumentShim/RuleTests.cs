@@ -1,5 +1,7 @@
 using System;
 using System.Linq;
+using Jalsalix.DocumentShim.DocumentChunk;
+using Jalsalix.DocumentShim.DocumentCitations;
 using Jalsalix.DocumentShim.DocumentObjects;
 using Jalsalix.DocumentShim.TextFormatting;
 using Jalsalix.DocumentShim.Word;
@@ -24,6 +26,15 @@ namespace Jalsalix.Tests.DocumentShim
                 steps.Select(s => s.FormattingToken.TokenText + " " + s.PositionStart + "-" + s.PositionEnd));
             Assert.Equal(tagged, formatter.ConvertToHtml(steps, new JalsalixRange { Text = "Brown v. Board, 347 U.S. 483" }));
             Assert.Equal("plain", formatter.ConvertToHtml(new System.Collections.Generic.List<FormattingStep>(), new JalsalixRange { Text = "plain" }));
+        }
+
+        [Fact]
+        public void JsonNullReadsAsNoChunksAndACitationIsWrittenWithoutItsWordRange()
+        {
+            Assert.Null("null".ToChunks());
+            var d = new ShimDocument();
+            var citation = new CobaltDraftingCitation { Text = ShimDocument.Brown, Range = d.Doc.Range(d.At("Brown"), d.At("Brown") + 5) };
+            Assert.Null(JObject.Parse(JsonConvert.SerializeObject(citation))["Range"]);
         }
 
         /// <summary>
