@@ -544,12 +544,15 @@ namespace Jalsalix.DocumentShim
                                 cancelToken.ThrowIfCancellationRequested();
 
                                 // Only the document-wide pass is used here, so each chunk gets the
-                                // candidates that lie wholly inside its span.
+                                // candidates that lie wholly inside its span, taken in the cleaned
+                                // text by leaving out the characters removed before its start and end.
+                                int cleanedStart = tempChunks[chunksCounter].PositionStart - removedCharacters.Count(x => x < tempChunks[chunksCounter].PositionStart);
+                                int cleanedEnd = tempChunks[chunksCounter].PositionEnd - removedCharacters.Count(x => x < tempChunks[chunksCounter].PositionEnd);
                                 foreach (var c in tempCandidates)
                                 {
                                     cancelToken.ThrowIfCancellationRequested();
-                                    if (c.StartCharCount >= tempChunks[chunksCounter].PositionStart &&
-                                        c.EndCharCount <= tempChunks[chunksCounter].PositionEnd)
+                                    if (c.StartCharCount >= cleanedStart &&
+                                        c.EndCharCount <= cleanedEnd)
                                     {
                                         candidates.Add(c);
                                     }

@@ -63,8 +63,9 @@ namespace Jalsalix.Tests.DocumentShim
 
         /// <summary>
         /// A cite with a history phrase runs on to the end of the cite after it and no further;
-        /// optional hyphens (removed by cleaning) before a cite don't move it; a cite found with a
-        /// longer name in the whole text than in its paragraph is reported once.
+        /// optional hyphens (removed by cleaning) before a cite, in its paragraph or an earlier one,
+        /// don't move it; a cite found with a longer name in the whole text than in its paragraph
+        /// is reported once.
         /// </summary>
         [Fact]
         public void LocalCitesAreEachReportedOnceWithTheirOwnText()
@@ -78,6 +79,9 @@ namespace Jalsalix.Tests.DocumentShim
             Assert.Equal(expected, async.Select(c => (string)c["Text"]));
 
             d = new ShimDocument("The ex\u001fcel\u001flent court in " + ShimDocument.Brown + " held.");
+            d.Shim.GetDocumentChunksAsync(true, "US", "view", new Callback(json => async = JArray.Parse(json)));
+            Assert.Equal(ShimDocument.Brown, (string)async.Single()["Text"]);
+            d = new ShimDocument("The ex\u001fcel\u001flent court held.\r" + ShimDocument.Brown + " held.");
             d.Shim.GetDocumentChunksAsync(true, "US", "view", new Callback(json => async = JArray.Parse(json)));
             Assert.Equal(ShimDocument.Brown, (string)async.Single()["Text"]);
 
