@@ -1,6 +1,12 @@
 using System;
+using System.Collections.Concurrent;
 using System.Runtime.InteropServices;
 using System.Threading;
+using Jalsalix.DocumentShim.DocumentChunk;
+using Jalsalix.DocumentShim.DocumentCitations;
+using Jalsalix.ParalegalProcessor.CitePositionDitector;
+using Jalsalix.ParalegalProcessor.LayeredWindowManager;
+using Jalsalix.ParalegalProcessor.LayeredWindowManager.Struct;
 using Microsoft.Office.Interop.Word;
 using Xunit;
 
@@ -51,6 +57,29 @@ namespace Jalsalix.Tests.AddIn
             processor.ProlongSessionTimer();
             Assert.False(processor.IsSessionActive);
             Assert.Equal(expiry, processor.SessionExpiresAt);
+        }
+
+        private class WholeWindowProvider : IWindowActionProvider
+        {
+            public RECT GetWordDocumentRect(Window window, bool isCleintRect = false) => new RECT { Left = 0, Top = 0, Right = 800, Bottom = 600 };
+            public RECT GetDpiRECT(RECT rect, Window window) => rect;
+            public Tuple<bool, double> GetScale(Window window) => Tuple.Create(false, 1.0);
+            public Range GetRangeFromPoint(Window window, int x, int y) => x == 0 ? window.Document.Range(0, 0) : window.Document.Content;
+        }
+
+        [Fact]
+        public void DetectorSkipsNoteCitationWithoutRange()
+        {
+            Application app = new ApplicationClass();
+            var document = app.Documents.Add();
+            document.Content.Text = "Brown v. Board of Education, 347 U.S. 483 (1954).";
+            document.Footnotes.Add(document.Range(10, 10), Text: "See 410 U.S. 113.");
+            var body = new CobaltDraftingCitation { Location = Chunk.Location.Body, Range = document.Range(0, 5) };
+            var citations = new ConcurrentBag<CobaltDraftingCitation> { body, new CobaltDraftingCitation { Location = Chunk.Location.Footnote } };
+
+            var visible = new CitationDetector(app.ActiveWindow, document, new WholeWindowProvider()).FindVisibleCitations(citations);
+
+            Assert.Same(body, Assert.Single(visible));
         }
     }
 }

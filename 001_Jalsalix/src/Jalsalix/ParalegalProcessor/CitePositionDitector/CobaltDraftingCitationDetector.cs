@@ -68,7 +68,7 @@ namespace Jalsalix.ParalegalProcessor.CitePositionDitector
                             returnCitations.Add(item);
                             success = true;
                         }
-                        else if (item.Location == Chunk.Location.Footnote)
+                        else if (item.Location == Chunk.Location.Footnote && item.Range != null)
                         {
                             foreach (var footnote in footnotes)
                             {
@@ -84,7 +84,7 @@ namespace Jalsalix.ParalegalProcessor.CitePositionDitector
                                 }
                             }
                         }
-                        else if (item.Location == Chunk.Location.Endnote)
+                        else if (item.Location == Chunk.Location.Endnote && item.Range != null)
                         {
                             foreach (var endNote in endNotes)
                             {
