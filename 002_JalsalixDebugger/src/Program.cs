@@ -368,9 +368,10 @@ namespace Jalsalix.Debugger
             {
                 ErrorMessage(e.Message, "ERROR when setting debugging mode flag");
                 LogError(context, e);
+                // Logging is already switched on in the configs, so they are restored first.
+                RestoreConfigFiles(context);
                 Console.ReadLine();
-                // Exit code 0 is used even on failure; logging was not yet switched on in Word's
-                // configs, but the backups already exist.
+                // Exit code 0 is used even on failure.
                 Environment.Exit(0);
             }
         }
@@ -744,6 +745,8 @@ namespace Jalsalix.Debugger
             {
                 ErrorMessage(e.Message, "ERROR when turning on logging in config files");
                 LogError(context, e);
+                // Configs edited before the failure go back to their backups.
+                RestoreConfigFiles(context);
                 Console.ReadLine();
                 Environment.Exit(0);
             }
@@ -1012,32 +1015,41 @@ namespace Jalsalix.Debugger
         {
             var eventLogs = new StringBuilder();
             eventLogs.AppendLine(log.Log);
-            if (log.Entries.Count > 0)
+            try
             {
-                eventLogs.AppendLine();
-                // Entries are walked newest first: ones after the end time are skipped, and the
-                // loop stops at the first one at or before the start time, which assumes entries
-                // are in time order.
-                for (int i = log.Entries.Count - 1; i >= 0; i--)
+                if (log.Entries.Count > 0)
                 {
-                    if (log.Entries[i].TimeGenerated > context.EndTime)
+                    eventLogs.AppendLine();
+                    // Entries are walked newest first: ones after the end time are skipped, and the
+                    // loop stops at the first one at or before the start time, which assumes entries
+                    // are in time order.
+                    for (int i = log.Entries.Count - 1; i >= 0; i--)
                     {
-                        continue;
+                        if (log.Entries[i].TimeGenerated > context.EndTime)
+                        {
+                            continue;
+                        }
+                        else if (log.Entries[i].TimeGenerated <= context.StartTime)
+                        {
+                            break;
+                        }
+                        eventLogs.AppendLine(log.Entries[i].TimeGenerated.ToString());
+                        eventLogs.AppendLine("InstanceId: " + log.Entries[i].InstanceId.ToString());
+                        eventLogs.AppendLine("EntryType: " + log.Entries[i].EntryType.ToString());
+                        eventLogs.AppendLine("Source: " + log.Entries[i].Source);
+                        eventLogs.AppendLine("Category: " + log.Entries[i].Category);
+                        eventLogs.AppendLine("MachineName: " + log.Entries[i].MachineName);
+                        eventLogs.AppendLine("UserName: " + log.Entries[i].UserName);
+                        eventLogs.AppendLine("Message: " + log.Entries[i].Message);
                     }
-                    else if (log.Entries[i].TimeGenerated <= context.StartTime)
-                    {
-                        break;
-                    }
-                    eventLogs.AppendLine(log.Entries[i].TimeGenerated.ToString());
-                    eventLogs.AppendLine("InstanceId: " + log.Entries[i].InstanceId.ToString());
-                    eventLogs.AppendLine("EntryType: " + log.Entries[i].EntryType.ToString());
-                    eventLogs.AppendLine("Source: " + log.Entries[i].Source);
-                    eventLogs.AppendLine("Category: " + log.Entries[i].Category);
-                    eventLogs.AppendLine("MachineName: " + log.Entries[i].MachineName);
-                    eventLogs.AppendLine("UserName: " + log.Entries[i].UserName);
-                    eventLogs.AppendLine("Message: " + log.Entries[i].Message);
-                }
 
+                }
+            }
+            catch (Exception e)
+            {
+                // A log that does not exist or cannot be read is left out; the rest is still collected.
+                WarningMessage("Error while including " + log.Log + " event log: " + e.Message);
+                LogWarning(context, "Error while including " + log.Log + " event log: " + e.Message);
             }
 
             return eventLogs;

@@ -32,6 +32,7 @@ namespace Jalsalix.Tests.Debugger
         private readonly string dataHome;
         private readonly string dealProofPath;
         private readonly string previousTraceLog;
+        private string eventLogStore;
 
         public DebuggerTests()
         {
@@ -73,6 +74,11 @@ namespace Jalsalix.Tests.Debugger
             info.EnvironmentVariables["MONO_IOMAP"] = "all";
             info.EnvironmentVariables["HOME"] = tempFolder;
             info.EnvironmentVariables["XDG_DATA_HOME"] = dataHome;
+            if (eventLogStore != null)
+            {
+                // Mono keeps event logs as folders here; a log without one does not exist.
+                info.EnvironmentVariables["MONO_EVENTLOG_TYPE"] = "local:" + eventLogStore;
+            }
             return Process.Start(info);
         }
 
@@ -213,6 +219,38 @@ namespace Jalsalix.Tests.Debugger
             Assert.Equal(DealProofConfig, File.ReadAllText(dealProofPath));
             Assert.Empty(Directory.GetFiles(Path.GetDirectoryName(dealProofPath), "*_backup.config"));
             Assert.False(File.Exists(Path.Combine(TriadFolder, "Settings", "tracelog_backup.config")));
+        }
+
+        [Fact]
+        public void MissingAddInEventLogStillGivesZipWithApplicationLog()
+        {
+            eventLogStore = Path.Combine(tempFolder, "eventlog");
+            Directory.CreateDirectory(Path.Combine(eventLogStore, "Application"));
+
+            RunSession("", () => { });
+
+            using (var zip = ZipFile.OpenRead(ZipPath))
+            using (var reader = new StreamReader(zip.GetEntry("windowsEventLog.log").Open()))
+            {
+                Assert.StartsWith("Application", reader.ReadToEnd());
+            }
+        }
+
+        [Fact]
+        public void MissingTraceLogStopsRunAndRestoresEditedConfigs()
+        {
+            File.Delete(TraceLogPath);
+
+            using (var debugger = StartDebugger(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Jalsalix.Debugger.exe"), ""))
+            {
+                debugger.StandardInput.WriteLine("D");
+                Assert.Contains("ERROR when turning on logging in config files", ReadUntil(debugger, "Press ENTER to quit"));
+                debugger.StandardInput.WriteLine();
+                Assert.True(debugger.WaitForExit(30000));
+            }
+
+            Assert.Equal(DealProofConfig, File.ReadAllText(dealProofPath));
+            Assert.Empty(Directory.GetFiles(Path.GetDirectoryName(dealProofPath), "*_backup.config"));
         }
 
         [Theory]
