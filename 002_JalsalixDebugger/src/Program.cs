@@ -23,6 +23,7 @@ namespace Jalsalix.Debugger
         private const string regKeyShellFolders = @"HKEY_USERS\{0}\Software\Microsoft\Windows\CurrentVersion\Explorer\Shell Folders";
         private const string regKeyUserShellFolders = @"HKEY_USERS\{0}\Software\Microsoft\Windows\CurrentVersion\Explorer\User Shell Folders";
         private const string regValueLocalAppData = "Local AppData";
+        private const string regKeyProfileList = @"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows NT\CurrentVersion\ProfileList\{0}";
 
         public static string TempTriadBinDir { get; set; }
 
@@ -927,7 +928,14 @@ namespace Jalsalix.Debugger
                     var appData = Microsoft.Win32.Registry.GetValue(string.Format(regKeyShellFolders, user), regValueLocalAppData, null) as string;
                     if (string.IsNullOrWhiteSpace(appData))
                     {
-                        appData = Microsoft.Win32.Registry.GetValue(string.Format(regKeyUserShellFolders, user), regValueLocalAppData, null) as string;
+                        // Read unexpanded: %USERPROFILE% in it stands for that user's profile
+                        // folder, not the running account's.
+                        using (var key = Microsoft.Win32.Registry.Users.OpenSubKey(string.Format(regKeyUserShellFolders, user).Substring(Microsoft.Win32.Registry.Users.Name.Length + 1)))
+                        {
+                            appData = key?.GetValue(regValueLocalAppData, null, Microsoft.Win32.RegistryValueOptions.DoNotExpandEnvironmentNames) as string;
+                        }
+                        var profilePath = Microsoft.Win32.Registry.GetValue(string.Format(regKeyProfileList, user), "ProfileImagePath", null) as string;
+                        appData = appData != null && (profilePath != null || !appData.Contains("%USERPROFILE%")) ? Environment.ExpandEnvironmentVariables(appData.Replace("%USERPROFILE%", profilePath)) : null;
                     }
 
                     if (string.IsNullOrWhiteSpace(appData) || string.Equals(appData.TrimEnd('\\', '/'), currentUserAppData.TrimEnd('\\', '/'), StringComparison.OrdinalIgnoreCase))

@@ -18,6 +18,7 @@ namespace Jalsalix.VersionSwitcherTool
         const string regKeyShellFolders = @"HKEY_USERS\{0}\Software\Microsoft\Windows\CurrentVersion\Explorer\Shell Folders";
         const string regKeyUserShellFolders = @"HKEY_USERS\{0}\Software\Microsoft\Windows\CurrentVersion\Explorer\User Shell Folders";
         const string regValueLocalAppData = "Local AppData";
+        const string regKeyProfileList = @"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows NT\CurrentVersion\ProfileList\{0}";
 
         public static void Main(string[] args)
         {
@@ -320,12 +321,17 @@ namespace Jalsalix.VersionSwitcherTool
                 }
 
                 // User Shell Folders is consulted only when Shell Folders has no usable value for
-                // that user.
-                appPath = Registry.GetValue(string.Format(regKeyUserShellFolders, user), regValueLocalAppData, null) as string;
-
-                if (!string.IsNullOrWhiteSpace(appPath))
+                // that user. Its value is read unexpanded, because %USERPROFILE% in it stands for
+                // that user's profile folder, not the running account's.
+                using (var key = Registry.Users.OpenSubKey(string.Format(regKeyUserShellFolders, user).Substring(Registry.Users.Name.Length + 1)))
                 {
-                    yield return appPath;
+                    appPath = key?.GetValue(regValueLocalAppData, null, RegistryValueOptions.DoNotExpandEnvironmentNames) as string;
+                }
+                var profilePath = Registry.GetValue(string.Format(regKeyProfileList, user), "ProfileImagePath", null) as string;
+
+                if (!string.IsNullOrWhiteSpace(appPath) && (profilePath != null || !appPath.Contains("%USERPROFILE%")))
+                {
+                    yield return Environment.ExpandEnvironmentVariables(appPath.Replace("%USERPROFILE%", profilePath));
                 }
             }
         }

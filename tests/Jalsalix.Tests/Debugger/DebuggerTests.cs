@@ -164,11 +164,14 @@ namespace Jalsalix.Tests.Debugger
             }
         }
 
+        private const string ProfileList = @"SOFTWARE\Microsoft\Windows NT\CurrentVersion\ProfileList\";
+
         private static void SetLocalAppData(string userKey, string path)
         {
             using (var key = Microsoft.Win32.Registry.Users.CreateSubKey(userKey))
             {
-                key.SetValue("Local AppData", path);
+                // Windows keeps User Shell Folders values as expandable strings.
+                key.SetValue("Local AppData", path, path.Contains("%") ? Microsoft.Win32.RegistryValueKind.ExpandString : Microsoft.Win32.RegistryValueKind.String);
                 // Mono's registry writes to disk later unless flushed; the program reads it from disk.
                 key.Flush();
             }
@@ -184,6 +187,16 @@ namespace Jalsalix.Tests.Debugger
             File.WriteAllText(Path.Combine(dataHome, "Minerex Calleria", "TRIAD", "own.txt"), "own");
             SetLocalAppData(@"s-1-5-21-jx-other\Software\Microsoft\Windows\CurrentVersion\Explorer\User Shell Folders", otherAppData);
             SetLocalAppData(@"s-1-5-21-jx-self\Software\Microsoft\Windows\CurrentVersion\Explorer\Shell Folders", dataHome);
+            // A third user's folder names his profile, which the profile list holds.
+            var thirdProfile = Path.Combine(tempFolder, "third");
+            Directory.CreateDirectory(Path.Combine(thirdProfile, "local", "Minerex Calleria", "TRIAD"));
+            File.WriteAllText(Path.Combine(thirdProfile, "local", "Minerex Calleria", "TRIAD", "third.txt"), "third");
+            SetLocalAppData(@"s-1-5-21-jx-third\Software\Microsoft\Windows\CurrentVersion\Explorer\User Shell Folders", "%USERPROFILE%/local");
+            using (var key = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(ProfileList + "s-1-5-21-jx-third"))
+            {
+                key.SetValue("ProfileImagePath", thirdProfile);
+                key.Flush();
+            }
             try
             {
                 RunSession("/IncludeTriadFolderContentForOtherUsers:true", () => { });
@@ -192,12 +205,15 @@ namespace Jalsalix.Tests.Debugger
             {
                 Microsoft.Win32.Registry.Users.DeleteSubKeyTree("s-1-5-21-jx-other", false);
                 Microsoft.Win32.Registry.Users.DeleteSubKeyTree("s-1-5-21-jx-self", false);
+                Microsoft.Win32.Registry.Users.DeleteSubKeyTree("s-1-5-21-jx-third", false);
+                Microsoft.Win32.Registry.LocalMachine.DeleteSubKeyTree(ProfileList + "s-1-5-21-jx-third", false);
             }
 
             using (var zip = ZipFile.OpenRead(ZipPath))
             {
                 var names = zip.Entries.Select(e => e.FullName.Replace('\\', '/')).ToList();
                 Assert.Contains("OtherUsersTriadFolder/s-1-5-21-jx-other/other.txt", names);
+                Assert.Contains("OtherUsersTriadFolder/s-1-5-21-jx-third/third.txt", names);
                 Assert.Contains("TriadFolder/own.txt", names);
                 Assert.DoesNotContain(names, n => n.Contains("jx-self"));
             }

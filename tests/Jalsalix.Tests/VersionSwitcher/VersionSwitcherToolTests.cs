@@ -22,7 +22,7 @@ namespace Jalsalix.Tests.VersionSwitcher
         /// <summary>
         /// Runs the tool as a user does, with its Local AppData folder pointed at <paramref name="dataHome"/>.
         /// </summary>
-        private static string RunTool(string dataHome, string arguments)
+        private static string RunTool(string dataHome, string arguments, string userProfile = null)
         {
             var exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Jalsalix.VersionSwitcherTool.exe");
             var info = new ProcessStartInfo("mono", "\"" + exe + "\" " + arguments)
@@ -31,6 +31,10 @@ namespace Jalsalix.Tests.VersionSwitcher
                 RedirectStandardOutput = true,
             };
             info.EnvironmentVariables["XDG_DATA_HOME"] = dataHome;
+            if (userProfile != null)
+            {
+                info.EnvironmentVariables["USERPROFILE"] = userProfile;
+            }
             using (var process = Process.Start(info))
             {
                 var output = process.StandardOutput.ReadToEnd();
@@ -49,6 +53,38 @@ namespace Jalsalix.Tests.VersionSwitcher
             Assert.Equal("", output.Trim());
             var file = Path.Combine(dataHome, "NORVALE", "Configs", DemoProductId, "VersionConfig.xml");
             Assert.Equal("2.5.1", XDocument.Load(file).Root.Element("Target").Value);
+        }
+
+        [Fact]
+        public void AllUsersExpandsUserShellFolderWithThatUsersProfile()
+        {
+            var own = NewTempFolder();
+            var other = NewTempFolder();
+            var sid = "s-1-5-21-jx-" + Guid.NewGuid().ToString("N");
+            var profileList = @"SOFTWARE\Microsoft\Windows NT\CurrentVersion\ProfileList\" + sid;
+            using (var key = Microsoft.Win32.Registry.Users.CreateSubKey(sid + @"\Software\Microsoft\Windows\CurrentVersion\Explorer\User Shell Folders"))
+            {
+                key.SetValue("Local AppData", "%USERPROFILE%/local", Microsoft.Win32.RegistryValueKind.ExpandString);
+                key.Flush();
+            }
+            using (var key = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(profileList))
+            {
+                key.SetValue("ProfileImagePath", other);
+                key.Flush();
+            }
+            try
+            {
+                RunTool(NewTempFolder(), "productCode=DEMO version=1.2.3 /all", own);
+            }
+            finally
+            {
+                Microsoft.Win32.Registry.Users.DeleteSubKeyTree(sid, false);
+                Microsoft.Win32.Registry.LocalMachine.DeleteSubKeyTree(profileList, false);
+            }
+
+            var file = Path.Combine("local", "NORVALE", "Configs", DemoProductId, "VersionConfig.xml");
+            Assert.Equal("1.2.3", XDocument.Load(Path.Combine(other, file)).Root.Element("Target").Value);
+            Assert.False(File.Exists(Path.Combine(own, file)));
         }
 
         [Theory]
