@@ -118,15 +118,24 @@ namespace Jalsalix.Container
                 throw new System.InvalidOperationException("Unexpected duplicate operation guid");
             }
 
-            if (operationName != null)
+            try
             {
-                asyncSink.PerformAsyncWsfBridgerOperation(operationName, operationGuid.ToString("N"), arguments);
+                if (operationName != null)
+                {
+                    asyncSink.PerformAsyncWsfBridgerOperation(operationName, operationGuid.ToString("N"), arguments);
+                }
+                else
+                {
+                    // The custom kickoff receives the id in "N" form (32 hex digits, no dashes),
+                    // matching the form the success and failure callbacks parse.
+                    kickoffOperation(operationGuidStr);
+                }
             }
-            else
+            catch
             {
-                // The custom kickoff receives the id in "N" form (32 hex digits, no dashes),
-                // matching the form the success and failure callbacks parse.
-                kickoffOperation(operationGuidStr);
+                // A kickoff that throws gets no timeout, so its entry is removed here.
+                silentOperationsMap.TryRemove(operationGuid, out _);
+                throw;
             }
 
             Delay(timeout).ContinueWith(t =>

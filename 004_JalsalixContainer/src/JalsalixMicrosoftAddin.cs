@@ -436,10 +436,19 @@ namespace Jalsalix.Container
         private void NavigateInWebView2(Uri uri, IInjector injInstance, bool isRefreshPage = false)
         {
             // The host object is added before navigating, so scripts on the loaded page can reach
-            // it under the name "Jalsalix".
+            // it under the name "Jalsalix". Each later navigation of the main frame keeps it only
+            // for a page of the same origin, as frames get it.
             this.webView2.CoreWebView2.AddHostObjectToScript("Jalsalix", injInstance);
             
             var frameOrigins = new List<string> { uri.GetLeftPart(UriPartial.Authority) };
+            this.webView2.CoreWebView2.NavigationStarting += delegate (object navigationSender, CoreWebView2NavigationStartingEventArgs navigationEvents)
+            {
+                this.webView2.CoreWebView2.RemoveHostObjectFromScript("Jalsalix");
+                if (Uri.TryCreate(navigationEvents.Uri, UriKind.Absolute, out Uri target) && frameOrigins.Contains(target.GetLeftPart(UriPartial.Authority)))
+                {
+                    this.webView2.CoreWebView2.AddHostObjectToScript("Jalsalix", this.injInstance);
+                }
+            };
             this.webView2.CoreWebView2.FrameCreated += delegate (object frameSender, CoreWebView2FrameCreatedEventArgs frameEvents)
             {
               frameEvents.Frame.AddHostObjectToScript("Jalsalix", injInstance, frameOrigins);
@@ -532,7 +541,16 @@ namespace Jalsalix.Container
                                                 // free.
                                                 dispatcher.BeginInvoke(new Func<Task<TaskCompletionSource<bool>>>(async () =>
                                                 {
-                                                    navigationTCS.SetResult(await NavigateToUri(signOnUri, taskPane));
+                                                    try
+                                                    {
+                                                        navigationTCS.SetResult(await NavigateToUri(signOnUri, taskPane));
+                                                    }
+                                                    catch (Exception ex)
+                                                    {
+                                                        // A failed navigation ends the wait too,
+                                                        // and Result rethrows it.
+                                                        navigationTCS.SetException(ex);
+                                                    }
 
                                                     return navigationTCS;
                                                 }));
@@ -620,6 +638,7 @@ namespace Jalsalix.Container
                                 {
                                     if (DocumentCompletedEventHandler != null)
                                     {
+                                        ieWebBrowser.DocumentCompleted -= DocumentCompletedEventHandler;
                                         DocumentCompletedEventHandler = null;
                                     }
 

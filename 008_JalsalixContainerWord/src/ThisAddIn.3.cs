@@ -155,9 +155,9 @@ namespace Jalsalix.Container.Word
                             });
                         }
                         backgroundState = new Tuple<bool, bool>(true, true);
-                        // An existing entry keeps its background flag and has its side-bar flag
-                        // set. A new entry gets (true, true).
-                        BackgroundAnalysisState.AddOrUpdate(((Microsoft.Office.Interop.Word.Window)taskPane.Window).Hwnd, backgroundState, (key, value) => new Tuple<bool, bool>(value.Item1, backgroundState.Item2));
+                        // The product runs on this window now, activated or re-navigated, so an
+                        // existing entry gets both flags set, as a new entry does.
+                        BackgroundAnalysisState.AddOrUpdate(((Microsoft.Office.Interop.Word.Window)taskPane.Window).Hwnd, backgroundState, (key, value) => new Tuple<bool, bool>(backgroundState.Item1, backgroundState.Item2));
                     }
                     else
                     {

@@ -210,7 +210,7 @@ namespace Jalsalix.Container.Inj.Host
             }
             catch (Exception ex)
             {
-                Console.WriteLine(ex.ToString());
+                logger.LogError("BrowserDialog_FormClosingEvent", ex);
             }
         }
 
