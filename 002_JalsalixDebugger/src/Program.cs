@@ -23,6 +23,7 @@ namespace Jalsalix.Debugger
         private const string regKeyShellFolders = @"HKEY_USERS\{0}\Software\Microsoft\Windows\CurrentVersion\Explorer\Shell Folders";
         private const string regKeyUserShellFolders = @"HKEY_USERS\{0}\Software\Microsoft\Windows\CurrentVersion\Explorer\User Shell Folders";
         private const string regValueLocalAppData = "Local AppData";
+        private const string regKeyProfileList = @"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows NT\CurrentVersion\ProfileList\{0}";
 
         public static string TempTriadBinDir { get; set; }
 
@@ -368,9 +369,10 @@ namespace Jalsalix.Debugger
             {
                 ErrorMessage(e.Message, "ERROR when setting debugging mode flag");
                 LogError(context, e);
+                // Logging is already switched on in the configs, so they are restored first.
+                RestoreConfigFiles(context);
                 Console.ReadLine();
-                // Exit code 0 is used even on failure; logging was not yet switched on in Word's
-                // configs, but the backups already exist.
+                // Exit code 0 is used even on failure.
                 Environment.Exit(0);
             }
         }
@@ -744,6 +746,8 @@ namespace Jalsalix.Debugger
             {
                 ErrorMessage(e.Message, "ERROR when turning on logging in config files");
                 LogError(context, e);
+                // Configs edited before the failure go back to their backups.
+                RestoreConfigFiles(context);
                 Console.ReadLine();
                 Environment.Exit(0);
             }
@@ -924,7 +928,14 @@ namespace Jalsalix.Debugger
                     var appData = Microsoft.Win32.Registry.GetValue(string.Format(regKeyShellFolders, user), regValueLocalAppData, null) as string;
                     if (string.IsNullOrWhiteSpace(appData))
                     {
-                        appData = Microsoft.Win32.Registry.GetValue(string.Format(regKeyUserShellFolders, user), regValueLocalAppData, null) as string;
+                        // Read unexpanded: %USERPROFILE% in it stands for that user's profile
+                        // folder, not the running account's.
+                        using (var key = Microsoft.Win32.Registry.Users.OpenSubKey(string.Format(regKeyUserShellFolders, user).Substring(Microsoft.Win32.Registry.Users.Name.Length + 1)))
+                        {
+                            appData = key?.GetValue(regValueLocalAppData, null, Microsoft.Win32.RegistryValueOptions.DoNotExpandEnvironmentNames) as string;
+                        }
+                        var profilePath = Microsoft.Win32.Registry.GetValue(string.Format(regKeyProfileList, user), "ProfileImagePath", null) as string;
+                        appData = appData != null && (profilePath != null || !appData.Contains("%USERPROFILE%")) ? Environment.ExpandEnvironmentVariables(appData.Replace("%USERPROFILE%", profilePath)) : null;
                     }
 
                     if (string.IsNullOrWhiteSpace(appData) || string.Equals(appData.TrimEnd('\\', '/'), currentUserAppData.TrimEnd('\\', '/'), StringComparison.OrdinalIgnoreCase))
@@ -1012,32 +1023,41 @@ namespace Jalsalix.Debugger
         {
             var eventLogs = new StringBuilder();
             eventLogs.AppendLine(log.Log);
-            if (log.Entries.Count > 0)
+            try
             {
-                eventLogs.AppendLine();
-                // Entries are walked newest first: ones after the end time are skipped, and the
-                // loop stops at the first one at or before the start time, which assumes entries
-                // are in time order.
-                for (int i = log.Entries.Count - 1; i >= 0; i--)
+                if (log.Entries.Count > 0)
                 {
-                    if (log.Entries[i].TimeGenerated > context.EndTime)
+                    eventLogs.AppendLine();
+                    // Entries are walked newest first: ones after the end time are skipped, and the
+                    // loop stops at the first one at or before the start time, which assumes entries
+                    // are in time order.
+                    for (int i = log.Entries.Count - 1; i >= 0; i--)
                     {
-                        continue;
+                        if (log.Entries[i].TimeGenerated > context.EndTime)
+                        {
+                            continue;
+                        }
+                        else if (log.Entries[i].TimeGenerated <= context.StartTime)
+                        {
+                            break;
+                        }
+                        eventLogs.AppendLine(log.Entries[i].TimeGenerated.ToString());
+                        eventLogs.AppendLine("InstanceId: " + log.Entries[i].InstanceId.ToString());
+                        eventLogs.AppendLine("EntryType: " + log.Entries[i].EntryType.ToString());
+                        eventLogs.AppendLine("Source: " + log.Entries[i].Source);
+                        eventLogs.AppendLine("Category: " + log.Entries[i].Category);
+                        eventLogs.AppendLine("MachineName: " + log.Entries[i].MachineName);
+                        eventLogs.AppendLine("UserName: " + log.Entries[i].UserName);
+                        eventLogs.AppendLine("Message: " + log.Entries[i].Message);
                     }
-                    else if (log.Entries[i].TimeGenerated <= context.StartTime)
-                    {
-                        break;
-                    }
-                    eventLogs.AppendLine(log.Entries[i].TimeGenerated.ToString());
-                    eventLogs.AppendLine("InstanceId: " + log.Entries[i].InstanceId.ToString());
-                    eventLogs.AppendLine("EntryType: " + log.Entries[i].EntryType.ToString());
-                    eventLogs.AppendLine("Source: " + log.Entries[i].Source);
-                    eventLogs.AppendLine("Category: " + log.Entries[i].Category);
-                    eventLogs.AppendLine("MachineName: " + log.Entries[i].MachineName);
-                    eventLogs.AppendLine("UserName: " + log.Entries[i].UserName);
-                    eventLogs.AppendLine("Message: " + log.Entries[i].Message);
-                }
 
+                }
+            }
+            catch (Exception e)
+            {
+                // A log that does not exist or cannot be read is left out; the rest is still collected.
+                WarningMessage("Error while including " + log.Log + " event log: " + e.Message);
+                LogWarning(context, "Error while including " + log.Log + " event log: " + e.Message);
             }
 
             return eventLogs;

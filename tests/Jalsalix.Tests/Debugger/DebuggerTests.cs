@@ -32,6 +32,7 @@ namespace Jalsalix.Tests.Debugger
         private readonly string dataHome;
         private readonly string dealProofPath;
         private readonly string previousTraceLog;
+        private string eventLogStore;
 
         public DebuggerTests()
         {
@@ -73,6 +74,11 @@ namespace Jalsalix.Tests.Debugger
             info.EnvironmentVariables["MONO_IOMAP"] = "all";
             info.EnvironmentVariables["HOME"] = tempFolder;
             info.EnvironmentVariables["XDG_DATA_HOME"] = dataHome;
+            if (eventLogStore != null)
+            {
+                // Mono keeps event logs as folders here; a log without one does not exist.
+                info.EnvironmentVariables["MONO_EVENTLOG_TYPE"] = "local:" + eventLogStore;
+            }
             return Process.Start(info);
         }
 
@@ -158,11 +164,14 @@ namespace Jalsalix.Tests.Debugger
             }
         }
 
+        private const string ProfileList = @"SOFTWARE\Microsoft\Windows NT\CurrentVersion\ProfileList\";
+
         private static void SetLocalAppData(string userKey, string path)
         {
             using (var key = Microsoft.Win32.Registry.Users.CreateSubKey(userKey))
             {
-                key.SetValue("Local AppData", path);
+                // Windows keeps User Shell Folders values as expandable strings.
+                key.SetValue("Local AppData", path, path.Contains("%") ? Microsoft.Win32.RegistryValueKind.ExpandString : Microsoft.Win32.RegistryValueKind.String);
                 // Mono's registry writes to disk later unless flushed; the program reads it from disk.
                 key.Flush();
             }
@@ -178,6 +187,16 @@ namespace Jalsalix.Tests.Debugger
             File.WriteAllText(Path.Combine(dataHome, "Minerex Calleria", "TRIAD", "own.txt"), "own");
             SetLocalAppData(@"s-1-5-21-jx-other\Software\Microsoft\Windows\CurrentVersion\Explorer\User Shell Folders", otherAppData);
             SetLocalAppData(@"s-1-5-21-jx-self\Software\Microsoft\Windows\CurrentVersion\Explorer\Shell Folders", dataHome);
+            // A third user's folder names his profile, which the profile list holds.
+            var thirdProfile = Path.Combine(tempFolder, "third");
+            Directory.CreateDirectory(Path.Combine(thirdProfile, "local", "Minerex Calleria", "TRIAD"));
+            File.WriteAllText(Path.Combine(thirdProfile, "local", "Minerex Calleria", "TRIAD", "third.txt"), "third");
+            SetLocalAppData(@"s-1-5-21-jx-third\Software\Microsoft\Windows\CurrentVersion\Explorer\User Shell Folders", "%USERPROFILE%/local");
+            using (var key = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(ProfileList + "s-1-5-21-jx-third"))
+            {
+                key.SetValue("ProfileImagePath", thirdProfile);
+                key.Flush();
+            }
             try
             {
                 RunSession("/IncludeTriadFolderContentForOtherUsers:true", () => { });
@@ -186,12 +205,15 @@ namespace Jalsalix.Tests.Debugger
             {
                 Microsoft.Win32.Registry.Users.DeleteSubKeyTree("s-1-5-21-jx-other", false);
                 Microsoft.Win32.Registry.Users.DeleteSubKeyTree("s-1-5-21-jx-self", false);
+                Microsoft.Win32.Registry.Users.DeleteSubKeyTree("s-1-5-21-jx-third", false);
+                Microsoft.Win32.Registry.LocalMachine.DeleteSubKeyTree(ProfileList + "s-1-5-21-jx-third", false);
             }
 
             using (var zip = ZipFile.OpenRead(ZipPath))
             {
                 var names = zip.Entries.Select(e => e.FullName.Replace('\\', '/')).ToList();
                 Assert.Contains("OtherUsersTriadFolder/s-1-5-21-jx-other/other.txt", names);
+                Assert.Contains("OtherUsersTriadFolder/s-1-5-21-jx-third/third.txt", names);
                 Assert.Contains("TriadFolder/own.txt", names);
                 Assert.DoesNotContain(names, n => n.Contains("jx-self"));
             }
@@ -213,6 +235,38 @@ namespace Jalsalix.Tests.Debugger
             Assert.Equal(DealProofConfig, File.ReadAllText(dealProofPath));
             Assert.Empty(Directory.GetFiles(Path.GetDirectoryName(dealProofPath), "*_backup.config"));
             Assert.False(File.Exists(Path.Combine(TriadFolder, "Settings", "tracelog_backup.config")));
+        }
+
+        [Fact]
+        public void MissingAddInEventLogStillGivesZipWithApplicationLog()
+        {
+            eventLogStore = Path.Combine(tempFolder, "eventlog");
+            Directory.CreateDirectory(Path.Combine(eventLogStore, "Application"));
+
+            RunSession("", () => { });
+
+            using (var zip = ZipFile.OpenRead(ZipPath))
+            using (var reader = new StreamReader(zip.GetEntry("windowsEventLog.log").Open()))
+            {
+                Assert.StartsWith("Application", reader.ReadToEnd());
+            }
+        }
+
+        [Fact]
+        public void MissingTraceLogStopsRunAndRestoresEditedConfigs()
+        {
+            File.Delete(TraceLogPath);
+
+            using (var debugger = StartDebugger(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Jalsalix.Debugger.exe"), ""))
+            {
+                debugger.StandardInput.WriteLine("D");
+                Assert.Contains("ERROR when turning on logging in config files", ReadUntil(debugger, "Press ENTER to quit"));
+                debugger.StandardInput.WriteLine();
+                Assert.True(debugger.WaitForExit(30000));
+            }
+
+            Assert.Equal(DealProofConfig, File.ReadAllText(dealProofPath));
+            Assert.Empty(Directory.GetFiles(Path.GetDirectoryName(dealProofPath), "*_backup.config"));
         }
 
         [Theory]
