@@ -57,7 +57,7 @@ namespace Jalsalix.Tests.LocalCiteFinder
         [Fact]
         public void GetCitationCandidates_FoundCiteV2KeepsOnlyMainAndDuplicateForms()
         {
-            // As 009's GetLocalCiteChunks constructs it.
+            // As Jalsalix.DocumentShim's GetLocalCiteChunks constructs it.
             var finder = new CiteCandidateFinder(true, true, null, null, true);
 
             var found = Find(finder, "Roe v. Wade, 410 U.S. 113 (1973). Id. at 120. Roe, 410 U.S. at 115. Roe v. Wade, 410 U.S. 113.");

@@ -37,7 +37,7 @@ namespace Jalsalix.Utility
             container.RegisterSingleton<IDpiContextProvider, DpiContextProvider>();
             container.RegisterSingleton<IMemoryProtectionParser, MemoryProtectionParser>();
             container.RegisterSingleton<IProductManifest, ProductManifest>();
-            // Resolved from the locator by SideBar, DpiAwareForm and the injector factory (006).
+            // Resolved from the locator by SideBar, DpiAwareForm and the injector factory (Jalsalix.Container.Inj.Triad).
             container.RegisterSingleton<SideBar.ISideBarAttributes, SideBar.SideBarAttributes>();
             container.Register<IntroMessage>();
             container.Register<EnvironmentHelper>();
