@@ -22,7 +22,7 @@ namespace Jalsalix.LocalCiteFinder
         private string date;
         private string display_name;
         private int endPosition;
-        private string explanitory_phrase;
+        private string explanatory_phrase;
         private string extension_page;
         private CiteCandidateForm form;
         private string full_cite_text;
@@ -142,7 +142,7 @@ namespace Jalsalix.LocalCiteFinder
             cite_text = cite.CiteText;
             court = cite.Court;
             date = cite.Date;
-            explanitory_phrase = cite.ExplanatoryPhrase;
+            explanatory_phrase = cite.ExplanatoryPhrase;
             postpub_text = cite.PostPublicationText;
             prepub_text = cite.PrePublicationText;
             title = cite.Title;
@@ -254,9 +254,9 @@ namespace Jalsalix.LocalCiteFinder
         {
             get
             {
-                if (explanitory_phrase != null)
+                if (explanatory_phrase != null)
                 {
-                    return explanitory_phrase;
+                    return explanatory_phrase;
                 }
 
                 return string.Empty;
