@@ -68,7 +68,7 @@ namespace Jalsalix.LocalCiteFinder
         /// negative. Each read is wrapped on its own, so one failing COM getter leaves just that
         /// field null and the rest still fill in.
         /// </summary>
-        public CiteCandidate(IWestGroupCitation2 cite, CiteCandidateFinder cs)
+        public CiteCandidate(IWestGroupCitation2 cite, CiteCandidateFinder finder)
         {
             this.cite = cite;
             ILogger logger = LoggerFactory.GetLogger();
@@ -149,7 +149,7 @@ namespace Jalsalix.LocalCiteFinder
             // The sequence number is taken from the finder at the moment the engine reports the
             // cite. GetCitationCandidates sets it before FindCites so every cite from one call
             // shares it.
-            sequenceNumber = cs.SequenceNumber;
+            sequenceNumber = finder.SequenceNumber;
             category = new CiteCategory(cite.Category);
             cite_number = cite.CiteNumber;
             form = new CiteCandidateForm(cite.Form);
