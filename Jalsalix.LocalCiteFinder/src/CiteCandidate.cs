@@ -205,7 +205,7 @@ namespace Jalsalix.LocalCiteFinder
                 // 1 and 2.
                 for (int i = 0; i < parallels; i++)
                 {
-                    parallel_cites[i] = new CiteCandidateParallelCitation(cite, i + 1) { };
+                    parallel_cites[i] = new CiteCandidateParallelCitation(cite, i + 1);
                 }
             }
         }
