@@ -18,20 +18,20 @@ namespace Jalsalix.Container.Inj.Triad
             DirectoryFileStore fileStore = new DirectoryFileStore();
 
             // object library
-            ObjectLibrary objecteLibrary = new ObjectLibrary(fileStore);
-            objecteLibrary.AddGlobalObjectRetriever(appretriever, "App");
+            ObjectLibrary objectLibrary = new ObjectLibrary(fileStore);
+            objectLibrary.AddGlobalObjectRetriever(appretriever, "App");
             // The host operations are looked up each time the object is retrieved, not at
             // registration.
-            objecteLibrary.AddGlobalObjectRetriever(new ObjectRetriever(() => JalsalixLocator.Get<IHostOperations>()), "HostOps");
+            objectLibrary.AddGlobalObjectRetriever(new ObjectRetriever(() => JalsalixLocator.Get<IHostOperations>()), "HostOps");
 
             // file store
             container.RegisterInstance<IFileStore>(fileStore);
 
             // register services
-            container.RegisterInstance<IObjectLibrary>(objecteLibrary);
+            container.RegisterInstance<IObjectLibrary>(objectLibrary);
             // Same instance as IObjectLibrary, so initialising it affects the library that is
             // handed out.
-            container.RegisterInstance<ILibraryInitializer>(objecteLibrary);
+            container.RegisterInstance<ILibraryInitializer>(objectLibrary);
             container.RegisterInstance<IInjectorFactory>(new TriadInjectorFactory());
             container.RegisterSingleton<GlobalRibbonWorker>();
             container.RegisterSingleton<ManifestStorage>();

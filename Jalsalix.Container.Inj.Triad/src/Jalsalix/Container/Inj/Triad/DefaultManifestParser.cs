@@ -104,9 +104,9 @@ namespace Jalsalix.Container.Inj.Triad
                 // Every product shares this binary cache under
                 // LocalApplicationData\TRIAD\BinaryCache; packages are unpacked into
                 // "<id>.<version>" subfolders here.
-                string bianryCachePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), ROOT_TRIAD, ROOT_TRIAD_BINARY_CACHE);
+                string binaryCachePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), ROOT_TRIAD, ROOT_TRIAD_BINARY_CACHE);
 
-                Directory.CreateDirectory(bianryCachePath);
+                Directory.CreateDirectory(binaryCachePath);
 
                 foreach (var resourceModel in resources)
                 {
@@ -132,7 +132,7 @@ namespace Jalsalix.Container.Inj.Triad
 
                         // ToArray forces the lazy enumeration here, so download and directory
                         // errors surface before any file is registered.
-                        var toLoad = GetFilesToLoad(packageId, packageVersion, source, bianryCachePath).ToArray();
+                        var toLoad = GetFilesToLoad(packageId, packageVersion, source, binaryCachePath).ToArray();
 
                         foreach (var item in toLoad)
                         {
@@ -230,19 +230,19 @@ namespace Jalsalix.Container.Inj.Triad
         /// <summary>
         /// Add file to library.
         /// </summary>
-        /// <param name="sourse">map of source path to destination path</param>
+        /// <param name="source">map of source path to destination path</param>
         /// <param name="productVersion">product version</param>
         /// <param name="productId">product Id</param>
         /// <param name="library">library</param>
-        private void AddFileToLibrary(Tuple<string, string> sourse, string productVersion, string productId, ILibraryInitializer library)
+        private void AddFileToLibrary(Tuple<string, string> source, string productVersion, string productId, ILibraryInitializer library)
         {
             try
             {
                 // The trailing separator makes MakeRelativeUri treat the package folder as a
                 // directory; without it the folder name itself would be lost. Example: base
                 // "C:\c\Pkg.1.0.0\" and file "C:\c\Pkg.1.0.0\x64\a.dll" give "x64/a.dll".
-                var baseUri = new Uri(sourse.Item1 + "\\");
-                var fileUri = new Uri(sourse.Item2);
+                var baseUri = new Uri(source.Item1 + "\\");
+                var fileUri = new Uri(source.Item2);
 
                 // The result uses forward slashes and URI escaping, e.g. a space becomes "%20";
                 // non-DLL files are registered under this relative name.
@@ -252,7 +252,7 @@ namespace Jalsalix.Container.Inj.Triad
                 // which CheckBitness treats as fitting any process.
                 string relativePath = Path.GetDirectoryName(destinationPath);
 
-                if (Path.GetExtension(sourse.Item2).ToLower() == ".dll")
+                if (Path.GetExtension(source.Item2).ToLower() == ".dll")
                 {
                     // Registration errors for a single file are logged and skipped so the rest of
                     // the package still loads; only errors in path handling above reach the outer
@@ -263,29 +263,29 @@ namespace Jalsalix.Container.Inj.Triad
                         // x64 copy of the same DLL must never both pass this check.
                         if (this.CheckBitness(relativePath))
                         {
-                            library.AddAssembly(productVersion, Path.GetFileNameWithoutExtension(sourse.Item2), productId, new string[] { sourse.Item2 });
+                            library.AddAssembly(productVersion, Path.GetFileNameWithoutExtension(source.Item2), productId, new string[] { source.Item2 });
                         }
                     }
                     catch (Exception ex)
                     {
-                        s_logger.LogFatal(nameof(AddFileToLibrary), "Unable to load assembly " + sourse.Item2 + " to library for the product. Product Id: " + productId + ". Product version: " + productVersion + ".", exception: ex);
+                        s_logger.LogFatal(nameof(AddFileToLibrary), "Unable to load assembly " + source.Item2 + " to library for the product. Product Id: " + productId + ". Product version: " + productVersion + ".", exception: ex);
                     }
                 }
                 else
                 {
                     try
                     {
-                        library.AddFile(productVersion, destinationPath, productId, new string[] { sourse.Item2 });
+                        library.AddFile(productVersion, destinationPath, productId, new string[] { source.Item2 });
                     }
                     catch (Exception ex)
                     {
-                        s_logger.LogFatal(nameof(AddFileToLibrary), "Unable to load plain file " + sourse.Item2 + " to library for the product. Product Id: " + productId + ". Product version: " + productVersion + ".", exception: ex);
+                        s_logger.LogFatal(nameof(AddFileToLibrary), "Unable to load plain file " + source.Item2 + " to library for the product. Product Id: " + productId + ". Product version: " + productVersion + ".", exception: ex);
                     }
                 }
             }
             catch (Exception ex)
             {
-                throw new AddFileToLibraryException("Unable to add file at " + sourse.Item2 + " to library.", ex);
+                throw new AddFileToLibraryException("Unable to add file at " + source.Item2 + " to library.", ex);
             }
         }
 

@@ -68,7 +68,7 @@ namespace Jalsalix.Container.Inj.Triad
         {
             // Runs before the store root is chosen, so config restoration happens even if folder
             // setup fails later.
-            CheckDebbugingMode();
+            CheckDebuggingMode();
 
             // The root includes this assembly's version, so each build gets its own set of store
             // folders.
@@ -152,7 +152,7 @@ namespace Jalsalix.Container.Inj.Triad
             return productPath;
         }
 
-        private void CheckDebbugingMode()
+        private void CheckDebuggingMode()
         {
             try
             {

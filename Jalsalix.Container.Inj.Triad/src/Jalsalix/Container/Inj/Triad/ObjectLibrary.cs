@@ -99,47 +99,47 @@ namespace Jalsalix.Container.Inj.Triad {
 		/// object to resolve (true). "App" and "Wnd" become COM IUnknown pointers, which are
 		/// tracked in wrappedObjects so the caller can release them after the call.
 		/// </summary>
-		private object[] ConvertStringParamsToObjects(string productId, Dictionary<string, bool> callparms, out List<object> wrappedObjects) {
-			var paramers = new List<object>();
+		private object[] ConvertStringParamsToObjects(string productId, Dictionary<string, bool> callparams, out List<object> wrappedObjects) {
+			var parameters = new List<object>();
 			wrappedObjects = new List<object>();
-			if (callparms != null) {
-				foreach (var kv in callparms) {
+			if (callparams != null) {
+				foreach (var kv in callparams) {
 					var key = kv.Key;
 					// if the JavaScript object key is strongly typed the bool will be false indicating that we can directly pass the value 
 
 					if (!kv.Value) {
-						paramers.Add(key);
+						parameters.Add(key);
 					} else if (key == "App") {
 						// GetIUnknownForObject adds a reference, so every pointer must be released
 						// once the call completes.
 						var windowPointer = Marshal.GetIUnknownForObject(GetObject(key, productId, null));
 						wrappedObjects.Add(new ReleasablePtr(windowPointer));
-						paramers.Add(windowPointer);
+						parameters.Add(windowPointer);
 					} else if (key == "Wnd") {
 						var activeWindowPointer = Marshal.GetIUnknownForObject(JalsalixLocator.Get<ActiveWindow>()());
 						wrappedObjects.Add(new ReleasablePtr(activeWindowPointer));
-						paramers.Add(activeWindowPointer);
+						parameters.Add(activeWindowPointer);
 					} else {
-						paramers.Add(GetObject(key, productId, null));
+						parameters.Add(GetObject(key, productId, null));
 					}
 				}
 			}
 
-			return paramers.ToArray();
+			return parameters.ToArray();
 		}
 
-		public void CreateObjectInitializer(string name, string productVersion, string productId, string assemblyName, string typeName, Dictionary<string, bool> callparms) {
+		public void CreateObjectInitializer(string name, string productVersion, string productId, string assemblyName, string typeName, Dictionary<string, bool> callparams) {
 			var domainProxy = GetDomainProxy(productVersion, productId);
 			// Builds a fresh object on each lookup; on failure it logs the error and yields null
 			// instead of throwing.
 			domainProxy.AddObject(name, () => {
 				List<object> insObjects = null;
 				try {
-					var parms = ConvertStringParamsToObjects(productId, callparms, out insObjects);
+					var parms = ConvertStringParamsToObjects(productId, callparams, out insObjects);
 					var obj = domainProxy.CreateObject(assemblyName, typeName, parms);
 					return obj;
 				} catch (Exception e) {
-					logger.LogError("CreateObjectInitializer", $"Failed to create an object: Global Name {name}, Product Id: {productId}, Product Version: {productVersion}, Assembly Name: {assemblyName}, Type Name: {typeName}", callparms, e);
+					logger.LogError("CreateObjectInitializer", $"Failed to create an object: Global Name {name}, Product Id: {productId}, Product Version: {productVersion}, Assembly Name: {assemblyName}, Type Name: {typeName}", callparams, e);
 				} finally {
 					ReleasePointers(insObjects);
 				}

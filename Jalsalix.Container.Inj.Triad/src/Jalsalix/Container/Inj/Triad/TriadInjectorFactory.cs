@@ -36,7 +36,7 @@ namespace Jalsalix.Container.Inj.Triad
             var wsfHost = windowLocator.Get<WSFHostImposter>();
             var manifestParser = new ManifestParser();
             var config = JalsalixLocator.Get<ITriadConfig>();
-            var introConfg = JalsalixLocator.Get<IntroMessage>();
+            var introConfig = JalsalixLocator.Get<IntroMessage>();
             var versionManager = JalsalixLocator.Get<VersionManager>();
             // The injector starts with no document shim and no processor; those are supplied
             // lazily through the children below.
@@ -137,7 +137,7 @@ namespace Jalsalix.Container.Inj.Triad
                         config),
                     new InjectoidObject(
                         "IntroConfiguration", 
-                        introConfg)),
+                        introConfig)),
 
                 new InjectoidObject(
                     "host",
@@ -213,7 +213,7 @@ namespace Jalsalix.Container.Inj.Triad
             var wsfHost = windowLocator.Get<WSFHostImposter>();
             var manifestParser = new ManifestParser();
             var config = JalsalixLocator.Get<ITriadConfig>();
-            var introConfg = JalsalixLocator.Get<IntroMessage>();
+            var introConfig = JalsalixLocator.Get<IntroMessage>();
             var versionManager = JalsalixLocator.Get<VersionManager>();
             // This web-view variant mirrors Create but exposes more legacy methods and resolves
             // several members lazily.
@@ -360,7 +360,7 @@ namespace Jalsalix.Container.Inj.Triad
                         JalsalixLocator.Get<BackgroundProduct>()),
                     new InjectoidObject(
                         "IntroConfiguration", 
-                        introConfg)),
+                        introConfig)),
 
                 new InjectoidObject(
                     "host",

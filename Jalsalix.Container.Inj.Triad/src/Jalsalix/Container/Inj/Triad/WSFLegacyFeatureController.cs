@@ -87,10 +87,10 @@ namespace Jalsalix.Container.Inj.Triad
             activators = new Dictionary<string, WSFJSCallable>();
         }
 
-        public void SetStaticContentPath(string dealproof, string draftinAssistant, string staticContent)
+        public void SetStaticContentPath(string dealproof, string draftingAssistant, string staticContent)
         {
             DealproofUrl = dealproof;
-            DraftinAssistantUrl = draftinAssistant;
+            DraftinAssistantUrl = draftingAssistant;
             StaticContentUrl = staticContent;
             // Each configured URL overrides only when non-empty, so an empty setting keeps the
             // value passed in.
@@ -102,10 +102,10 @@ namespace Jalsalix.Container.Inj.Triad
                     DealproofUrl = dealProofUrl;
                 }
 
-                string draftinAssistantUrl = config.LegacyDraftingAssistantUrl;
-                if (!string.IsNullOrEmpty(draftinAssistantUrl))
+                string draftingAssistantUrl = config.LegacyDraftingAssistantUrl;
+                if (!string.IsNullOrEmpty(draftingAssistantUrl))
                 {
-                    DraftinAssistantUrl = draftinAssistantUrl;
+                    DraftinAssistantUrl = draftingAssistantUrl;
                 }
 
                 string staticContentUrl = config.LegacyStaticContentUrl;
