@@ -112,9 +112,9 @@ namespace Jalsalix.Container.Inj.Triad {
 					} else if (key == "App") {
 						// GetIUnknownForObject adds a reference, so every pointer must be released
 						// once the call completes.
-						var windowPointer = Marshal.GetIUnknownForObject(GetObject(key, productId, null));
-						wrappedObjects.Add(new ReleasablePtr(windowPointer));
-						parameters.Add(windowPointer);
+						var appPointer = Marshal.GetIUnknownForObject(GetObject(key, productId, null));
+						wrappedObjects.Add(new ReleasablePtr(appPointer));
+						parameters.Add(appPointer);
 					} else if (key == "Wnd") {
 						var activeWindowPointer = Marshal.GetIUnknownForObject(JalsalixLocator.Get<ActiveWindow>()());
 						wrappedObjects.Add(new ReleasablePtr(activeWindowPointer));
@@ -133,15 +133,15 @@ namespace Jalsalix.Container.Inj.Triad {
 			// Builds a fresh object on each lookup; on failure it logs the error and yields null
 			// instead of throwing.
 			domainProxy.AddObject(name, () => {
-				List<object> insObjects = null;
+				List<object> wrappedObjects = null;
 				try {
-					var parms = ConvertStringParamsToObjects(productId, callparams, out insObjects);
+					var parms = ConvertStringParamsToObjects(productId, callparams, out wrappedObjects);
 					var obj = domainProxy.CreateObject(assemblyName, typeName, parms);
 					return obj;
 				} catch (Exception e) {
 					logger.LogError("CreateObjectInitializer", $"Failed to create an object: Global Name {name}, Product Id: {productId}, Product Version: {productVersion}, Assembly Name: {assemblyName}, Type Name: {typeName}", callparams, e);
 				} finally {
-					ReleasePointers(insObjects);
+					ReleasePointers(wrappedObjects);
 				}
 				return null;
 			});
@@ -152,10 +152,10 @@ namespace Jalsalix.Container.Inj.Triad {
 		/// and no name is registered.
 		/// </summary>
 		public void CreateSingletonObjectInitializer(string name, string productVersion, string productId, string assemblyName, string typeName, string ctorMethod, Dictionary<string, bool> callparams) {
-			List<object> insObjs = null;
+			List<object> wrappedObjects = null;
 			try {
 				var domainProxy = GetDomainProxy(productVersion, productId);
-				var parms = ConvertStringParamsToObjects(productId, callparams, out insObjs);
+				var parms = ConvertStringParamsToObjects(productId, callparams, out wrappedObjects);
 				if (string.IsNullOrEmpty(ctorMethod)) {
 					var obj = domainProxy.CreateObject(assemblyName, typeName, parms);
 					domainProxy.AddObject(name, () => obj);
@@ -166,7 +166,7 @@ namespace Jalsalix.Container.Inj.Triad {
 			} catch (Exception e) {
 				logger.LogError("CreateSingletonObjectInitializer", $"Failed to create an object: Global Name {name}, Product Id: {productId}, Product Version: {productVersion}, Assembly Name: {assemblyName}, Type Name: {typeName}, Ctor Method: {ctorMethod ?? string.Empty}", callparams, e);
 			} finally {
-				ReleasePointers(insObjs);
+				ReleasePointers(wrappedObjects);
 			}
 		}
 
@@ -175,9 +175,9 @@ namespace Jalsalix.Container.Inj.Triad {
 			// Creation is deferred to the domain's per-window singleton handling; like the other
 			// factories it yields null on failure.
 			domainProxy.AddWindowSingletonObject(name, () => {
-				List<object> insObjects = null;
+				List<object> wrappedObjects = null;
 				try {
-					var parms = ConvertStringParamsToObjects(productId, callparams, out insObjects);
+					var parms = ConvertStringParamsToObjects(productId, callparams, out wrappedObjects);
 					object obj;
 					if (string.IsNullOrEmpty(ctorMethod)) {
 						obj = domainProxy.CreateObject(assemblyName, typeName, parms);
@@ -188,35 +188,35 @@ namespace Jalsalix.Container.Inj.Triad {
 				} catch (Exception e) {
 					logger.LogError("CreateSingletonObjectInitializer", $"Failed to create an object: Global Name {name}, Product Id: {productId}, Product Version: {productVersion}, Assembly Name: {assemblyName}, Type Name: {typeName}, Ctor Method: {ctorMethod ?? string.Empty}", callparams, e);
 				} finally {
-					ReleasePointers(insObjects);
+					ReleasePointers(wrappedObjects);
 				}
 				return null;
 			});
 		}
 
 		public void CallTypeMethod(string productVersion, string productId, string assemblyName, string typeName, string method, Dictionary<string, bool> callparams) {
-			List<object> insObjects = null;
+			List<object> wrappedObjects = null;
 			try {
 				var domainProxy = GetDomainProxy(productVersion, productId);
-				var parms = ConvertStringParamsToObjects(productId, callparams, out insObjects);
+				var parms = ConvertStringParamsToObjects(productId, callparams, out wrappedObjects);
 				// Only public static methods can be invoked this way.
 				domainProxy.CallMethod(assemblyName, typeName, method, BindingFlags.Static | BindingFlags.Public | BindingFlags.InvokeMethod, parms);
 			} catch (Exception e) {
 				logger.LogError("CallTypeMethod", $"Failed to call a method: Global Name {method}, Product Id: {productId}, Product Version: {productVersion}, Assembly Name: {assemblyName}, Type Name: {typeName}", callparams, e);
 			} finally {
-				ReleasePointers(insObjects);
+				ReleasePointers(wrappedObjects);
 			}
 		}
 
 		/// <summary>
 		/// Disposes the tracked pointer wrappers; a null list means conversion never started.
 		/// </summary>
-		private void ReleasePointers(List<object> arr) {
-			if (arr == null) {
+		private void ReleasePointers(List<object> wrappedObjects) {
+			if (wrappedObjects == null) {
 				return;
 			}
 
-			foreach (var item in arr) {
+			foreach (var item in wrappedObjects) {
 				if (item is IDisposable) {
 					(item as IDisposable).Dispose();
 				}
@@ -261,9 +261,9 @@ namespace Jalsalix.Container.Inj.Triad {
 		}
 
 		public void SetAppDomainsData(string productId, string name, object data) {
-			var domPxy = GetDomainProxy(productId);
-			if (domPxy != null) {
-				domPxy.Loader.SetDomainData(name, data);
+			var domainProxy = GetDomainProxy(productId);
+			if (domainProxy != null) {
+				domainProxy.Loader.SetDomainData(name, data);
 			} else {
 				throw new Exception("No domain found for ID: " + productId);
 			}
