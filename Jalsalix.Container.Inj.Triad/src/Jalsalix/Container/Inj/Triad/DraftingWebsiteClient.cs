@@ -26,7 +26,7 @@ namespace Jalsalix.Container.Inj.Triad
     {
         private TaskScheduler scheduler;
         private ILogger logger = LoggerFactory.GetLogger(typeof(DraftingWebsiteClient));
-        private IClientScriptOperations script_ops = JalsalixLocator.Get<IClientScriptOperations>();
+        private IClientScriptOperations scriptOperations = JalsalixLocator.Get<IClientScriptOperations>();
         private ITriadConfig config = JalsalixLocator.Get<ITriadConfig>();
         private string activatingBaseUri = null;
 
@@ -163,7 +163,7 @@ namespace Jalsalix.Container.Inj.Triad
         {
             try
             {
-                script_ops.LogEventDetails(eventName, eventArgs);
+                scriptOperations.LogEventDetails(eventName, eventArgs);
             }
             catch (Exception ex)
             {

@@ -13,7 +13,7 @@ namespace Jalsalix.Container.Inj.Triad
         /// Each watcher's callback, so a watcher's event reaches only the callback registered with
         /// it.
         /// </summary>
-        private ConcurrentDictionary<FileSystemWatcher, FileWatcherEventDelegate> _filewatcher_event_map = new ConcurrentDictionary<FileSystemWatcher, FileWatcherEventDelegate>();
+        private ConcurrentDictionary<FileSystemWatcher, FileWatcherEventDelegate> fileWatcherEventMap = new ConcurrentDictionary<FileSystemWatcher, FileWatcherEventDelegate>();
 
         /// <summary>
         /// Watchers are only ever added; none is removed or disposed.
@@ -43,7 +43,7 @@ namespace Jalsalix.Container.Inj.Triad
             };
 
             // The watcher is the key, so registering the same callback twice gives two entries.
-            _filewatcher_event_map[fileSystemWatcher] = method;
+            fileWatcherEventMap[fileSystemWatcher] = method;
         }
 
 
@@ -53,7 +53,7 @@ namespace Jalsalix.Container.Inj.Triad
         private void OnFileWatcherEvent(object source, FileSystemEventArgs e)
         {
                 FileWatcherEventDelegate onFileChange;
-                if (_filewatcher_event_map.TryGetValue((FileSystemWatcher)source, out onFileChange))
+                if (fileWatcherEventMap.TryGetValue((FileSystemWatcher)source, out onFileChange))
                 {
                     FileInfo fileInfo = new FileInfo(e.FullPath);
                     // Events are skipped only when the attributes are exactly Hidden plus Archive;

@@ -90,26 +90,26 @@ namespace Jalsalix.Container.Inj.Triad
             // name.
             IInjectoid host = this.wrappingInjectors.Find(injectoid => injectoid.Name == "host");
             IInjectoid locator = this.wrappingInjectors.Find(injectoid => injectoid.Name == "locator");
-            IInjectoid current_document = this.wrappingInjectors.Find(injectoid => injectoid.Name == "DoInjection");
+            IInjectoid doInjection = this.wrappingInjectors.Find(injectoid => injectoid.Name == "DoInjection");
 
 var config = JalsalixLocator.Get<ITriadConfig>();
 
             if (!config.WebView2Mode)
             {
-                var scriptobject = new InjectoidObject(string.Empty, null,
-                    host, locator, current_document,
+                var scriptObject = new InjectoidObject(string.Empty, null,
+                    host, locator, doInjection,
                     new InjectoidObject("Triad", new TriadInterface(), new InjectoidMethod("LogJS", JalsalixLocator.Get<LoggerJS>(), null)));
 
                 // In the non-WebView2 path the pane is created through the DPI launcher, wrapped
                 // in a DpiProxy and kept hidden until shown explicitly.
                 viewerPane = new DpiProxy(
-                        dpiFormLauncher.RunInBestContext(() => new WSFViewerPaneImposter(scriptobject) { ShowAllowed = false }, false)
+                        dpiFormLauncher.RunInBestContext(() => new WSFViewerPaneImposter(scriptObject) { ShowAllowed = false }, false)
                     );
             }
             else
             {
-                var scriptobject = new InjectoidObject(String.Empty, null,
-                    host, locator, current_document,
+                var scriptObject = new InjectoidObject(String.Empty, null,
+                    host, locator, doInjection,
                     new InjectoidObject(
                         "Triad",
                         new TriadInterface(),
@@ -122,7 +122,7 @@ var config = JalsalixLocator.Get<ITriadConfig>();
                 // blocks.
                 Dispatcher dispatcher = System.Windows.Threading.Dispatcher.CurrentDispatcher;
 
-            viewerPane = new WSFViewerPaneImposter(scriptobject);
+            viewerPane = new WSFViewerPaneImposter(scriptObject);
 
                 dispatcher.InvokeAsync(() =>
                 {
@@ -286,14 +286,14 @@ var config = JalsalixLocator.Get<ITriadConfig>();
                 object app = objectLibrary.GetObject("App");
                 object doc = app.GetType().InvokeMember("ActiveDocument", BindingFlags.GetProperty | BindingFlags.Public | BindingFlags.Instance, null, app, null);
 
-                string Id = string.Empty;
+                string id = string.Empty;
                 // Any failure reading the stored id is swallowed so a missing property falls
                 // through to creation below.
                 try
                 {
                     object props = doc.GetType().InvokeMember("CustomDocumentProperties", BindingFlags.GetProperty | BindingFlags.Public | BindingFlags.Instance, null, doc, null);
                     object item = props.GetType().InvokeMember("Item", BindingFlags.GetProperty, null, props, new object[] { "WSI_DOC_ID" });
-                    Id = item.GetType().InvokeMember("Value", BindingFlags.GetProperty, null, item, new object[] { }).ToString();
+                    id = item.GetType().InvokeMember("Value", BindingFlags.GetProperty, null, item, new object[] { }).ToString();
                 }
                 catch
                 {
@@ -301,7 +301,7 @@ var config = JalsalixLocator.Get<ITriadConfig>();
 
                 // An empty id means the property was absent, unreadable or blank; a fresh GUID is
                 // then stored on the document so later reads return the same id.
-                if (Id == string.Empty)
+                if (id == string.Empty)
                 {
                     string newId = Guid.NewGuid().ToString();
                     object props = doc.GetType().InvokeMember("CustomDocumentProperties", BindingFlags.GetProperty | BindingFlags.Public | BindingFlags.Instance, null, doc, null);
@@ -309,10 +309,10 @@ var config = JalsalixLocator.Get<ITriadConfig>();
                     // GUID as its value.
                     props.GetType()
                         .InvokeMember("Add", BindingFlags.InvokeMethod, null, props, new object[] { "WSI_DOC_ID", false, 4, newId });
-                    Id = newId;
+                    id = newId;
                 }
 
-                return Id;
+                return id;
             }
         }
 
@@ -381,36 +381,36 @@ var config = JalsalixLocator.Get<ITriadConfig>();
 
         public void ActivateLegacyOptions()
         {
-            WSFViewerPaneImposter vCtrl;
+            WSFViewerPaneImposter viewerControl;
 
 var config = JalsalixLocator.Get<ITriadConfig>();
-            string strOptionURL = this.featureController.StaticContentUrl + "index.html#/drafting/options";
+            string optionsUrl = this.featureController.StaticContentUrl + "index.html#/drafting/options";
 
             object viewerPane = this.GetViewerPane();
 
             // The pane may be either a DpiProxy or the bare pane depending on the WebView2
             // setting, so both shapes are unwrapped here.
-            if (viewerPane is DpiProxy dpiProxyVpane)
-                vCtrl = dpiProxyVpane.WrappedObject as WSFViewerPaneImposter;
+            if (viewerPane is DpiProxy dpiProxy)
+                viewerControl = dpiProxy.WrappedObject as WSFViewerPaneImposter;
             else
-                vCtrl = viewerPane as WSFViewerPaneImposter;
+                viewerControl = viewerPane as WSFViewerPaneImposter;
 
             Action showOptionsForm = () =>
             {
                 // The size is reset only when the pane was last used as a popup.
-                if (vCtrl.LastOption == ViewerPaneOption.Popup)
+                if (viewerControl.LastOption == ViewerPaneOption.Popup)
                 {
-                    vCtrl.SetSize(700, 700, true);
+                    viewerControl.SetSize(700, 700, true);
                 }
-                vCtrl.ShowToolbar = false;
+                viewerControl.ShowToolbar = false;
 
-                vCtrl.ForceShowViewerPane(strOptionURL, ViewerPaneType.BrowserControl, ViewerPaneOption.Popup, false);
+                viewerControl.ForceShowViewerPane(optionsUrl, ViewerPaneType.BrowserControl, ViewerPaneOption.Popup, false);
             };
 
             // The options form must be shown on the pane's UI thread; calls from other threads are
             // marshalled with Invoke, which blocks until done.
-            if (vCtrl.InvokeRequired)
-                vCtrl.Invoke(showOptionsForm);
+            if (viewerControl.InvokeRequired)
+                viewerControl.Invoke(showOptionsForm);
             else
                 showOptionsForm();
         }

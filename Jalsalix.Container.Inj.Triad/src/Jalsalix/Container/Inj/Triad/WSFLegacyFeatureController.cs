@@ -247,9 +247,9 @@ namespace Jalsalix.Container.Inj.Triad
             string featureListItem = $"{featureName}:{ featureNameMap[menuName]}";
 
             // Activators are keyed by the current product, so nothing happens when no activator
-            // was registered for it; a missing key leaves _activator null.
-            activators.TryGetValue(windowRibbonWorker.CurrentProductId, out WSFJSCallable _activator);
-            if (_activator != null)
+            // was registered for it; a missing key leaves activator null.
+            activators.TryGetValue(windowRibbonWorker.CurrentProductId, out WSFJSCallable activator);
+            if (activator != null)
             {
                 // Deal Proof only receives its URL; it gets no injected object and no feature
                 // callback.
@@ -262,12 +262,12 @@ namespace Jalsalix.Container.Inj.Triad
                         // not reach the caller.
                         Task.Run(() =>
                         {
-                            InvokeMemberHelper.InvokeDispMethod(_activator.JsMethod, null, new object[] { DealproofUrl });
+                            InvokeMemberHelper.InvokeDispMethod(activator.JsMethod, null, new object[] { DealproofUrl });
                         });
                     }
                     else
                     {
-                        _activator.Call(DealproofUrl);
+                        activator.Call(DealproofUrl);
                     }
                 }
                 else
@@ -276,7 +276,7 @@ namespace Jalsalix.Container.Inj.Triad
                     {
                         Task.Run(() =>
                         {
-                            InvokeMemberHelper.InvokeDispMethod(_activator.JsMethod, null, new object[]
+                            InvokeMemberHelper.InvokeDispMethod(activator.JsMethod, null, new object[]
                                 {DraftinAssistantUrl + "drafting.html",
                                     new InjectoidObject(
                                         "",
@@ -314,7 +314,7 @@ namespace Jalsalix.Container.Inj.Triad
                     }
                     else
                     {
-                        _activator.Call(DraftinAssistantUrl + "drafting.html",
+                        activator.Call(DraftinAssistantUrl + "drafting.html",
                         new InjectoidObject(
                             "",
                             new JSCallback(new JSCallback.Callback(() =>
