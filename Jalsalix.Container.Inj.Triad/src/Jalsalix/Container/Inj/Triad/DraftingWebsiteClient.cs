@@ -174,7 +174,7 @@ namespace Jalsalix.Container.Inj.Triad
         [SuppressMessage("Microsoft.Usage", "CA1806:DoNotIgnoreMethodResults", MessageId = "System.Uri.#ctor(System.String)", Justification = "Not on Mono")]
         public string GetSignonToken(UserData userData, Uri signOnTokenUri)
         {
-            HttpWebRequest request = WebRequest.Create((string.Format(signOnTokenUri.ToString(), userData.AccessToken, userData.RegKey))) as HttpWebRequest;
+            HttpWebRequest request = WebRequest.Create(string.Format(signOnTokenUri.ToString(), userData.AccessToken, userData.RegKey)) as HttpWebRequest;
             request.Method = "GET";
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
             // Closed when read, or it holds its connection and the site's later requests wait for one.
@@ -194,7 +194,7 @@ namespace Jalsalix.Container.Inj.Triad
 
         public string GetSignOnUrl(string signOnToken, Uri signOnUri, Uri siteUri)
         {
-            return string.Format(signOnUri.ToString(), signOnToken, HttpUtility.UrlEncode(siteUri.PathAndQuery.ToString() + siteUri.Fragment));
+            return string.Format(signOnUri.ToString(), signOnToken, HttpUtility.UrlEncode(siteUri.PathAndQuery + siteUri.Fragment));
         }
 
         private async Task<HttpWebResponse> SendAsync(HttpWebRequest request, int timeout, string contentType = null, string data = null)

@@ -28,8 +28,7 @@ namespace Jalsalix.Container.Inj.Triad
                     // Http
                     try
                     {
-                        HttpWebResponse response;
-                        response = WebRequest.CreateHttp(location.ToString()).GetResponse() as HttpWebResponse;
+                        HttpWebResponse response = WebRequest.CreateHttp(location.ToString()).GetResponse() as HttpWebResponse;
                         if (response.StatusCode == HttpStatusCode.OK)
                         {
                             retrieved(true, response.GetResponseStream());

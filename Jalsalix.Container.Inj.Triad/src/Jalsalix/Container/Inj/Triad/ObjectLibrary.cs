@@ -136,8 +136,7 @@ namespace Jalsalix.Container.Inj.Triad {
 				List<object> wrappedObjects = null;
 				try {
 					var parms = ConvertStringParamsToObjects(productId, callparams, out wrappedObjects);
-					var obj = domainProxy.CreateObject(assemblyName, typeName, parms);
-					return obj;
+					return domainProxy.CreateObject(assemblyName, typeName, parms);
 				} catch (Exception e) {
 					logger.LogError("CreateObjectInitializer", $"Failed to create an object: Global Name {name}, Product Id: {productId}, Product Version: {productVersion}, Assembly Name: {assemblyName}, Type Name: {typeName}", callparams, e);
 				} finally {

@@ -63,7 +63,7 @@ namespace Jalsalix.Container.Inj.Triad
                         // For a deleted or renamed-away path this is false, because the file is no
                         // longer at that location.
                         bool isFile = File.Exists(e.FullPath);
-                        onFileChange(e.FullPath.ToString(), e.ChangeType.ToString(), isFile);
+                        onFileChange(e.FullPath, e.ChangeType.ToString(), isFile);
                     }
                 }
 

@@ -49,13 +49,10 @@ namespace Jalsalix.Container.Inj.Triad
             // failed call from a null result.
             try
             {
-                object result = t.InvokeMember(methodName, System.Reflection.BindingFlags.InvokeMethod | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance, null, JsMethod, parameters);
-
-                return result;
+                return t.InvokeMember(methodName, System.Reflection.BindingFlags.InvokeMethod | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance, null, JsMethod, parameters);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                String s = ex.Message;
             }
 
             return null;
