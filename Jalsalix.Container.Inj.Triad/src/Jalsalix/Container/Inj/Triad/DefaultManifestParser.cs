@@ -53,7 +53,7 @@ namespace Jalsalix.Container.Inj.Triad
         /// <param name="productId">Product Id.</param>
         /// <param name="library">Library.</param>
         /// <param name="fileStore">File store.</param>
-        public void Process(Jalsalix.Container.Inj.Triad.ManifestModels.ProductModel manifest, string productVersion, string productId, ILibraryInitializer library, IFileStore fileStore)
+        public void Process(ProductModel manifest, string productVersion, string productId, ILibraryInitializer library, IFileStore fileStore)
         {
             // The manifest is read in a fixed order: resources first, then settings copy, then the
             // target version is marked current. A failure inside LoadResources is logged and
@@ -261,7 +261,7 @@ namespace Jalsalix.Container.Inj.Triad
                     {
                         // Assemblies are registered by file name without extension, so an x86 and
                         // x64 copy of the same DLL must never both pass this check.
-                        if (this.CheckBitness(relativePath))
+                        if (CheckBitness(relativePath))
                         {
                             library.AddAssembly(productVersion, Path.GetFileNameWithoutExtension(source.Item2), productId, new string[] { source.Item2 });
                         }

@@ -46,7 +46,7 @@ namespace Jalsalix.Container.Inj.Triad
                     string path = location.LocalPath;
                     if (File.Exists(path))
                     {
-                        retrieved(true, new FileStream(path, System.IO.FileMode.Open, System.IO.FileAccess.Read));
+                        retrieved(true, new FileStream(path, FileMode.Open, FileAccess.Read));
                         return;
                     }
                 }
@@ -56,7 +56,7 @@ namespace Jalsalix.Container.Inj.Triad
                     string path = location.LocalPath;
                     if (File.Exists(path))
                     {
-                        retrieved(true, new FileStream(path, System.IO.FileMode.Open, System.IO.FileAccess.Read));
+                        retrieved(true, new FileStream(path, FileMode.Open, FileAccess.Read));
                         return;
                     }
                 }

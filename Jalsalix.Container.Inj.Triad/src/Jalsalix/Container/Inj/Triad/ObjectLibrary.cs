@@ -233,7 +233,7 @@ namespace Jalsalix.Container.Inj.Triad {
 		/// Product-domain objects take precedence; the global table is the fallback. Null is
 		/// returned when the product has no domain.
 		/// </summary>
-		public object GetObject(string name, string productid, Microsoft.Office.Interop.Word.Window wnd = null) {
+		public object GetObject(string name, string productid, Window wnd = null) {
 			var domainProxy = GetDomainProxy(productid);
 			if (domainProxy == null) {
 				return null;

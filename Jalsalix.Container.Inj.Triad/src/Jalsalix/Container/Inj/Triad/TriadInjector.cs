@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using Minerex.Utility;
-using Jalsalix.Container.Inj.Triad;
 using Jalsalix.Container.Inj.Triad.Injection;
 using Jalsalix.Interop;
 using Jalsalix.NuGetClient;

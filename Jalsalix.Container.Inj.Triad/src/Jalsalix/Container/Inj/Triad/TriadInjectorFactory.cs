@@ -3,7 +3,6 @@ using System.Windows.Forms;
 using Newtonsoft.Json;
 using System.Web;
 using Minerex.Utility;
-using Jalsalix.Container.Inj.Triad;
 using Jalsalix.Container.Inj.Triad.Injection;
 using Jalsalix.Utility;
 using Jalsalix.NuGetClient;

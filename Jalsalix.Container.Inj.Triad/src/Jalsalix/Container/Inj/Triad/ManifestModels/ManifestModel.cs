@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Newtonsoft.Json;
+using Jalsalix.Container.Inj.Triad.ManifestModels.SignOffModels;
 
 namespace Jalsalix.Container.Inj.Triad.ManifestModels
 {
@@ -50,14 +51,14 @@ namespace Jalsalix.Container.Inj.Triad.ManifestModels
         /// list; an absent key leaves it empty.
         /// </summary>
         [JsonProperty("webapi")]
-        [JsonConverter(typeof(SingleOrArrayConverter<Jalsalix.Container.Inj.Triad.ManifestModels.SignOffModels.WebApiSignOffModel>))]
-        public List<Jalsalix.Container.Inj.Triad.ManifestModels.SignOffModels.WebApiSignOffModel> WebApiMethods { get; set; } = new List<Jalsalix.Container.Inj.Triad.ManifestModels.SignOffModels.WebApiSignOffModel>();
+        [JsonConverter(typeof(SingleOrArrayConverter<WebApiSignOffModel>))]
+        public List<WebApiSignOffModel> WebApiMethods { get; set; } = new List<WebApiSignOffModel>();
 
         /// <summary>
         /// Same single-or-array handling as the web API methods above.
         /// </summary>
         [JsonProperty("clearcookie")]
-        [JsonConverter(typeof(SingleOrArrayConverter<Jalsalix.Container.Inj.Triad.ManifestModels.SignOffModels.ClearCookieSignOffModel>))]
-        public List<Jalsalix.Container.Inj.Triad.ManifestModels.SignOffModels.ClearCookieSignOffModel> ClearCookieMethods { get; set; } = new List<Jalsalix.Container.Inj.Triad.ManifestModels.SignOffModels.ClearCookieSignOffModel>();
+        [JsonConverter(typeof(SingleOrArrayConverter<ClearCookieSignOffModel>))]
+        public List<ClearCookieSignOffModel> ClearCookieMethods { get; set; } = new List<ClearCookieSignOffModel>();
     }
 }
