@@ -92,7 +92,7 @@ namespace Jalsalix.Container.Inj.Triad
             IInjectoid locator = this.wrappingInjectors.Find(injectoid => injectoid.Name == "locator");
             IInjectoid doInjection = this.wrappingInjectors.Find(injectoid => injectoid.Name == "DoInjection");
 
-var config = JalsalixLocator.Get<ITriadConfig>();
+            var config = JalsalixLocator.Get<ITriadConfig>();
 
             if (!config.WebView2Mode)
             {
@@ -122,7 +122,7 @@ var config = JalsalixLocator.Get<ITriadConfig>();
                 // blocks.
                 Dispatcher dispatcher = System.Windows.Threading.Dispatcher.CurrentDispatcher;
 
-            viewerPane = new WSFViewerPaneImposter(scriptObject);
+                viewerPane = new WSFViewerPaneImposter(scriptObject);
 
                 dispatcher.InvokeAsync(() =>
                 {
@@ -383,7 +383,7 @@ var config = JalsalixLocator.Get<ITriadConfig>();
         {
             WSFViewerPaneImposter viewerControl;
 
-var config = JalsalixLocator.Get<ITriadConfig>();
+            var config = JalsalixLocator.Get<ITriadConfig>();
             string optionsUrl = this.featureController.StaticContentUrl + "index.html#/drafting/options";
 
             object viewerPane = this.GetViewerPane();
