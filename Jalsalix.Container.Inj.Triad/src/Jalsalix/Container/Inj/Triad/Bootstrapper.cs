@@ -12,14 +12,14 @@ namespace Jalsalix.Container.Inj.Triad
         /// Builds the object library first so the same instance can be registered for both of its
         /// interfaces.
         /// </summary>
-        public static void RegisterServices(Container container, ObjectRetriever appretriever)
+        public static void RegisterServices(Container container, ObjectRetriever appRetriever)
         {
             // file store
             DirectoryFileStore fileStore = new DirectoryFileStore();
 
             // object library
             ObjectLibrary objectLibrary = new ObjectLibrary(fileStore);
-            objectLibrary.AddGlobalObjectRetriever(appretriever, "App");
+            objectLibrary.AddGlobalObjectRetriever(appRetriever, "App");
             // The host operations are looked up each time the object is retrieved, not at
             // registration.
             objectLibrary.AddGlobalObjectRetriever(new ObjectRetriever(() => JalsalixLocator.Get<IHostOperations>()), "HostOps");

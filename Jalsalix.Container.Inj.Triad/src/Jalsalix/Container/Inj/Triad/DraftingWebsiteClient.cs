@@ -207,9 +207,9 @@ namespace Jalsalix.Container.Inj.Triad
                 request.ContentType = contentType;
                 request.ContentLength = bits.Length;
 
-                using (Stream operation = request.GetRequestStream())
+                using (Stream requestStream = request.GetRequestStream())
                 {
-                    operation.Write(bits, 0, bits.Length);
+                    requestStream.Write(bits, 0, bits.Length);
                 }
             }
 

@@ -415,10 +415,10 @@ namespace Jalsalix.Container.Inj.Triad
                 showOptionsForm();
         }
 
-        private void Inject(object wdw, object obj, string name)
+        private void Inject(object window, object obj, string name)
         {
             // The window must support IExpando; the property is added at run time and then set.
-            var expando = (IExpando)wdw;
+            var expando = (IExpando)window;
             PropertyInfo p = expando.AddProperty(name);
             p.SetValue(expando, obj, null);
         }
