@@ -28,8 +28,7 @@ namespace Jalsalix.Container.Inj.Triad
                     // Http
                     try
                     {
-                        HttpWebResponse response;
-                        response = WebRequest.CreateHttp(location.ToString()).GetResponse() as HttpWebResponse;
+                        HttpWebResponse response = WebRequest.CreateHttp(location.ToString()).GetResponse() as HttpWebResponse;
                         if (response.StatusCode == HttpStatusCode.OK)
                         {
                             retrieved(true, response.GetResponseStream());
@@ -47,7 +46,7 @@ namespace Jalsalix.Container.Inj.Triad
                     string path = location.LocalPath;
                     if (File.Exists(path))
                     {
-                        retrieved(true, new FileStream(path, System.IO.FileMode.Open, System.IO.FileAccess.Read));
+                        retrieved(true, new FileStream(path, FileMode.Open, FileAccess.Read));
                         return;
                     }
                 }
@@ -57,7 +56,7 @@ namespace Jalsalix.Container.Inj.Triad
                     string path = location.LocalPath;
                     if (File.Exists(path))
                     {
-                        retrieved(true, new FileStream(path, System.IO.FileMode.Open, System.IO.FileAccess.Read));
+                        retrieved(true, new FileStream(path, FileMode.Open, FileAccess.Read));
                         return;
                     }
                 }

@@ -99,49 +99,48 @@ namespace Jalsalix.Container.Inj.Triad {
 		/// object to resolve (true). "App" and "Wnd" become COM IUnknown pointers, which are
 		/// tracked in wrappedObjects so the caller can release them after the call.
 		/// </summary>
-		private object[] ConvertStringParamsToObjects(string productId, Dictionary<string, bool> callparms, out List<object> wrappedObjects) {
-			var paramers = new List<object>();
+		private object[] ConvertStringParamsToObjects(string productId, Dictionary<string, bool> callparams, out List<object> wrappedObjects) {
+			var parameters = new List<object>();
 			wrappedObjects = new List<object>();
-			if (callparms != null) {
-				foreach (var kv in callparms) {
+			if (callparams != null) {
+				foreach (var kv in callparams) {
 					var key = kv.Key;
 					// if the JavaScript object key is strongly typed the bool will be false indicating that we can directly pass the value 
 
 					if (!kv.Value) {
-						paramers.Add(key);
+						parameters.Add(key);
 					} else if (key == "App") {
 						// GetIUnknownForObject adds a reference, so every pointer must be released
 						// once the call completes.
-						var windowPointer = Marshal.GetIUnknownForObject(GetObject(key, productId, null));
-						wrappedObjects.Add(new ReleasablePtr(windowPointer));
-						paramers.Add(windowPointer);
+						var appPointer = Marshal.GetIUnknownForObject(GetObject(key, productId, null));
+						wrappedObjects.Add(new ReleasablePtr(appPointer));
+						parameters.Add(appPointer);
 					} else if (key == "Wnd") {
 						var activeWindowPointer = Marshal.GetIUnknownForObject(JalsalixLocator.Get<ActiveWindow>()());
 						wrappedObjects.Add(new ReleasablePtr(activeWindowPointer));
-						paramers.Add(activeWindowPointer);
+						parameters.Add(activeWindowPointer);
 					} else {
-						paramers.Add(GetObject(key, productId, null));
+						parameters.Add(GetObject(key, productId, null));
 					}
 				}
 			}
 
-			return paramers.ToArray();
+			return parameters.ToArray();
 		}
 
-		public void CreateObjectInitializer(string name, string productVersion, string productId, string assemblyName, string typeName, Dictionary<string, bool> callparms) {
+		public void CreateObjectInitializer(string name, string productVersion, string productId, string assemblyName, string typeName, Dictionary<string, bool> callparams) {
 			var domainProxy = GetDomainProxy(productVersion, productId);
 			// Builds a fresh object on each lookup; on failure it logs the error and yields null
 			// instead of throwing.
 			domainProxy.AddObject(name, () => {
-				List<object> insObjects = null;
+				List<object> wrappedObjects = null;
 				try {
-					var parms = ConvertStringParamsToObjects(productId, callparms, out insObjects);
-					var obj = domainProxy.CreateObject(assemblyName, typeName, parms);
-					return obj;
+					var parms = ConvertStringParamsToObjects(productId, callparams, out wrappedObjects);
+					return domainProxy.CreateObject(assemblyName, typeName, parms);
 				} catch (Exception e) {
-					logger.LogError("CreateObjectInitializer", $"Failed to create an object: Global Name {name}, Product Id: {productId}, Product Version: {productVersion}, Assembly Name: {assemblyName}, Type Name: {typeName}", callparms, e);
+					logger.LogError("CreateObjectInitializer", $"Failed to create an object: Global Name {name}, Product Id: {productId}, Product Version: {productVersion}, Assembly Name: {assemblyName}, Type Name: {typeName}", callparams, e);
 				} finally {
-					ReleasePointers(insObjects);
+					ReleasePointers(wrappedObjects);
 				}
 				return null;
 			});
@@ -152,10 +151,10 @@ namespace Jalsalix.Container.Inj.Triad {
 		/// and no name is registered.
 		/// </summary>
 		public void CreateSingletonObjectInitializer(string name, string productVersion, string productId, string assemblyName, string typeName, string ctorMethod, Dictionary<string, bool> callparams) {
-			List<object> insObjs = null;
+			List<object> wrappedObjects = null;
 			try {
 				var domainProxy = GetDomainProxy(productVersion, productId);
-				var parms = ConvertStringParamsToObjects(productId, callparams, out insObjs);
+				var parms = ConvertStringParamsToObjects(productId, callparams, out wrappedObjects);
 				if (string.IsNullOrEmpty(ctorMethod)) {
 					var obj = domainProxy.CreateObject(assemblyName, typeName, parms);
 					domainProxy.AddObject(name, () => obj);
@@ -166,7 +165,7 @@ namespace Jalsalix.Container.Inj.Triad {
 			} catch (Exception e) {
 				logger.LogError("CreateSingletonObjectInitializer", $"Failed to create an object: Global Name {name}, Product Id: {productId}, Product Version: {productVersion}, Assembly Name: {assemblyName}, Type Name: {typeName}, Ctor Method: {ctorMethod ?? string.Empty}", callparams, e);
 			} finally {
-				ReleasePointers(insObjs);
+				ReleasePointers(wrappedObjects);
 			}
 		}
 
@@ -175,9 +174,9 @@ namespace Jalsalix.Container.Inj.Triad {
 			// Creation is deferred to the domain's per-window singleton handling; like the other
 			// factories it yields null on failure.
 			domainProxy.AddWindowSingletonObject(name, () => {
-				List<object> insObjects = null;
+				List<object> wrappedObjects = null;
 				try {
-					var parms = ConvertStringParamsToObjects(productId, callparams, out insObjects);
+					var parms = ConvertStringParamsToObjects(productId, callparams, out wrappedObjects);
 					object obj;
 					if (string.IsNullOrEmpty(ctorMethod)) {
 						obj = domainProxy.CreateObject(assemblyName, typeName, parms);
@@ -188,35 +187,35 @@ namespace Jalsalix.Container.Inj.Triad {
 				} catch (Exception e) {
 					logger.LogError("CreateSingletonObjectInitializer", $"Failed to create an object: Global Name {name}, Product Id: {productId}, Product Version: {productVersion}, Assembly Name: {assemblyName}, Type Name: {typeName}, Ctor Method: {ctorMethod ?? string.Empty}", callparams, e);
 				} finally {
-					ReleasePointers(insObjects);
+					ReleasePointers(wrappedObjects);
 				}
 				return null;
 			});
 		}
 
 		public void CallTypeMethod(string productVersion, string productId, string assemblyName, string typeName, string method, Dictionary<string, bool> callparams) {
-			List<object> insObjects = null;
+			List<object> wrappedObjects = null;
 			try {
 				var domainProxy = GetDomainProxy(productVersion, productId);
-				var parms = ConvertStringParamsToObjects(productId, callparams, out insObjects);
+				var parms = ConvertStringParamsToObjects(productId, callparams, out wrappedObjects);
 				// Only public static methods can be invoked this way.
 				domainProxy.CallMethod(assemblyName, typeName, method, BindingFlags.Static | BindingFlags.Public | BindingFlags.InvokeMethod, parms);
 			} catch (Exception e) {
 				logger.LogError("CallTypeMethod", $"Failed to call a method: Global Name {method}, Product Id: {productId}, Product Version: {productVersion}, Assembly Name: {assemblyName}, Type Name: {typeName}", callparams, e);
 			} finally {
-				ReleasePointers(insObjects);
+				ReleasePointers(wrappedObjects);
 			}
 		}
 
 		/// <summary>
 		/// Disposes the tracked pointer wrappers; a null list means conversion never started.
 		/// </summary>
-		private void ReleasePointers(List<object> arr) {
-			if (arr == null) {
+		private void ReleasePointers(List<object> wrappedObjects) {
+			if (wrappedObjects == null) {
 				return;
 			}
 
-			foreach (var item in arr) {
+			foreach (var item in wrappedObjects) {
 				if (item is IDisposable) {
 					(item as IDisposable).Dispose();
 				}
@@ -234,7 +233,7 @@ namespace Jalsalix.Container.Inj.Triad {
 		/// Product-domain objects take precedence; the global table is the fallback. Null is
 		/// returned when the product has no domain.
 		/// </summary>
-		public object GetObject(string name, string productid, Microsoft.Office.Interop.Word.Window wnd = null) {
+		public object GetObject(string name, string productid, Window wnd = null) {
 			var domainProxy = GetDomainProxy(productid);
 			if (domainProxy == null) {
 				return null;
@@ -261,9 +260,9 @@ namespace Jalsalix.Container.Inj.Triad {
 		}
 
 		public void SetAppDomainsData(string productId, string name, object data) {
-			var domPxy = GetDomainProxy(productId);
-			if (domPxy != null) {
-				domPxy.Loader.SetDomainData(name, data);
+			var domainProxy = GetDomainProxy(productId);
+			if (domainProxy != null) {
+				domainProxy.Loader.SetDomainData(name, data);
 			} else {
 				throw new Exception("No domain found for ID: " + productId);
 			}
