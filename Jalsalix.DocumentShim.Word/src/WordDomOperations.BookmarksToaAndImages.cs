@@ -25,7 +25,7 @@ namespace Jalsalix.DocumentShim.Word
         public JalsalixBookmark GetBookmark(string bookmarkName)
         {
             var bookmark = findBookmark(bookmarkName);
-            return bookmark == null ? null : CreateJALSALIXBookmark(bookmark);
+            return bookmark == null ? null : CreateJalsalixBookmark(bookmark);
         }
 
         public void RemoveBookmark(string bookmarkId)

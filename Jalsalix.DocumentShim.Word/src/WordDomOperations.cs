@@ -294,7 +294,7 @@ namespace Jalsalix.DocumentShim.Word
             var bookmarksInRange = getRange(range).Bookmarks;
             foreach (Bookmark bookmark in bookmarksInRange)
             {
-                JalsalixBookmark jalsalixBookmark = CreateJALSALIXBookmark(bookmark);
+                JalsalixBookmark jalsalixBookmark = CreateJalsalixBookmark(bookmark);
                 bookmarks.Add(jalsalixBookmark);
             }
             return bookmarks;
@@ -331,7 +331,7 @@ namespace Jalsalix.DocumentShim.Word
 
         }
 
-        private JalsalixBookmark CreateJALSALIXBookmark(Bookmark bookmark)
+        private JalsalixBookmark CreateJalsalixBookmark(Bookmark bookmark)
         {
             Chunk.Location location = Chunk.Location.Body;
             int locationIndex = 1;
@@ -411,7 +411,7 @@ namespace Jalsalix.DocumentShim.Word
             {
                 if (bookmark.Name.StartsWith(bookmarkPrefix))
                 {
-                    JalsalixBookmark jalsalixBookmark = CreateJALSALIXBookmark(bookmark);
+                    JalsalixBookmark jalsalixBookmark = CreateJalsalixBookmark(bookmark);
                     bookmarks.Add(jalsalixBookmark);
                 }
             }
