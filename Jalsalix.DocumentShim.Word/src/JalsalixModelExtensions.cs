@@ -124,9 +124,9 @@ namespace Jalsalix.DocumentShim.Word
 
         public static JalsalixLevel ToJalsalixEnum(this WdContentControlLevel level)
         {
-            if (Enum.TryParse(((int)level).ToString(), out JalsalixLevel trdflevel))
+            if (Enum.TryParse(((int)level).ToString(), out JalsalixLevel jalsalixLevel))
             {
-                return trdflevel;
+                return jalsalixLevel;
             }
             return JalsalixLevel.Inline;
         }
@@ -141,9 +141,9 @@ namespace Jalsalix.DocumentShim.Word
         }
         public static JalsalixContentControlType ToJalsalixEnum(this WdContentControlType type)
         {
-            if (Enum.TryParse(((int)type).ToString(), out JalsalixContentControlType trdftype))
+            if (Enum.TryParse(((int)type).ToString(), out JalsalixContentControlType jalsalixType))
             {
-                return trdftype;
+                return jalsalixType;
             }
             return JalsalixContentControlType.RichText;
         }

@@ -707,9 +707,9 @@ namespace Jalsalix.DocumentShim.Word
                         startFound.MoveEnd(WdUnits.wdCharacter, range.End - startFound.End);
                         endFound = true;
                     }
-                    int fulStart = startFound.Start - rangeStart;
-                    int fulEnd = endPosition - rangeStart;
-                    rangeFormatting.Add(new FormattingStepWithRange() { FormattingToken = formatToken, PositionStart = (fulStart > 0 ? fulStart : 0), PositionEnd = (fulEnd > 0 ? fulEnd : 0), WordRange = startFound.Duplicate });
+                    int stepStart = startFound.Start - rangeStart;
+                    int stepEnd = endPosition - rangeStart;
+                    rangeFormatting.Add(new FormattingStepWithRange() { FormattingToken = formatToken, PositionStart = (stepStart > 0 ? stepStart : 0), PositionEnd = (stepEnd > 0 ? stepEnd : 0), WordRange = startFound.Duplicate });
 
                     // Remembering the last match lets the check above end the loop when Find
                     // returns the same span twice.
@@ -863,12 +863,12 @@ namespace Jalsalix.DocumentShim.Word
                     returnedRange.Start = start;
                     break;
                 case Chunk.Location.TOC:
-                    var foundContent = document.TablesOfContents[index];
-                    returnedRange = foundContent.Range;
+                    var tableOfContents = document.TablesOfContents[index];
+                    returnedRange = tableOfContents.Range;
                     // For a table of contents, SetRange's result is discarded: the TOC's full
                     // Range is fetched again and returned, not the requested start and end.
                     returnedRange.SetRange(start, end);
-                    returnedRange = foundContent.Range;
+                    returnedRange = tableOfContents.Range;
                     break;
             }
 
@@ -985,7 +985,7 @@ namespace Jalsalix.DocumentShim.Word
             {
                 // Hidden bookmarks such as "_Toc" ones are only listed while ShowHidden is on, so
                 // it is switched on for the listing and the prior value put back afterwards.
-                bool bBkmkShowHidden = document.Bookmarks.ShowHidden;
+                bool showHiddenBookmarks = document.Bookmarks.ShowHidden;
                 document.Bookmarks.ShowHidden = true;
                 outRange.BookmarkIds = new List<string>();
                 foreach (Bookmark bookmark in range.Bookmarks)
@@ -1001,7 +1001,7 @@ namespace Jalsalix.DocumentShim.Word
                         logger.LogError("Exception while getting BookmarkIds from Bookmarks", e);
                     }
                 }
-                document.Bookmarks.ShowHidden = bBkmkShowHidden;
+                document.Bookmarks.ShowHidden = showHiddenBookmarks;
             }
             // Resets the mode to the window's current view settings rather than to what the range
             // had on entry.
@@ -1285,11 +1285,11 @@ namespace Jalsalix.DocumentShim.Word
             var range = getRange(targetRange.Start, targetRange.Start, targetRange.Location, targetRange.LocationIndex);
 
 
-            var TOA = document.TablesOfAuthorities;
+            var tablesOfAuthorities = document.TablesOfAuthorities;
             object longCitation = longText;
             object missingValue = Type.Missing;
             object categoryValue = category;
-            var field = TOA.MarkCitation(range, shortText, ref longCitation, ref missingValue, ref categoryValue);
+            var field = tablesOfAuthorities.MarkCitation(range, shortText, ref longCitation, ref missingValue, ref categoryValue);
 
             field.Code.Font.Name = toa.ToaEntryFont.FontName;
             // true returns the field code text, not its empty result.
@@ -1697,16 +1697,16 @@ namespace Jalsalix.DocumentShim.Word
                                 {
                                     object nil = null;
                                     object subAddress = bmToAdd;
-                                    Microsoft.Office.Interop.Word.Hyperlink hyp = document.Hyperlinks.Add(citationRange, ref nil, ref subAddress, (object)pageRangeMap.Item2, ref nil, ref nil);
+                                    Microsoft.Office.Interop.Word.Hyperlink hyperlink = document.Hyperlinks.Add(citationRange, ref nil, ref subAddress, (object)pageRangeMap.Item2, ref nil, ref nil);
 
-                                    if (hyp != null && hyp.Range != null)
+                                    if (hyperlink != null && hyperlink.Range != null)
                                     {
-                                        updateRangeFont(jalsalixCiteRange, hyp.Range);
-                                        ResetRangeFormatting(GetJalsalixRangeFromHyperLink(hyp), false);
+                                        updateRangeFont(jalsalixCiteRange, hyperlink.Range);
+                                        ResetRangeFormatting(GetJalsalixRangeFromHyperLink(hyperlink), false);
                                         // The hyperlink range can be longer than the page text it
                                         // replaced; the difference is added to the offset for the
                                         // next page in the same line.
-                                        paraInsertedLinkCharsOffset += (hyp.Range.End - hyp.Range.Start) - pageValue.Length;
+                                        paraInsertedLinkCharsOffset += (hyperlink.Range.End - hyperlink.Range.Start) - pageValue.Length;
                                         
                                     }
 
@@ -2031,15 +2031,15 @@ namespace Jalsalix.DocumentShim.Word
             citationValues.AddRange(citation.OtherInstances);
 
             var pages = new Dictionary<string, List<Tuple<string, string, Microsoft.Office.Interop.Word.Range>>>(); // Key - PageNumber, Value - items on that page
-            foreach (var cites in citationValues)
+            foreach (var cite in citationValues)
             {
 
                 var page = string.Empty;
                 Microsoft.Office.Interop.Word.Range range = null;
-                if (citePages.ContainsKey(cites.CiteId))
+                if (citePages.ContainsKey(cite.CiteId))
                 {
-                    page = citePages[cites.CiteId].Item1;
-                    range = citePages[cites.CiteId].Item2;
+                    page = citePages[cite.CiteId].Item1;
+                    range = citePages[cite.CiteId].Item2;
                 }
 
                 if (!string.IsNullOrEmpty(page) && range != null)
@@ -2048,7 +2048,7 @@ namespace Jalsalix.DocumentShim.Word
                     // A zero-length range at the start of the citation, used as the bookmark
                     // target.
                     var newRange = getRange(range.Start, range.Start, location, getIndexFor(range, location));
-                    var originalTRM = new JalsalixTextRetrievalMode
+                    var originalMode = new JalsalixTextRetrievalMode
                     {
                         IncludeFieldCodes = range.TextRetrievalMode.IncludeFieldCodes,
                         IncludeHiddenText = range.TextRetrievalMode.IncludeHiddenText
@@ -2057,8 +2057,8 @@ namespace Jalsalix.DocumentShim.Word
                     // range's mode is restored.
                     setTextRetrievalMode(range, false);
                     var text = range.Text;
-                    setTextRetrievalMode(range, originalTRM);
-                    var tempTuple = new Tuple<string, string, Microsoft.Office.Interop.Word.Range>(cites.CiteId, text, newRange);
+                    setTextRetrievalMode(range, originalMode);
+                    var tempTuple = new Tuple<string, string, Microsoft.Office.Interop.Word.Range>(cite.CiteId, text, newRange);
 
                     if (pages.ContainsKey(page))
                     {
@@ -2143,8 +2143,8 @@ namespace Jalsalix.DocumentShim.Word
             {
                 rng.Find.Text = (string)findText;
                 rng.Find.Replacement.Text = (string)replaceWithText;
-                var nReplace = (object)WdReplace.wdReplaceAll;
-                rng.Find.Execute(ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref nReplace, ref missing, ref missing, ref missing, ref missing);
+                var replace = (object)WdReplace.wdReplaceAll;
+                rng.Find.Execute(ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref replace, ref missing, ref missing, ref missing, ref missing);
             }
 
             stopWatch.Stop();
@@ -2294,8 +2294,8 @@ namespace Jalsalix.DocumentShim.Word
             // A non-positive index means "not supplied" and triggers a text search through the
             // notes; body paragraphs end at 1 through getIndexFor's fallback.
             index = index <= 0 ? getIndexFor(paragraph.Range, location) : index;
-            var modifedRange = getRangeWithoutTocPageNumber(document, paragraph.Range, location);
-            var jalsalixRange = mapJalsalixRangeFromRange(modifedRange, location, index, referencePosition, false, true, true);
+            var modifiedRange = getRangeWithoutTocPageNumber(document, paragraph.Range, location);
+            var jalsalixRange = mapJalsalixRangeFromRange(modifiedRange, location, index, referencePosition, false, true, true);
             return new JalsalixParagraph
             {
                 LeftIndent = (short)paragraph.LeftIndent,
@@ -2311,12 +2311,12 @@ namespace Jalsalix.DocumentShim.Word
             // location is kept as passed.
             location = location == Chunk.Location.Body ? getLocationFor(paragraph.Range) : location;
             index = index <= 0 ? getIndexFor(paragraph.Range, location) : index;
-            var modifedRange = getRangeWithoutTocPageNumber(document, paragraph.Range, location);
+            var modifiedRange = getRangeWithoutTocPageNumber(document, paragraph.Range, location);
             return new WordParagraph
             {
                 Location = location,
                 LocationIndex = index,
-                Range = modifedRange,
+                Range = modifiedRange,
                 ReferencePosition = referencePosition
             };
         }
@@ -2546,26 +2546,26 @@ namespace Jalsalix.DocumentShim.Word
             }
             return string.Empty;
         }
-        private void DeleteLink(Microsoft.Office.Interop.Word.Hyperlink h)
+        private void DeleteLink(Microsoft.Office.Interop.Word.Hyperlink hyperlink)
         {
             // The link's formatting runs are captured before deleting it, since deleting and
             // resetting color and underline below removes them. Small caps are left out.
-            var savedHyperlinkFormattingSteps = GetFormattingSteps(h.Range, false).ToList();
+            var savedHyperlinkFormattingSteps = GetFormattingSteps(hyperlink.Range, false).ToList();
             var savedUnderlineList = new List<JalsalixWordTextFormat>();
             foreach (FormattingStepWithRange formatStep in savedHyperlinkFormattingSteps)
             {
-                JalsalixWordTextFormat tempTf = new JalsalixWordTextFormat();
+                JalsalixWordTextFormat textFormat = new JalsalixWordTextFormat();
                 // One entry per step is added, even when the step is not underline, so
                 // savedUnderlineList stays index-aligned with savedHyperlinkFormattingSteps for
                 // setFormatting.
                 if (formatStep.FormattingToken.GetType() == typeof(UnderlineHtmlFormattingToken))
                 {
-                    tempTf.Underline = formatStep.WordRange.Underline;
+                    textFormat.Underline = formatStep.WordRange.Underline;
                 }
-                savedUnderlineList.Add(tempTf);
+                savedUnderlineList.Add(textFormat);
             }
 
-            string bookmarkId = getCitationBookmarkId(h);
+            string bookmarkId = getCitationBookmarkId(hyperlink);
             if (!string.IsNullOrEmpty(bookmarkId))
             {
                 // If the citation's underline was cached when the link was inserted, the cached
@@ -2588,8 +2588,8 @@ namespace Jalsalix.DocumentShim.Word
 
             // The link's range is taken before the link is deleted, since a deleted hyperlink has no
             // range to read.
-            var linkRange = h.Range;
-            h.Delete();
+            var linkRange = hyperlink.Range;
+            hyperlink.Delete();
 
             // Reset the link color and underline Word left on the text before re-applying the
             // saved runs.
@@ -2808,19 +2808,19 @@ namespace Jalsalix.DocumentShim.Word
             var savedUnderlineList = new List<JalsalixWordTextFormat>();
             foreach (FormattingStepWithRange step in highlightAndURLSteps)
             {
-                JalsalixWordTextFormat tempTf = new JalsalixWordTextFormat();
+                JalsalixWordTextFormat textFormat = new JalsalixWordTextFormat();
                 if (step.FormattingToken.GetType() == typeof(UnderlineHtmlFormattingToken))
                 {
-                    tempTf.Underline = step.WordRange.Underline;
+                    textFormat.Underline = step.WordRange.Underline;
                 }
-                savedUnderlineList.Add(tempTf);
+                savedUnderlineList.Add(textFormat);
             }
 
-            object Url = url;
-            object Missing = System.Reflection.Missing.Value;
-            object titleArg = Url;
+            object address = url;
+            object missing = System.Reflection.Missing.Value;
+            object screenTip = address;
             // The URL is also passed as the screen tip.
-            var existingHyperLink = document.Hyperlinks.Add(range, ref Url, ref Missing, ref titleArg, ref Missing, ref Missing);
+            var hyperlink = document.Hyperlinks.Add(range, ref address, ref missing, ref screenTip, ref missing, ref missing);
             // Word's hyperlink style underlines the text. With keepUnderline, that underline is
             // removed and the original underline is then restored by setFormatting.
             if (keepUnderline)
@@ -2835,7 +2835,7 @@ namespace Jalsalix.DocumentShim.Word
             if (!keepUnderline)
             {
                 // cache formatting steps some place and restore them in delete link
-                var citationBookmarkId = getCitationBookmarkId(existingHyperLink);
+                var citationBookmarkId = getCitationBookmarkId(hyperlink);
                 if (!string.IsNullOrEmpty(citationBookmarkId))
                 {
                     prevUnderlineFormattingSteps[citationBookmarkId] = highlightAndURLSteps.Where(step => step.FormattingToken.GetType() == typeof(UnderlineHtmlFormattingToken)).ToList();
@@ -3219,10 +3219,10 @@ namespace Jalsalix.DocumentShim.Word
         {
             logger.LogInfo("WordDomOperations.SelectText_Start", textToFind);
             object missingValue = System.Reflection.Missing.Value;
-            object MatchCase = false;
-            object Forward = isForward;
+            object matchCase = false;
+            object forward = isForward;
             // Backward searches wrap around the story.
-            object Substitute = isForward ? missingValue : (object)WdFindWrap.wdFindContinue;
+            object wrap = isForward ? missingValue : (object)WdFindWrap.wdFindContinue;
             Microsoft.Office.Interop.Word.Range range = null;
             if (jalsalixRangeToSearch == null)
             {
@@ -3247,11 +3247,11 @@ namespace Jalsalix.DocumentShim.Word
                 Microsoft.Office.Interop.Word.Range tmpRange = range.Duplicate;
                 // Example: 600 characters are searched as 254, 254 and 92.
                 int lengthToCheck = textToFind.Length - textLengthCounter < 254 ? textToFind.Length - textLengthCounter : 254;
-                object FindText = textToFind.Substring(textLengthCounter, lengthToCheck);
+                object findText = textToFind.Substring(textLengthCounter, lengthToCheck);
                 textLengthCounter += lengthToCheck;
 
-                bool isFound = tmpRange.Find.Execute(ref FindText, ref MatchCase, ref missingValue, ref missingValue,
-                    ref missingValue, ref missingValue, ref Forward, ref Substitute, ref missingValue,
+                bool isFound = tmpRange.Find.Execute(ref findText, ref matchCase, ref missingValue, ref missingValue,
+                    ref missingValue, ref missingValue, ref forward, ref wrap, ref missingValue,
                     ref missingValue, ref missingValue, ref missingValue, ref missingValue, ref missingValue,
                     ref missingValue);
                 if (!isFound)
@@ -3268,8 +3268,8 @@ namespace Jalsalix.DocumentShim.Word
                         {
                             return null;
                         }
-                        isFound = tmpRange.Find.Execute(ref FindText, ref MatchCase, ref missingValue, ref missingValue,
-                            ref missingValue, ref missingValue, ref Forward, ref Substitute, ref missingValue,
+                        isFound = tmpRange.Find.Execute(ref findText, ref matchCase, ref missingValue, ref missingValue,
+                            ref missingValue, ref missingValue, ref forward, ref wrap, ref missingValue,
                             ref missingValue, ref missingValue, ref missingValue, ref missingValue, ref missingValue,
                             ref missingValue);
                         if (!isFound)
