@@ -242,7 +242,7 @@ namespace Jalsalix.DocumentShim.Word
         {
             JalsalixRange jalsalixRange = GetRange(offset, offset + length);
 
-            (jalsalixRange == null ? document.Content : (Microsoft.Office.Interop.Word.Range)getRange(jalsalixRange)).Select();
+            (jalsalixRange == null ? document.Content : getRange(jalsalixRange)).Select();
         }
 
         public void DeleteBookmarksByPrefix(string bookmarkPrefix)
@@ -502,8 +502,8 @@ namespace Jalsalix.DocumentShim.Word
 
         public JalsalixRange GetSubrangeByOffsetAndLength(JalsalixRange jalsalixRange, int offset, int length, bool adjustmentForTablesNeeded = false, bool includeFormatting = false, string bookmarkId = "")
         {
-            var start = (object)jalsalixRange.Start;
-            var end = (object)jalsalixRange.End;
+            object start = jalsalixRange.Start;
+            object end = jalsalixRange.End;
             Microsoft.Office.Interop.Word.Range wordRange = null;
 
             switch (jalsalixRange.Location)
@@ -572,7 +572,6 @@ namespace Jalsalix.DocumentShim.Word
                 lengthEndOffset = 1;
 
             end = wordRange.End >= wordRange.Start + offset + length + endTagCharOffset ? wordRange.Characters[lengthEndOffset].End : wordRange.End;
-            Microsoft.Office.Interop.Word.Range returnedRange = null;
             switch (jalsalixRange.Location)
             {
                 case Chunk.Location.Body:
@@ -585,14 +584,12 @@ namespace Jalsalix.DocumentShim.Word
                     break;
             }
 
-            returnedRange = wordRange;
-
-            JalsalixRange jalsalixSubrange = mapJalsalixRangeFromRange(returnedRange, jalsalixRange.Location, jalsalixRange.LocationIndex, jalsalixRange.ReferencePosition, false);
+            JalsalixRange jalsalixSubrange = mapJalsalixRangeFromRange(wordRange, jalsalixRange.Location, jalsalixRange.LocationIndex, jalsalixRange.ReferencePosition, false);
             // Formatting is converted to HTML only on request, because each formatting kind runs a
             // separate Word Find pass over the range.
             if (includeFormatting)
             {
-                jalsalixSubrange.FormattingSteps = GetFormattingSteps(returnedRange);
+                jalsalixSubrange.FormattingSteps = GetFormattingSteps(wordRange);
                 TextFormatter tf = new TextFormatter();
                 jalsalixSubrange.FormattedText = tf.ConvertToHtml(jalsalixSubrange.FormattingSteps.ToList(), jalsalixSubrange);
             }
@@ -666,7 +663,7 @@ namespace Jalsalix.DocumentShim.Word
             if (searchForFont.SmallCaps != null)
                 startFound.Find.Font.SmallCaps = (int)searchForFont.SmallCaps;
             if (searchForFont.Underline != WdUnderline.wdUnderlineNone)
-                startFound.Find.Font.Underline = (WdUnderline)searchForFont.Underline;
+                startFound.Find.Font.Underline = searchForFont.Underline;
             object missing = Missing.Value;
             // Collapsing to the start makes Find search forward from the range start instead of
             // matching the whole range at once.
@@ -845,7 +842,7 @@ namespace Jalsalix.DocumentShim.Word
         /// </summary>
         private Microsoft.Office.Interop.Word.Range getRange(int start, int end, Chunk.Location location, int index)
         {
-            var returnedRange = (Microsoft.Office.Interop.Word.Range)null;
+            Microsoft.Office.Interop.Word.Range returnedRange = null;
             switch (location)
             {
                 case Chunk.Location.Body:
@@ -1265,13 +1262,11 @@ namespace Jalsalix.DocumentShim.Word
         public Dictionary<string, int> GetTableOfAuthoritiesCategories(Toa toa)
         {
             var categoryDict = new Dictionary<string, int>();
-            var catId = 1;
             foreach (var category in toa.Categories)
             {
                 if (!categoryDict.ContainsKey(category.Heading))
                 {
                     categoryDict.Add(category.Heading, category.CategoryId);
-                    catId++;
                 }
             }
 
@@ -1293,9 +1288,7 @@ namespace Jalsalix.DocumentShim.Word
 
             field.Code.Font.Name = toa.ToaEntryFont.FontName;
             // true returns the field code text, not its empty result.
-            JalsalixRange citationRange = mapJalsalixRangeFromRange(field.Code, targetRange.Location, targetRange.LocationIndex, targetRange.ReferencePosition, true);
-
-            return citationRange;
+            return mapJalsalixRangeFromRange(field.Code, targetRange.Location, targetRange.LocationIndex, targetRange.ReferencePosition, true);
         }
 
         public string GetFormattedText(int startIndex, int endIndex, JalsalixRange field)
@@ -2135,15 +2128,15 @@ namespace Jalsalix.DocumentShim.Word
         {
             System.Diagnostics.Stopwatch stopWatch = System.Diagnostics.Stopwatch.StartNew();
             object missing = Missing.Value;
-            object findText = "^~";  // Non-breaking hyphen search string
+            string findText = "^~";  // Non-breaking hyphen search string
             // Word stores its own non-breaking hyphen as a special character; "^~" finds it, and
             // the Unicode non-breaking hyphen replaces it.
-            object replaceWithText = "‑"; // Unicode character for non-breaking hyphen replacement string
+            string replaceWithText = "‑"; // Unicode character for non-breaking hyphen replacement string
             foreach (Microsoft.Office.Interop.Word.Range rng in document.StoryRanges)
             {
-                rng.Find.Text = (string)findText;
-                rng.Find.Replacement.Text = (string)replaceWithText;
-                var replace = (object)WdReplace.wdReplaceAll;
+                rng.Find.Text = findText;
+                rng.Find.Replacement.Text = replaceWithText;
+                object replace = WdReplace.wdReplaceAll;
                 rng.Find.Execute(ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref replace, ref missing, ref missing, ref missing, ref missing);
             }
 
@@ -2925,7 +2918,7 @@ namespace Jalsalix.DocumentShim.Word
                         try
                         {
                             var rangeWithFormatting = flagJalsalixLinkRanges[index++];
-                            Jalsalix.DocumentShim.DocumentObjects.JalsalixTextRetrievalMode origMode = new Jalsalix.DocumentShim.DocumentObjects.JalsalixTextRetrievalMode();
+                            var origMode = new JalsalixTextRetrievalMode();
                             origMode.IncludeFieldCodes = rangeWithFormatting.TextRetrievalMode.IncludeFieldCodes;
                             origMode.IncludeHiddenText = rangeWithFormatting.TextRetrievalMode.IncludeHiddenText;
                             setTextRetrievalMode(rangeWithFormatting, false);
@@ -3081,7 +3074,7 @@ namespace Jalsalix.DocumentShim.Word
 
         private static string TrySavingImageFromUrl(string imageUrl)
         {
-            var imgMgr = (IImageManager)new ImageManager();
+            IImageManager imgMgr = new ImageManager();
             var strImagePath = imgMgr.SaveImageFromURL(imageUrl);
             if (string.IsNullOrWhiteSpace(strImagePath))
             {
@@ -4139,8 +4132,7 @@ namespace Jalsalix.DocumentShim.Word
         {
             Microsoft.Office.Interop.Word.Dialog saveAsDialog = application.Dialogs[WdWordDialog.wdDialogFileSaveAs];
             object missing = Missing.Value;
-            int result = saveAsDialog.Show(ref missing);
-            return result;
+            return saveAsDialog.Show(ref missing);
         }
 
         public void Save()
