@@ -1604,8 +1604,10 @@ namespace Jalsalix.DocumentShim.Word
 
 
                 //Create a dictionary that contains CiteId mapped to first page the id appears on and its ranges
-                _ = viewType == WdViewType.wdWebView ? null : viewType = WdViewType.wdWebView;
-                _ = viewType == WdViewType.wdPrintView ? null : viewType = WdViewType.wdPrintView;
+                if (viewType != WdViewType.wdWebView)
+                    viewType = WdViewType.wdWebView;
+                if (viewType != WdViewType.wdPrintView)
+                    viewType = WdViewType.wdPrintView;
                 var citePages = GetCiteIdPageMap(toa);
                 // The view is restored as soon as the page map is built; finally restores it again
                 // if anything fails.
