@@ -189,7 +189,7 @@ namespace Jalsalix.DocumentShim.Word
         /// </summary>
         public static int Formatted(this int value)
         {
-            if (value == 9999999)
+            if (value == (int)WdConstants.wdUndefined)
             {
                 return 0;
             }

@@ -306,7 +306,7 @@ namespace Jalsalix.DocumentShim.Word
             fontName = bookmark.Range.Font.Name;
             fontSize = bookmark.Range.Font.Size;
 
-            if (fontName == "" || fontSize >= 9999999)
+            if (fontName == "" || fontSize >= (int)WdConstants.wdUndefined)
             {
                 bool fontFound = false;
 
@@ -393,7 +393,7 @@ namespace Jalsalix.DocumentShim.Word
             }
 
             var fontName = bookmark.Range.Font.Name == "" ? bookmark.Range.Characters.First.Font.Name : bookmark.Range.Font.Name;
-            float fontSize = bookmark.Range.Font.Size >= 9999999 ? bookmark.Range.Characters.First.Font.Size : bookmark.Range.Font.Size;
+            float fontSize = bookmark.Range.Font.Size >= (int)WdConstants.wdUndefined ? bookmark.Range.Characters.First.Font.Size : bookmark.Range.Font.Size;
 
             var bm = mapJalsalixBookmark(bookmark, location, locationIndex, bookmark.Range.get_Information(WdInformation.wdActiveEndPageNumber), fontName, fontSize);
             if (referencePosition != -1)
@@ -3137,7 +3137,7 @@ namespace Jalsalix.DocumentShim.Word
             var fontName = hyperlink.Range.Font.Name == "" ? hyperlink.Range.Characters.First.Font.Name : hyperlink.Range.Font.Name;
             // Word reports 9999999 as the size of a mixed-size range, and an empty name for mixed
             // fonts, so the first character's font is used.
-            float fontSize = hyperlink.Range.Font.Size >= 9999999 ? hyperlink.Range.Characters.First.Font.Size : hyperlink.Range.Font.Size;
+            float fontSize = hyperlink.Range.Font.Size >= (int)WdConstants.wdUndefined ? hyperlink.Range.Characters.First.Font.Size : hyperlink.Range.Font.Size;
             int page = hyperlink.Range.get_Information(WdInformation.wdActiveEndPageNumber);
             return new JalsalixRange
             {
