@@ -2882,8 +2882,8 @@ namespace Jalsalix.DocumentShim.Word
             var task = new System.Threading.Tasks.Task(() =>
             {
                 // Flag images are 0.19 inch square for the new style and 0.17 inch otherwise.
-                var imgHeight = useNewUKFlags ? 0.19f : 0.17f;
-                var imgWidth = useNewUKFlags ? 0.19f : 0.17f;
+                var imgHeight = useNewUKFlags ? 0.19f : Constants.IMAGE_HEIGHT_INCHES;
+                var imgWidth = useNewUKFlags ? 0.19f : Constants.IMAGE_WIDTH_INCHES;
 
                 // Live link ranges are captured before any flag is inserted, because Word ranges
                 // move with inserted content while stored positions would not. index below walks
@@ -2988,8 +2988,8 @@ namespace Jalsalix.DocumentShim.Word
         {
             var task = new System.Threading.Tasks.Task(() =>
             {
-                var imgHeight = useNewUKFlags ? 0.19f : 0.17f;
-                var imgWidth = useNewUKFlags ? 0.19f : 0.17f;
+                var imgHeight = useNewUKFlags ? 0.19f : Constants.IMAGE_HEIGHT_INCHES;
+                var imgWidth = useNewUKFlags ? 0.19f : Constants.IMAGE_WIDTH_INCHES;
 
                 var flagJalsalixLinkRanges = new List<Microsoft.Office.Interop.Word.Range>();
                 StringBuilder logData = new StringBuilder();
