@@ -33,7 +33,7 @@ namespace Jalsalix.DocumentShim.Word
        
         private readonly Window window;
 
-        private int WORD_DOCUMENT_CORRUPTED = -2146822496;
+        private const int WORD_DOCUMENT_CORRUPTED = -2146822496;
 
         public bool PrintHiddenText
         {
