@@ -33,7 +33,7 @@ namespace Jalsalix.DocumentShim.Word
        
         private readonly Window window;
 
-        private int WORD_DOCUMENT_CORRUPTED = -2146822496;
+        private const int WORD_DOCUMENT_CORRUPTED = -2146822496;
 
         public bool PrintHiddenText
         {
@@ -242,7 +242,7 @@ namespace Jalsalix.DocumentShim.Word
         {
             JalsalixRange jalsalixRange = GetRange(offset, offset + length);
 
-            (jalsalixRange == null ? document.Content : (Microsoft.Office.Interop.Word.Range)getRange(jalsalixRange)).Select();
+            (jalsalixRange == null ? document.Content : getRange(jalsalixRange)).Select();
         }
 
         public void DeleteBookmarksByPrefix(string bookmarkPrefix)
@@ -294,7 +294,7 @@ namespace Jalsalix.DocumentShim.Word
             var bookmarksInRange = getRange(range).Bookmarks;
             foreach (Bookmark bookmark in bookmarksInRange)
             {
-                JalsalixBookmark jalsalixBookmark = CreateJALSALIXBookmark(bookmark);
+                JalsalixBookmark jalsalixBookmark = CreateJalsalixBookmark(bookmark);
                 bookmarks.Add(jalsalixBookmark);
             }
             return bookmarks;
@@ -306,7 +306,7 @@ namespace Jalsalix.DocumentShim.Word
             fontName = bookmark.Range.Font.Name;
             fontSize = bookmark.Range.Font.Size;
 
-            if (fontName == "" || fontSize >= 9999999)
+            if (fontName == "" || fontSize >= (int)WdConstants.wdUndefined)
             {
                 bool fontFound = false;
 
@@ -331,7 +331,7 @@ namespace Jalsalix.DocumentShim.Word
 
         }
 
-        private JalsalixBookmark CreateJALSALIXBookmark(Bookmark bookmark)
+        private JalsalixBookmark CreateJalsalixBookmark(Bookmark bookmark)
         {
             Chunk.Location location = Chunk.Location.Body;
             int locationIndex = 1;
@@ -393,7 +393,7 @@ namespace Jalsalix.DocumentShim.Word
             }
 
             var fontName = bookmark.Range.Font.Name == "" ? bookmark.Range.Characters.First.Font.Name : bookmark.Range.Font.Name;
-            float fontSize = bookmark.Range.Font.Size >= 9999999 ? bookmark.Range.Characters.First.Font.Size : bookmark.Range.Font.Size;
+            float fontSize = bookmark.Range.Font.Size >= (int)WdConstants.wdUndefined ? bookmark.Range.Characters.First.Font.Size : bookmark.Range.Font.Size;
 
             var bm = mapJalsalixBookmark(bookmark, location, locationIndex, bookmark.Range.get_Information(WdInformation.wdActiveEndPageNumber), fontName, fontSize);
             if (referencePosition != -1)
@@ -411,7 +411,7 @@ namespace Jalsalix.DocumentShim.Word
             {
                 if (bookmark.Name.StartsWith(bookmarkPrefix))
                 {
-                    JalsalixBookmark jalsalixBookmark = CreateJALSALIXBookmark(bookmark);
+                    JalsalixBookmark jalsalixBookmark = CreateJalsalixBookmark(bookmark);
                     bookmarks.Add(jalsalixBookmark);
                 }
             }
@@ -502,8 +502,8 @@ namespace Jalsalix.DocumentShim.Word
 
         public JalsalixRange GetSubrangeByOffsetAndLength(JalsalixRange jalsalixRange, int offset, int length, bool adjustmentForTablesNeeded = false, bool includeFormatting = false, string bookmarkId = "")
         {
-            var start = (object)jalsalixRange.Start;
-            var end = (object)jalsalixRange.End;
+            object start = jalsalixRange.Start;
+            object end = jalsalixRange.End;
             Microsoft.Office.Interop.Word.Range wordRange = null;
 
             switch (jalsalixRange.Location)
@@ -572,7 +572,6 @@ namespace Jalsalix.DocumentShim.Word
                 lengthEndOffset = 1;
 
             end = wordRange.End >= wordRange.Start + offset + length + endTagCharOffset ? wordRange.Characters[lengthEndOffset].End : wordRange.End;
-            Microsoft.Office.Interop.Word.Range returnedRange = null;
             switch (jalsalixRange.Location)
             {
                 case Chunk.Location.Body:
@@ -585,14 +584,12 @@ namespace Jalsalix.DocumentShim.Word
                     break;
             }
 
-            returnedRange = wordRange;
-
-            JalsalixRange jalsalixSubrange = mapJalsalixRangeFromRange(returnedRange, jalsalixRange.Location, jalsalixRange.LocationIndex, jalsalixRange.ReferencePosition, false);
+            JalsalixRange jalsalixSubrange = mapJalsalixRangeFromRange(wordRange, jalsalixRange.Location, jalsalixRange.LocationIndex, jalsalixRange.ReferencePosition, false);
             // Formatting is converted to HTML only on request, because each formatting kind runs a
             // separate Word Find pass over the range.
             if (includeFormatting)
             {
-                jalsalixSubrange.FormattingSteps = GetFormattingSteps(returnedRange);
+                jalsalixSubrange.FormattingSteps = GetFormattingSteps(wordRange);
                 TextFormatter tf = new TextFormatter();
                 jalsalixSubrange.FormattedText = tf.ConvertToHtml(jalsalixSubrange.FormattingSteps.ToList(), jalsalixSubrange);
             }
@@ -666,7 +663,7 @@ namespace Jalsalix.DocumentShim.Word
             if (searchForFont.SmallCaps != null)
                 startFound.Find.Font.SmallCaps = (int)searchForFont.SmallCaps;
             if (searchForFont.Underline != WdUnderline.wdUnderlineNone)
-                startFound.Find.Font.Underline = (WdUnderline)searchForFont.Underline;
+                startFound.Find.Font.Underline = searchForFont.Underline;
             object missing = Missing.Value;
             // Collapsing to the start makes Find search forward from the range start instead of
             // matching the whole range at once.
@@ -707,9 +704,9 @@ namespace Jalsalix.DocumentShim.Word
                         startFound.MoveEnd(WdUnits.wdCharacter, range.End - startFound.End);
                         endFound = true;
                     }
-                    int fulStart = startFound.Start - rangeStart;
-                    int fulEnd = endPosition - rangeStart;
-                    rangeFormatting.Add(new FormattingStepWithRange() { FormattingToken = formatToken, PositionStart = (fulStart > 0 ? fulStart : 0), PositionEnd = (fulEnd > 0 ? fulEnd : 0), WordRange = startFound.Duplicate });
+                    int stepStart = startFound.Start - rangeStart;
+                    int stepEnd = endPosition - rangeStart;
+                    rangeFormatting.Add(new FormattingStepWithRange() { FormattingToken = formatToken, PositionStart = (stepStart > 0 ? stepStart : 0), PositionEnd = (stepEnd > 0 ? stepEnd : 0), WordRange = startFound.Duplicate });
 
                     // Remembering the last match lets the check above end the loop when Find
                     // returns the same span twice.
@@ -845,7 +842,7 @@ namespace Jalsalix.DocumentShim.Word
         /// </summary>
         private Microsoft.Office.Interop.Word.Range getRange(int start, int end, Chunk.Location location, int index)
         {
-            var returnedRange = (Microsoft.Office.Interop.Word.Range)null;
+            Microsoft.Office.Interop.Word.Range returnedRange = null;
             switch (location)
             {
                 case Chunk.Location.Body:
@@ -863,12 +860,12 @@ namespace Jalsalix.DocumentShim.Word
                     returnedRange.Start = start;
                     break;
                 case Chunk.Location.TOC:
-                    var foundContent = document.TablesOfContents[index];
-                    returnedRange = foundContent.Range;
+                    var tableOfContents = document.TablesOfContents[index];
+                    returnedRange = tableOfContents.Range;
                     // For a table of contents, SetRange's result is discarded: the TOC's full
                     // Range is fetched again and returned, not the requested start and end.
                     returnedRange.SetRange(start, end);
-                    returnedRange = foundContent.Range;
+                    returnedRange = tableOfContents.Range;
                     break;
             }
 
@@ -985,7 +982,7 @@ namespace Jalsalix.DocumentShim.Word
             {
                 // Hidden bookmarks such as "_Toc" ones are only listed while ShowHidden is on, so
                 // it is switched on for the listing and the prior value put back afterwards.
-                bool bBkmkShowHidden = document.Bookmarks.ShowHidden;
+                bool showHiddenBookmarks = document.Bookmarks.ShowHidden;
                 document.Bookmarks.ShowHidden = true;
                 outRange.BookmarkIds = new List<string>();
                 foreach (Bookmark bookmark in range.Bookmarks)
@@ -1001,7 +998,7 @@ namespace Jalsalix.DocumentShim.Word
                         logger.LogError("Exception while getting BookmarkIds from Bookmarks", e);
                     }
                 }
-                document.Bookmarks.ShowHidden = bBkmkShowHidden;
+                document.Bookmarks.ShowHidden = showHiddenBookmarks;
             }
             // Resets the mode to the window's current view settings rather than to what the range
             // had on entry.
@@ -1265,13 +1262,11 @@ namespace Jalsalix.DocumentShim.Word
         public Dictionary<string, int> GetTableOfAuthoritiesCategories(Toa toa)
         {
             var categoryDict = new Dictionary<string, int>();
-            var catId = 1;
             foreach (var category in toa.Categories)
             {
                 if (!categoryDict.ContainsKey(category.Heading))
                 {
                     categoryDict.Add(category.Heading, category.CategoryId);
-                    catId++;
                 }
             }
 
@@ -1285,17 +1280,15 @@ namespace Jalsalix.DocumentShim.Word
             var range = getRange(targetRange.Start, targetRange.Start, targetRange.Location, targetRange.LocationIndex);
 
 
-            var TOA = document.TablesOfAuthorities;
+            var tablesOfAuthorities = document.TablesOfAuthorities;
             object longCitation = longText;
             object missingValue = Type.Missing;
             object categoryValue = category;
-            var field = TOA.MarkCitation(range, shortText, ref longCitation, ref missingValue, ref categoryValue);
+            var field = tablesOfAuthorities.MarkCitation(range, shortText, ref longCitation, ref missingValue, ref categoryValue);
 
             field.Code.Font.Name = toa.ToaEntryFont.FontName;
             // true returns the field code text, not its empty result.
-            JalsalixRange citationRange = mapJalsalixRangeFromRange(field.Code, targetRange.Location, targetRange.LocationIndex, targetRange.ReferencePosition, true);
-
-            return citationRange;
+            return mapJalsalixRangeFromRange(field.Code, targetRange.Location, targetRange.LocationIndex, targetRange.ReferencePosition, true);
         }
 
         public string GetFormattedText(int startIndex, int endIndex, JalsalixRange field)
@@ -1611,8 +1604,10 @@ namespace Jalsalix.DocumentShim.Word
 
 
                 //Create a dictionary that contains CiteId mapped to first page the id appears on and its ranges
-                _ = viewType == WdViewType.wdWebView ? null : viewType = WdViewType.wdWebView;
-                _ = viewType == WdViewType.wdPrintView ? null : viewType = WdViewType.wdPrintView;
+                if (viewType != WdViewType.wdWebView)
+                    viewType = WdViewType.wdWebView;
+                if (viewType != WdViewType.wdPrintView)
+                    viewType = WdViewType.wdPrintView;
                 var citePages = GetCiteIdPageMap(toa);
                 // The view is restored as soon as the page map is built; finally restores it again
                 // if anything fails.
@@ -1697,16 +1692,16 @@ namespace Jalsalix.DocumentShim.Word
                                 {
                                     object nil = null;
                                     object subAddress = bmToAdd;
-                                    Microsoft.Office.Interop.Word.Hyperlink hyp = document.Hyperlinks.Add(citationRange, ref nil, ref subAddress, (object)pageRangeMap.Item2, ref nil, ref nil);
+                                    Microsoft.Office.Interop.Word.Hyperlink hyperlink = document.Hyperlinks.Add(citationRange, ref nil, ref subAddress, (object)pageRangeMap.Item2, ref nil, ref nil);
 
-                                    if (hyp != null && hyp.Range != null)
+                                    if (hyperlink != null && hyperlink.Range != null)
                                     {
-                                        updateRangeFont(jalsalixCiteRange, hyp.Range);
-                                        ResetRangeFormatting(GetJalsalixRangeFromHyperLink(hyp), false);
+                                        updateRangeFont(jalsalixCiteRange, hyperlink.Range);
+                                        ResetRangeFormatting(GetJalsalixRangeFromHyperLink(hyperlink), false);
                                         // The hyperlink range can be longer than the page text it
                                         // replaced; the difference is added to the offset for the
                                         // next page in the same line.
-                                        paraInsertedLinkCharsOffset += (hyp.Range.End - hyp.Range.Start) - pageValue.Length;
+                                        paraInsertedLinkCharsOffset += (hyperlink.Range.End - hyperlink.Range.Start) - pageValue.Length;
                                         
                                     }
 
@@ -2031,15 +2026,15 @@ namespace Jalsalix.DocumentShim.Word
             citationValues.AddRange(citation.OtherInstances);
 
             var pages = new Dictionary<string, List<Tuple<string, string, Microsoft.Office.Interop.Word.Range>>>(); // Key - PageNumber, Value - items on that page
-            foreach (var cites in citationValues)
+            foreach (var cite in citationValues)
             {
 
                 var page = string.Empty;
                 Microsoft.Office.Interop.Word.Range range = null;
-                if (citePages.ContainsKey(cites.CiteId))
+                if (citePages.ContainsKey(cite.CiteId))
                 {
-                    page = citePages[cites.CiteId].Item1;
-                    range = citePages[cites.CiteId].Item2;
+                    page = citePages[cite.CiteId].Item1;
+                    range = citePages[cite.CiteId].Item2;
                 }
 
                 if (!string.IsNullOrEmpty(page) && range != null)
@@ -2048,7 +2043,7 @@ namespace Jalsalix.DocumentShim.Word
                     // A zero-length range at the start of the citation, used as the bookmark
                     // target.
                     var newRange = getRange(range.Start, range.Start, location, getIndexFor(range, location));
-                    var originalTRM = new JalsalixTextRetrievalMode
+                    var originalMode = new JalsalixTextRetrievalMode
                     {
                         IncludeFieldCodes = range.TextRetrievalMode.IncludeFieldCodes,
                         IncludeHiddenText = range.TextRetrievalMode.IncludeHiddenText
@@ -2057,8 +2052,8 @@ namespace Jalsalix.DocumentShim.Word
                     // range's mode is restored.
                     setTextRetrievalMode(range, false);
                     var text = range.Text;
-                    setTextRetrievalMode(range, originalTRM);
-                    var tempTuple = new Tuple<string, string, Microsoft.Office.Interop.Word.Range>(cites.CiteId, text, newRange);
+                    setTextRetrievalMode(range, originalMode);
+                    var tempTuple = new Tuple<string, string, Microsoft.Office.Interop.Word.Range>(cite.CiteId, text, newRange);
 
                     if (pages.ContainsKey(page))
                     {
@@ -2135,16 +2130,16 @@ namespace Jalsalix.DocumentShim.Word
         {
             System.Diagnostics.Stopwatch stopWatch = System.Diagnostics.Stopwatch.StartNew();
             object missing = Missing.Value;
-            object findText = "^~";  // Non-breaking hyphen search string
+            string findText = "^~";  // Non-breaking hyphen search string
             // Word stores its own non-breaking hyphen as a special character; "^~" finds it, and
             // the Unicode non-breaking hyphen replaces it.
-            object replaceWithText = "‑"; // Unicode character for non-breaking hyphen replacement string
+            string replaceWithText = "‑"; // Unicode character for non-breaking hyphen replacement string
             foreach (Microsoft.Office.Interop.Word.Range rng in document.StoryRanges)
             {
-                rng.Find.Text = (string)findText;
-                rng.Find.Replacement.Text = (string)replaceWithText;
-                var nReplace = (object)WdReplace.wdReplaceAll;
-                rng.Find.Execute(ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref nReplace, ref missing, ref missing, ref missing, ref missing);
+                rng.Find.Text = findText;
+                rng.Find.Replacement.Text = replaceWithText;
+                object replace = WdReplace.wdReplaceAll;
+                rng.Find.Execute(ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref replace, ref missing, ref missing, ref missing, ref missing);
             }
 
             stopWatch.Stop();
@@ -2294,8 +2289,8 @@ namespace Jalsalix.DocumentShim.Word
             // A non-positive index means "not supplied" and triggers a text search through the
             // notes; body paragraphs end at 1 through getIndexFor's fallback.
             index = index <= 0 ? getIndexFor(paragraph.Range, location) : index;
-            var modifedRange = getRangeWithoutTocPageNumber(document, paragraph.Range, location);
-            var jalsalixRange = mapJalsalixRangeFromRange(modifedRange, location, index, referencePosition, false, true, true);
+            var modifiedRange = getRangeWithoutTocPageNumber(document, paragraph.Range, location);
+            var jalsalixRange = mapJalsalixRangeFromRange(modifiedRange, location, index, referencePosition, false, true, true);
             return new JalsalixParagraph
             {
                 LeftIndent = (short)paragraph.LeftIndent,
@@ -2311,12 +2306,12 @@ namespace Jalsalix.DocumentShim.Word
             // location is kept as passed.
             location = location == Chunk.Location.Body ? getLocationFor(paragraph.Range) : location;
             index = index <= 0 ? getIndexFor(paragraph.Range, location) : index;
-            var modifedRange = getRangeWithoutTocPageNumber(document, paragraph.Range, location);
+            var modifiedRange = getRangeWithoutTocPageNumber(document, paragraph.Range, location);
             return new WordParagraph
             {
                 Location = location,
                 LocationIndex = index,
-                Range = modifedRange,
+                Range = modifiedRange,
                 ReferencePosition = referencePosition
             };
         }
@@ -2546,26 +2541,26 @@ namespace Jalsalix.DocumentShim.Word
             }
             return string.Empty;
         }
-        private void DeleteLink(Microsoft.Office.Interop.Word.Hyperlink h)
+        private void DeleteLink(Microsoft.Office.Interop.Word.Hyperlink hyperlink)
         {
             // The link's formatting runs are captured before deleting it, since deleting and
             // resetting color and underline below removes them. Small caps are left out.
-            var savedHyperlinkFormattingSteps = GetFormattingSteps(h.Range, false).ToList();
+            var savedHyperlinkFormattingSteps = GetFormattingSteps(hyperlink.Range, false).ToList();
             var savedUnderlineList = new List<JalsalixWordTextFormat>();
             foreach (FormattingStepWithRange formatStep in savedHyperlinkFormattingSteps)
             {
-                JalsalixWordTextFormat tempTf = new JalsalixWordTextFormat();
+                JalsalixWordTextFormat textFormat = new JalsalixWordTextFormat();
                 // One entry per step is added, even when the step is not underline, so
                 // savedUnderlineList stays index-aligned with savedHyperlinkFormattingSteps for
                 // setFormatting.
                 if (formatStep.FormattingToken.GetType() == typeof(UnderlineHtmlFormattingToken))
                 {
-                    tempTf.Underline = formatStep.WordRange.Underline;
+                    textFormat.Underline = formatStep.WordRange.Underline;
                 }
-                savedUnderlineList.Add(tempTf);
+                savedUnderlineList.Add(textFormat);
             }
 
-            string bookmarkId = getCitationBookmarkId(h);
+            string bookmarkId = getCitationBookmarkId(hyperlink);
             if (!string.IsNullOrEmpty(bookmarkId))
             {
                 // If the citation's underline was cached when the link was inserted, the cached
@@ -2588,8 +2583,8 @@ namespace Jalsalix.DocumentShim.Word
 
             // The link's range is taken before the link is deleted, since a deleted hyperlink has no
             // range to read.
-            var linkRange = h.Range;
-            h.Delete();
+            var linkRange = hyperlink.Range;
+            hyperlink.Delete();
 
             // Reset the link color and underline Word left on the text before re-applying the
             // saved runs.
@@ -2808,19 +2803,19 @@ namespace Jalsalix.DocumentShim.Word
             var savedUnderlineList = new List<JalsalixWordTextFormat>();
             foreach (FormattingStepWithRange step in highlightAndURLSteps)
             {
-                JalsalixWordTextFormat tempTf = new JalsalixWordTextFormat();
+                JalsalixWordTextFormat textFormat = new JalsalixWordTextFormat();
                 if (step.FormattingToken.GetType() == typeof(UnderlineHtmlFormattingToken))
                 {
-                    tempTf.Underline = step.WordRange.Underline;
+                    textFormat.Underline = step.WordRange.Underline;
                 }
-                savedUnderlineList.Add(tempTf);
+                savedUnderlineList.Add(textFormat);
             }
 
-            object Url = url;
-            object Missing = System.Reflection.Missing.Value;
-            object titleArg = Url;
+            object address = url;
+            object missing = System.Reflection.Missing.Value;
+            object screenTip = address;
             // The URL is also passed as the screen tip.
-            var existingHyperLink = document.Hyperlinks.Add(range, ref Url, ref Missing, ref titleArg, ref Missing, ref Missing);
+            var hyperlink = document.Hyperlinks.Add(range, ref address, ref missing, ref screenTip, ref missing, ref missing);
             // Word's hyperlink style underlines the text. With keepUnderline, that underline is
             // removed and the original underline is then restored by setFormatting.
             if (keepUnderline)
@@ -2835,7 +2830,7 @@ namespace Jalsalix.DocumentShim.Word
             if (!keepUnderline)
             {
                 // cache formatting steps some place and restore them in delete link
-                var citationBookmarkId = getCitationBookmarkId(existingHyperLink);
+                var citationBookmarkId = getCitationBookmarkId(hyperlink);
                 if (!string.IsNullOrEmpty(citationBookmarkId))
                 {
                     prevUnderlineFormattingSteps[citationBookmarkId] = highlightAndURLSteps.Where(step => step.FormattingToken.GetType() == typeof(UnderlineHtmlFormattingToken)).ToList();
@@ -2887,8 +2882,8 @@ namespace Jalsalix.DocumentShim.Word
             var task = new System.Threading.Tasks.Task(() =>
             {
                 // Flag images are 0.19 inch square for the new style and 0.17 inch otherwise.
-                var imgHeight = useNewUKFlags ? 0.19f : 0.17f;
-                var imgWidth = useNewUKFlags ? 0.19f : 0.17f;
+                var imgHeight = useNewUKFlags ? 0.19f : Constants.IMAGE_HEIGHT_INCHES;
+                var imgWidth = useNewUKFlags ? 0.19f : Constants.IMAGE_WIDTH_INCHES;
 
                 // Live link ranges are captured before any flag is inserted, because Word ranges
                 // move with inserted content while stored positions would not. index below walks
@@ -2925,7 +2920,7 @@ namespace Jalsalix.DocumentShim.Word
                         try
                         {
                             var rangeWithFormatting = flagJalsalixLinkRanges[index++];
-                            Jalsalix.DocumentShim.DocumentObjects.JalsalixTextRetrievalMode origMode = new Jalsalix.DocumentShim.DocumentObjects.JalsalixTextRetrievalMode();
+                            var origMode = new JalsalixTextRetrievalMode();
                             origMode.IncludeFieldCodes = rangeWithFormatting.TextRetrievalMode.IncludeFieldCodes;
                             origMode.IncludeHiddenText = rangeWithFormatting.TextRetrievalMode.IncludeHiddenText;
                             setTextRetrievalMode(rangeWithFormatting, false);
@@ -2993,8 +2988,8 @@ namespace Jalsalix.DocumentShim.Word
         {
             var task = new System.Threading.Tasks.Task(() =>
             {
-                var imgHeight = useNewUKFlags ? 0.19f : 0.17f;
-                var imgWidth = useNewUKFlags ? 0.19f : 0.17f;
+                var imgHeight = useNewUKFlags ? 0.19f : Constants.IMAGE_HEIGHT_INCHES;
+                var imgWidth = useNewUKFlags ? 0.19f : Constants.IMAGE_WIDTH_INCHES;
 
                 var flagJalsalixLinkRanges = new List<Microsoft.Office.Interop.Word.Range>();
                 StringBuilder logData = new StringBuilder();
@@ -3081,7 +3076,7 @@ namespace Jalsalix.DocumentShim.Word
 
         private static string TrySavingImageFromUrl(string imageUrl)
         {
-            var imgMgr = (IImageManager)new ImageManager();
+            IImageManager imgMgr = new ImageManager();
             var strImagePath = imgMgr.SaveImageFromURL(imageUrl);
             if (string.IsNullOrWhiteSpace(strImagePath))
             {
@@ -3142,7 +3137,7 @@ namespace Jalsalix.DocumentShim.Word
             var fontName = hyperlink.Range.Font.Name == "" ? hyperlink.Range.Characters.First.Font.Name : hyperlink.Range.Font.Name;
             // Word reports 9999999 as the size of a mixed-size range, and an empty name for mixed
             // fonts, so the first character's font is used.
-            float fontSize = hyperlink.Range.Font.Size >= 9999999 ? hyperlink.Range.Characters.First.Font.Size : hyperlink.Range.Font.Size;
+            float fontSize = hyperlink.Range.Font.Size >= (int)WdConstants.wdUndefined ? hyperlink.Range.Characters.First.Font.Size : hyperlink.Range.Font.Size;
             int page = hyperlink.Range.get_Information(WdInformation.wdActiveEndPageNumber);
             return new JalsalixRange
             {
@@ -3219,10 +3214,10 @@ namespace Jalsalix.DocumentShim.Word
         {
             logger.LogInfo("WordDomOperations.SelectText_Start", textToFind);
             object missingValue = System.Reflection.Missing.Value;
-            object MatchCase = false;
-            object Forward = isForward;
+            object matchCase = false;
+            object forward = isForward;
             // Backward searches wrap around the story.
-            object Substitute = isForward ? missingValue : (object)WdFindWrap.wdFindContinue;
+            object wrap = isForward ? missingValue : (object)WdFindWrap.wdFindContinue;
             Microsoft.Office.Interop.Word.Range range = null;
             if (jalsalixRangeToSearch == null)
             {
@@ -3247,11 +3242,11 @@ namespace Jalsalix.DocumentShim.Word
                 Microsoft.Office.Interop.Word.Range tmpRange = range.Duplicate;
                 // Example: 600 characters are searched as 254, 254 and 92.
                 int lengthToCheck = textToFind.Length - textLengthCounter < 254 ? textToFind.Length - textLengthCounter : 254;
-                object FindText = textToFind.Substring(textLengthCounter, lengthToCheck);
+                object findText = textToFind.Substring(textLengthCounter, lengthToCheck);
                 textLengthCounter += lengthToCheck;
 
-                bool isFound = tmpRange.Find.Execute(ref FindText, ref MatchCase, ref missingValue, ref missingValue,
-                    ref missingValue, ref missingValue, ref Forward, ref Substitute, ref missingValue,
+                bool isFound = tmpRange.Find.Execute(ref findText, ref matchCase, ref missingValue, ref missingValue,
+                    ref missingValue, ref missingValue, ref forward, ref wrap, ref missingValue,
                     ref missingValue, ref missingValue, ref missingValue, ref missingValue, ref missingValue,
                     ref missingValue);
                 if (!isFound)
@@ -3268,8 +3263,8 @@ namespace Jalsalix.DocumentShim.Word
                         {
                             return null;
                         }
-                        isFound = tmpRange.Find.Execute(ref FindText, ref MatchCase, ref missingValue, ref missingValue,
-                            ref missingValue, ref missingValue, ref Forward, ref Substitute, ref missingValue,
+                        isFound = tmpRange.Find.Execute(ref findText, ref matchCase, ref missingValue, ref missingValue,
+                            ref missingValue, ref missingValue, ref forward, ref wrap, ref missingValue,
                             ref missingValue, ref missingValue, ref missingValue, ref missingValue, ref missingValue,
                             ref missingValue);
                         if (!isFound)
@@ -4139,8 +4134,7 @@ namespace Jalsalix.DocumentShim.Word
         {
             Microsoft.Office.Interop.Word.Dialog saveAsDialog = application.Dialogs[WdWordDialog.wdDialogFileSaveAs];
             object missing = Missing.Value;
-            int result = saveAsDialog.Show(ref missing);
-            return result;
+            return saveAsDialog.Show(ref missing);
         }
 
         public void Save()
