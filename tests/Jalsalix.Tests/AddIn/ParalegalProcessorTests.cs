@@ -4,7 +4,7 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using Jalsalix.DocumentShim.DocumentChunk;
 using Jalsalix.DocumentShim.DocumentCitations;
-using Jalsalix.ParalegalProcessor.CitePositionDitector;
+using Jalsalix.ParalegalProcessor.CitePositionDetector;
 using Jalsalix.ParalegalProcessor.LayeredWindowManager;
 using Jalsalix.ParalegalProcessor.LayeredWindowManager.Struct;
 using Microsoft.Office.Interop.Word;

@@ -12,7 +12,7 @@ using Jalsalix.ParalegalProcessor.LayeredWindowManager.Struct;
 using Jalsalix.Utility;
 using Window = Microsoft.Office.Interop.Word.Window;
 
-namespace Jalsalix.ParalegalProcessor.CitePositionDitector
+namespace Jalsalix.ParalegalProcessor.CitePositionDetector
 {
     public class CitationDetector : ICitationDetector
     {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Threading;
 using Jalsalix.DocumentShim.DocumentCitations;
 
-namespace Jalsalix.ParalegalProcessor.CitePositionDitector
+namespace Jalsalix.ParalegalProcessor.CitePositionDetector
 {
     /// <summary>
     /// Finds the citations visible in a document window and their screen coordinates (implemented by

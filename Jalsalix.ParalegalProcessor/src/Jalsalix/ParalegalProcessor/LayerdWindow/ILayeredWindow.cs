@@ -1,6 +1,6 @@
 using Jalsalix.ParalegalProcessor.LayeredWindowManager.Struct;
 
-namespace Jalsalix.ParalegalProcessor.LayerdWindow
+namespace Jalsalix.ParalegalProcessor.LayeredWindow
 {
     public interface ILayeredWindow
     {

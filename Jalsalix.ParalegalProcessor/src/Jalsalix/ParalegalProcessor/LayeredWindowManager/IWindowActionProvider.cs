@@ -5,7 +5,7 @@ using Point = System.Drawing.Point;
 using Word = Microsoft.Office.Interop.Word;
 using WinRECT = System.Windows.Rect;
 using Jalsalix.ParalegalProcessor.LayeredWindowManager.Struct;
-using Jalsalix.ParalegalProcessor.LayerdWindow;
+using Jalsalix.ParalegalProcessor.LayeredWindow;
 
 namespace Jalsalix.ParalegalProcessor.LayeredWindowManager
 {

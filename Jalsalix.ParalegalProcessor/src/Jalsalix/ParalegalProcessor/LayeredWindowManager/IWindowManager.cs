@@ -1,7 +1,7 @@
 using Microsoft.Office.Interop.Word;
 using Window = Microsoft.Office.Interop.Word.Window;
 using Color = System.Drawing.Color;
-using Jalsalix.ParalegalProcessor.LayerdWindow;
+using Jalsalix.ParalegalProcessor.LayeredWindow;
 using WdLineSpacing = Microsoft.Office.Interop.Word.WdLineSpacing;
 using Jalsalix.ParalegalProcessor.LayeredWindowManager.Struct;
 using System.Threading;
