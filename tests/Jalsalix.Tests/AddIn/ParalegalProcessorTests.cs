@@ -61,7 +61,7 @@ namespace Jalsalix.Tests.AddIn
 
         private class WholeWindowProvider : IWindowActionProvider
         {
-            public RECT GetWordDocumentRect(Window window, bool isCleintRect = false) => new RECT { Left = 0, Top = 0, Right = 800, Bottom = 600 };
+            public RECT GetWordDocumentRect(Window window, bool isClientRect = false) => new RECT { Left = 0, Top = 0, Right = 800, Bottom = 600 };
             public RECT GetDpiRECT(RECT rect, Window window) => rect;
             public Tuple<bool, double> GetScale(Window window) => Tuple.Create(false, 1.0);
             public Range GetRangeFromPoint(Window window, int x, int y) => x == 0 ? window.Document.Range(0, 0) : window.Document.Content;

@@ -236,7 +236,7 @@ namespace Jalsalix.ParalegalProcessor.CitePositionDetector
             {
                 // Any failure above falls back to the client-area range. That range can be null,
                 // and ValidateRange then returns an empty list.
-                visibleRange = GetClientDocumetRange(windowRect, activeWindow);
+                visibleRange = GetClientDocumentRange(windowRect, activeWindow);
                 ranges = ValidateRange(visibleRange, activeWindow, windowRect, false);
             }
 
@@ -249,7 +249,7 @@ namespace Jalsalix.ParalegalProcessor.CitePositionDetector
         /// <param name="windowRect">Rectangle area to get ranges</param>
         /// <param name="activeWindow">Document window</param>
         /// <returns></returns>
-        private Range GetClientDocumetRange(RECT windowRect, Window activeWindow)
+        private Range GetClientDocumentRange(RECT windowRect, Window activeWindow)
         {
             try
             {
@@ -276,10 +276,10 @@ namespace Jalsalix.ParalegalProcessor.CitePositionDetector
         /// </summary>
         /// <param name="visibleRange">Range whose part has been corrupted</param>
         /// <param name="activeWindow">Document window</param>
-        /// <param name="windoRectangle">Rectangle area to get ranges</param>
+        /// <param name="windowRectangle">Rectangle area to get ranges</param>
         /// <param name="isRangeCorrupted">Signal that no needs to further check the ranges</param>
         /// <returns></returns>
-        public List<Range> ValidateRange(Range visibleRange, Window activeWindow, RECT windoRectangle, bool isRangeCorrupted)
+        public List<Range> ValidateRange(Range visibleRange, Window activeWindow, RECT windowRectangle, bool isRangeCorrupted)
         {
             List<Range> ranges = new List<Range>();
             if (visibleRange != null)
@@ -299,16 +299,16 @@ namespace Jalsalix.ParalegalProcessor.CitePositionDetector
                         return ranges;
                     }
 
-                    int windoRectHeight = windoRectangle.Bottom - windoRectangle.Top;
-                    int limit = windoRectangle.Bottom;
+                    int windowRectHeight = windowRectangle.Bottom - windowRectangle.Top;
+                    int limit = windowRectangle.Bottom;
 
                     // The non-short-circuit | always runs IsRangeCorrupted, even when splitting is
                     // already forced.
-                    if (IsRangeCorrupted(visibleRange, activeWindow, height, windoRectHeight) | isRangeCorrupted)
+                    if (IsRangeCorrupted(visibleRange, activeWindow, height, windowRectHeight) | isRangeCorrupted)
                     {
                         int start = visibleRange.Start; // Start point for range to be created
                         int end = visibleRange.End; // End point for range to be created                        
-                        int visibleHeight = windoRectangle.Top + height;
+                        int visibleHeight = windowRectangle.Top + height;
                         bool isVisible = visibleHeight < limit;
                         // Splits the range at note reference marks in 1000-character steps. It
                         // stops once the summed height of all ranges so far reaches the bottom of
@@ -321,7 +321,7 @@ namespace Jalsalix.ParalegalProcessor.CitePositionDetector
                                 ranges.AddRange(splittedRanges);
                                 // The height is summed again over every range collected so far,
                                 // not only the new ones, starting from the top of the rectangle.
-                                visibleHeight = windoRectangle.Top;
+                                visibleHeight = windowRectangle.Top;
                                 foreach (var item in ranges)
                                 {
                                     activeWindow.GetPoint(out _, out _, out _, out int itemHeight, item);
@@ -445,9 +445,9 @@ namespace Jalsalix.ParalegalProcessor.CitePositionDetector
             List<Range> ranges = new List<Range>();
             
             List<int> starts = new List<int>();
-            Document docuement = activeWindow.Document;
-            Footnotes footnotes = docuement.Footnotes;
-            Endnotes endNotes = docuement.Endnotes;
+            Document document = activeWindow.Document;
+            Footnotes footnotes = document.Footnotes;
+            Endnotes endNotes = document.Endnotes;
             foreach (Footnote footnote in footnotes)
             {
                 Range footnoteRange = footnote.Reference;

@@ -13,7 +13,7 @@ namespace Jalsalix.ParalegalProcessor.LayeredWindow
         /// </summary>
         void DrawLineVisual(double thickness, int x1, int y1, int x2,int y2);
         void HideLayeredWindow();
-        void CloseLayerdWindow();
+        void CloseLayeredWindow();
         /// <summary>
         /// Moves and sizes the overlay to match the given rectangle.
         /// </summary>

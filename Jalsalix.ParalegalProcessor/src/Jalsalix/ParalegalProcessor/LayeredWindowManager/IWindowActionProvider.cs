@@ -12,10 +12,10 @@ namespace Jalsalix.ParalegalProcessor.LayeredWindowManager
     public interface IWindowActionProvider
     {
         /// <summary>
-        /// When isCleintRect is true the client area is returned instead of the full window
+        /// When isClientRect is true the client area is returned instead of the full window
         /// rectangle.
         /// </summary>
-        RECT GetWordDocumentRect(Microsoft.Office.Interop.Word.Window window,bool isCleintRect=false);
+        RECT GetWordDocumentRect(Microsoft.Office.Interop.Word.Window window,bool isClientRect=false);
         /// <summary>
         /// Rescales a rectangle for the display scaling of the monitor that shows the window.
         /// </summary>
