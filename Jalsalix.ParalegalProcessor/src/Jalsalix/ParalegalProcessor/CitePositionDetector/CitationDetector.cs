@@ -597,7 +597,7 @@ namespace Jalsalix.ParalegalProcessor.CitePositionDetector
                                     item.Left = (int)(wordRect.Left - windowRect.Left);
                                     // Height is the scaled measured height without the multiplier.
                                     // The multiplier affects only Top.
-                                    item.Height = (int)height;
+                                    item.Height = height;
                                     // Top is the bottom edge of the adjusted word rectangle,
                                     // relative to the window.
                                     item.Top = (int)(wordRect.Bottom - windowRect.Top);
@@ -754,7 +754,7 @@ namespace Jalsalix.ParalegalProcessor.CitePositionDetector
                     Rect wordRectTop = new Rect(left, top, width, height*multiplier1);
                     Rect wordRectBottom = new Rect(left2, top2, width2, height2*multiplier2);
                     item.Left = (int)(wordRectTop.Left - windowRect.Left);
-                    item.Height = (int)height;
+                    item.Height = height;
                     // Unlike GetCiteCoordinates, Top here is the top edge of the first word.
                     item.Top = (int)(wordRectTop.Top - windowRect.Top);
                     item.Right = (int)(wordRectBottom.Right - windowRect.Left);
