@@ -16,8 +16,6 @@ using Jalsalix.Utility;
 using Jalsalix.Utility.Dpi;
 using Jalsalix.Utility.SideBar;
 using Minerex.Utility;
-using Microsoft.Web.WebView2.Core;
-using Jalsalix.Utility.SideBar;
 using Microsoft.Web.WebView2.WinForms;
 
 namespace Jalsalix.Container
