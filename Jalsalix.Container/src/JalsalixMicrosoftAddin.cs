@@ -761,20 +761,18 @@ namespace Jalsalix.Container
 
         protected override bool ProcessCmdKey(ref Message msg, Keys keyData)
         {
-            // Ctrl plus minus is matched twice. Keys.Subtract is the numeric-pad key. The OR of
-            // names on the next line is 1+4+8+16+32+128 = 189, which is Keys.OemMinus, the minus
-            // key on the main keyboard.
+            // Ctrl plus minus is matched twice. Keys.Subtract is the numeric-pad key and
+            // Keys.OemMinus the minus key on the main keyboard.
             if (keyData == (Keys.Subtract | Keys.Control) ||
-                keyData == (Keys.LButton | Keys.MButton | Keys.Back | Keys.ShiftKey | Keys.Space | Keys.F17 | Keys.Control)) //Ctrl + - 
+                keyData == (Keys.OemMinus | Keys.Control)) //Ctrl + - 
             {
                 sideBar.SetBrowserScale(ZoomDirection.Down, 0.25f);
                 return true;
             }
-            // Same idea as the minus test: 1+2+8+16+32+128 = 187 is Keys.Oemplus, the
-            // main-keyboard plus key, alongside numeric-pad Keys.Add. Each press changes the scale
-            // by 0.25.
+            // Same idea as the minus test: Keys.Oemplus is the main-keyboard plus key, alongside
+            // numeric-pad Keys.Add. Each press changes the scale by 0.25.
             if (keyData == (Keys.Add | Keys.Control) ||
-                keyData == (Keys.LButton | Keys.RButton | Keys.Back | Keys.ShiftKey | Keys.Space | Keys.F17 | Keys.Control)) //Ctrl + + 
+                keyData == (Keys.Oemplus | Keys.Control)) //Ctrl + + 
             {
                 sideBar.SetBrowserScale(ZoomDirection.Up, 0.25f);
                 return true;
