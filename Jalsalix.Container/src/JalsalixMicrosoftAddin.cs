@@ -733,23 +733,23 @@ namespace Jalsalix.Container
             // The control takes the size of its parent window. For example, Left 100 and Right 420
             // give a width of 320. Only the dimensions named in specified are replaced, and x and
             // y are kept.
-            IntPtr firm;
+            IntPtr parentHandle;
             RECT rBounds;
             try
             {
-                firm = DpiService.GetParent(this.Handle);
+                parentHandle = DpiService.GetParent(this.Handle);
             }
             catch (EntryPointNotFoundException)
             {
                 // No user32 (Mono): the control keeps the bounds WinForms gives it.
-                firm = IntPtr.Zero;
+                parentHandle = IntPtr.Zero;
             }
             catch (DllNotFoundException)
             {
-                firm = IntPtr.Zero;
+                parentHandle = IntPtr.Zero;
             }
 
-            if (firm != IntPtr.Zero && DpiService.GetWindowRect(firm, out rBounds))
+            if (parentHandle != IntPtr.Zero && DpiService.GetWindowRect(parentHandle, out rBounds))
             {
                 if ((specified & BoundsSpecified.Width) != 0)
                     width = rBounds.Right - rBounds.Left;

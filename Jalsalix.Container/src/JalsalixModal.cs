@@ -34,14 +34,14 @@ namespace Jalsalix.Container
             // WebView2Mode picks which control InitializeComponent creates. Exactly one of
             // webView2 and ieWebBrowserModal is non-null, and the null checks in Load rely on
             // that.
-            var webView2 = JalsalixLocator.Get<ITriadConfig>().WebView2Mode;
-            this.InitializeComponent(webView2);
+            var webView2Mode = JalsalixLocator.Get<ITriadConfig>().WebView2Mode;
+            this.InitializeComponent(webView2Mode);
             this.application = application;
             this.window = window;
             this.modalUri = modalUri;
             this.feature = feature;
 
-            if (!webView2)
+            if (!webView2Mode)
             {
                 this.ieWebBrowserModal.Visible = true;
                 this.ieWebBrowserModal.Dock = DockStyle.Fill;
@@ -166,9 +166,9 @@ namespace Jalsalix.Container
             {
                 // Lets sign-in pages use the Windows primary account. The user data folder comes
                 // from configuration.
-                var CoreWebView2EnvironmentOptions = new CoreWebView2EnvironmentOptions(null, null, null, false){ AllowSingleSignOnUsingOSPrimaryAccount = true };
+                var options = new CoreWebView2EnvironmentOptions(null, null, null, false){ AllowSingleSignOnUsingOSPrimaryAccount = true };
                 var environment = await Microsoft.Web.WebView2.Core.CoreWebView2Environment
-                .CreateAsync(null, JalsalixLocator.Get<ITriadConfig>().GetWebView2Folder(), CoreWebView2EnvironmentOptions);
+                .CreateAsync(null, JalsalixLocator.Get<ITriadConfig>().GetWebView2Folder(), options);
 
                 await webView2.EnsureCoreWebView2Async(environment);
 
