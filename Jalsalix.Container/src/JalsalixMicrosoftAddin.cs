@@ -23,7 +23,7 @@ namespace Jalsalix.Container
     public class JalsalixMicrosoftAddin : UserControl
     {
 
-        #region Fileds & Properties
+        #region Fields & Properties
 
         private Jalsalix.Utility.ILogger logger = LoggerFactory.GetLogger(typeof(JalsalixMicrosoftAddin));
         private Uri OriginalUrl;
