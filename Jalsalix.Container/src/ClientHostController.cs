@@ -83,9 +83,6 @@ namespace Jalsalix.Container
         /// 
         /// Please note, that at the moment async calls need to throw upon WSF provider operationTimeout (which defaults to syncOperationTimeout).
         /// </returns>
-
-
-
         public Task<dynamic> AsyncCall(string operationName, TimeSpan timeout, params object[] arguments) => AsyncCallOrCustomKickoff(timeout, operationName, arguments);
         public Task<dynamic> AsyncCallWithCustomKickoff(TimeSpan timeout, Action<string> kickoffOperation) => AsyncCallOrCustomKickoff(timeout, null, null, kickoffOperation);
 

@@ -181,7 +181,7 @@ namespace Jalsalix.Container
             // This must run on the UI thread. SetNavigation and ActivateBackgroundProduct marshal
             // browser calls through this dispatcher.
             dispatcher = System.Windows.Threading.Dispatcher.CurrentDispatcher;
-            logger.LogInfo($"JalsalixMicrosoftAddin\tconstructor", "Logging an Info Mesage.", this);
+            logger.LogInfo("JalsalixMicrosoftAddin\tconstructor", "Logging an Info Mesage.", this);
         }
 
         #region Methods Triad Exposed 
@@ -898,7 +898,7 @@ namespace Jalsalix.Container
 
         private void LogCoreWebView2ProcessFailed(object sender, CoreWebView2ProcessFailedEventArgs e)
         {
-            logger.LogError($"JalsalixMicrosoftAddin.LogCoreWebView2ProcessFailed", e.ProcessDescription, e.ProcessFailedKind);
+            logger.LogError("JalsalixMicrosoftAddin.LogCoreWebView2ProcessFailed", e.ProcessDescription, e.ProcessFailedKind);
         }
         #endregion Method Triad Exposed
 
