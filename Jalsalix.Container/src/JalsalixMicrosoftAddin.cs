@@ -16,8 +16,6 @@ using Jalsalix.Utility;
 using Jalsalix.Utility.Dpi;
 using Jalsalix.Utility.SideBar;
 using Minerex.Utility;
-using Microsoft.Web.WebView2.Core;
-using Jalsalix.Utility.SideBar;
 using Microsoft.Web.WebView2.WinForms;
 
 namespace Jalsalix.Container
@@ -25,7 +23,7 @@ namespace Jalsalix.Container
     public class JalsalixMicrosoftAddin : UserControl
     {
 
-        #region Fileds & Properties
+        #region Fields & Properties
 
         private Jalsalix.Utility.ILogger logger = LoggerFactory.GetLogger(typeof(JalsalixMicrosoftAddin));
         private Uri OriginalUrl;
@@ -183,7 +181,7 @@ namespace Jalsalix.Container
             // This must run on the UI thread. SetNavigation and ActivateBackgroundProduct marshal
             // browser calls through this dispatcher.
             dispatcher = System.Windows.Threading.Dispatcher.CurrentDispatcher;
-            logger.LogInfo($"JalsalixMicrosoftAddin\tconstructor", "Logging an Info Mesage.", this);
+            logger.LogInfo("JalsalixMicrosoftAddin\tconstructor", "Logging an Info Mesage.", this);
         }
 
         #region Methods Triad Exposed 
@@ -735,23 +733,23 @@ namespace Jalsalix.Container
             // The control takes the size of its parent window. For example, Left 100 and Right 420
             // give a width of 320. Only the dimensions named in specified are replaced, and x and
             // y are kept.
-            IntPtr firm;
+            IntPtr parentHandle;
             RECT rBounds;
             try
             {
-                firm = DpiService.GetParent(this.Handle);
+                parentHandle = DpiService.GetParent(this.Handle);
             }
             catch (EntryPointNotFoundException)
             {
                 // No user32 (Mono): the control keeps the bounds WinForms gives it.
-                firm = IntPtr.Zero;
+                parentHandle = IntPtr.Zero;
             }
             catch (DllNotFoundException)
             {
-                firm = IntPtr.Zero;
+                parentHandle = IntPtr.Zero;
             }
 
-            if (firm != IntPtr.Zero && DpiService.GetWindowRect(firm, out rBounds))
+            if (parentHandle != IntPtr.Zero && DpiService.GetWindowRect(parentHandle, out rBounds))
             {
                 if ((specified & BoundsSpecified.Width) != 0)
                     width = rBounds.Right - rBounds.Left;
@@ -763,20 +761,18 @@ namespace Jalsalix.Container
 
         protected override bool ProcessCmdKey(ref Message msg, Keys keyData)
         {
-            // Ctrl plus minus is matched twice. Keys.Subtract is the numeric-pad key. The OR of
-            // names on the next line is 1+4+8+16+32+128 = 189, which is Keys.OemMinus, the minus
-            // key on the main keyboard.
+            // Ctrl plus minus is matched twice. Keys.Subtract is the numeric-pad key and
+            // Keys.OemMinus the minus key on the main keyboard.
             if (keyData == (Keys.Subtract | Keys.Control) ||
-                keyData == (Keys.LButton | Keys.MButton | Keys.Back | Keys.ShiftKey | Keys.Space | Keys.F17 | Keys.Control)) //Ctrl + - 
+                keyData == (Keys.OemMinus | Keys.Control)) //Ctrl + - 
             {
                 sideBar.SetBrowserScale(ZoomDirection.Down, 0.25f);
                 return true;
             }
-            // Same idea as the minus test: 1+2+8+16+32+128 = 187 is Keys.Oemplus, the
-            // main-keyboard plus key, alongside numeric-pad Keys.Add. Each press changes the scale
-            // by 0.25.
+            // Same idea as the minus test: Keys.Oemplus is the main-keyboard plus key, alongside
+            // numeric-pad Keys.Add. Each press changes the scale by 0.25.
             if (keyData == (Keys.Add | Keys.Control) ||
-                keyData == (Keys.LButton | Keys.RButton | Keys.Back | Keys.ShiftKey | Keys.Space | Keys.F17 | Keys.Control)) //Ctrl + + 
+                keyData == (Keys.Oemplus | Keys.Control)) //Ctrl + + 
             {
                 sideBar.SetBrowserScale(ZoomDirection.Up, 0.25f);
                 return true;
@@ -902,7 +898,7 @@ namespace Jalsalix.Container
 
         private void LogCoreWebView2ProcessFailed(object sender, CoreWebView2ProcessFailedEventArgs e)
         {
-            logger.LogError($"JalsalixMicrosoftAddin.LogCoreWebView2ProcessFailed", e.ProcessDescription, e.ProcessFailedKind);
+            logger.LogError("JalsalixMicrosoftAddin.LogCoreWebView2ProcessFailed", e.ProcessDescription, e.ProcessFailedKind);
         }
         #endregion Method Triad Exposed
 

@@ -5,17 +5,17 @@ using Point = System.Drawing.Point;
 using Word = Microsoft.Office.Interop.Word;
 using WinRECT = System.Windows.Rect;
 using Jalsalix.ParalegalProcessor.LayeredWindowManager.Struct;
-using Jalsalix.ParalegalProcessor.LayerdWindow;
+using Jalsalix.ParalegalProcessor.LayeredWindow;
 
 namespace Jalsalix.ParalegalProcessor.LayeredWindowManager
 {
     public interface IWindowActionProvider
     {
         /// <summary>
-        /// When isCleintRect is true the client area is returned instead of the full window
+        /// When isClientRect is true the client area is returned instead of the full window
         /// rectangle.
         /// </summary>
-        RECT GetWordDocumentRect(Microsoft.Office.Interop.Word.Window window,bool isCleintRect=false);
+        RECT GetWordDocumentRect(Microsoft.Office.Interop.Word.Window window,bool isClientRect=false);
         /// <summary>
         /// Rescales a rectangle for the display scaling of the monitor that shows the window.
         /// </summary>

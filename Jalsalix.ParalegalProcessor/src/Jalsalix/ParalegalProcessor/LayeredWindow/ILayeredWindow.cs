@@ -1,6 +1,6 @@
 using Jalsalix.ParalegalProcessor.LayeredWindowManager.Struct;
 
-namespace Jalsalix.ParalegalProcessor.LayerdWindow
+namespace Jalsalix.ParalegalProcessor.LayeredWindow
 {
     public interface ILayeredWindow
     {
@@ -13,7 +13,7 @@ namespace Jalsalix.ParalegalProcessor.LayerdWindow
         /// </summary>
         void DrawLineVisual(double thickness, int x1, int y1, int x2,int y2);
         void HideLayeredWindow();
-        void CloseLayerdWindow();
+        void CloseLayeredWindow();
         /// <summary>
         /// Moves and sizes the overlay to match the given rectangle.
         /// </summary>
