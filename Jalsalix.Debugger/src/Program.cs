@@ -469,9 +469,9 @@ namespace Jalsalix.Debugger
                 //Check for temp folder first in case of click to run and get the path of dealproof.config
                 TempTriadBinDir = Directory.EnumerateDirectories(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "TRIAD")).Where(dirName => dirName.Contains("TEMP")).FirstOrDefault();
 
-                if (TempTriadBinDir != null && Directory.Exists(TempTriadBinDir.ToString()))
+                if (TempTriadBinDir != null && Directory.Exists(TempTriadBinDir))
                 {
-                    WordConfigFiles = Directory.GetFiles(TempTriadBinDir.ToString(), "dealproof.config", SearchOption.AllDirectories);
+                    WordConfigFiles = Directory.GetFiles(TempTriadBinDir, "dealproof.config", SearchOption.AllDirectories);
 
                     // If the TEMP folder holds no config, the BinaryCache copies are used instead.
                     if (WordConfigFiles != null && WordConfigFiles.Length == 0)
@@ -539,11 +539,11 @@ namespace Jalsalix.Debugger
             {
 
                 //Check for temp folder first in case of click to run and get the path of dealproof.config
-                if (TempTriadBinDir != null && Directory.Exists(TempTriadBinDir.ToString()))
+                if (TempTriadBinDir != null && Directory.Exists(TempTriadBinDir))
                 {
                     // Backups under the TEMP folder are restored first; BinaryCache is then
                     // searched again, so files found by the fallback are picked up in either case.
-                    WordConfigFiles = Directory.GetFiles(TempTriadBinDir.ToString(), "dealproof_backup.config", SearchOption.AllDirectories);
+                    WordConfigFiles = Directory.GetFiles(TempTriadBinDir, "dealproof_backup.config", SearchOption.AllDirectories);
 
                     if (WordConfigFiles != null && WordConfigFiles.Length == 0)
                     {
@@ -629,7 +629,7 @@ namespace Jalsalix.Debugger
             {
 
                 //Check for temp folder first in case of click to run and get the path of dealproof.config
-                if (TempTriadBinDir != null && Directory.Exists(TempTriadBinDir.ToString()))
+                if (TempTriadBinDir != null && Directory.Exists(TempTriadBinDir))
                 {
                     WordConfigFiles = Directory.GetFiles(TempTriadBinDir, "dealproof.config", SearchOption.AllDirectories);
 
