@@ -206,7 +206,6 @@ namespace Jalsalix.Debugger
             {
                 var propertyAttributes = property.GetCustomAttribute<ConfigOptionSpecificationAttribute>();
                 var optionName = propertyAttributes.Name;
-                var allowedValues = propertyAttributes.AllowedValues;
 
                 var valueString = commandLineParameters.ContainsKey(optionName)
                                       ? commandLineParameters[optionName]
