@@ -310,7 +310,7 @@ namespace Jalsalix.Debugger
             Console.ForegroundColor = originalColor;
             // Callers that show a different follow-up, such as the usage text, pass false to avoid
             // a second prompt.
-            if (writePressEnter == true)
+            if (writePressEnter)
             {
                 Console.WriteLine("Press ENTER to quit");
             }
