@@ -20,10 +20,10 @@ namespace Jalsalix.Debugger
             var registryKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey($"{registryPortion}\\Minerex Calleria\\TRIAD");
             if (registryKey != null)
             {
-                var path = registryKey.GetValue("Version");
-                if (path != null)
+                var version = registryKey.GetValue("Version");
+                if (version != null)
                 {
-                    value.Append(path);
+                    value.Append(version);
                 }
             }
             return value.ToString();
