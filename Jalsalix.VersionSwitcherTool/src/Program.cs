@@ -87,7 +87,7 @@ namespace Jalsalix.VersionSwitcherTool
                 }
 
                 // The "D" format requires the hyphenated 8-4-4-4-12 hex form without braces.
-                if (!Guid.TryParseExact(productId, "D", out var productGuid))
+                if (!Guid.TryParseExact(productId, "D", out _))
                 {
                     Console.WriteLine("Invalid product id format.");
                     return;
@@ -104,7 +104,7 @@ namespace Jalsalix.VersionSwitcherTool
 
             // Version.TryParse needs two to four numeric parts, so "5" is rejected while "5.1"
             // passes. The original string, not the parsed Version, is what gets stored.
-            if (!Version.TryParse(version, out var ver))
+            if (!Version.TryParse(version, out _))
             {
                 Console.WriteLine("Invalid product version.");
                 return;
@@ -165,7 +165,7 @@ namespace Jalsalix.VersionSwitcherTool
 
                 if (!string.IsNullOrEmpty(productIdOrCode))
                 {
-                    if (!isProductCode && !Guid.TryParseExact(productIdOrCode, "D", out var productGuid))
+                    if (!isProductCode && !Guid.TryParseExact(productIdOrCode, "D", out _))
                     {
                         Console.WriteLine("Invalid product id format. Press any key to try again.");
                         Console.ReadKey();
@@ -176,7 +176,7 @@ namespace Jalsalix.VersionSwitcherTool
                     {
                         // The code is checked by resolving it to an id. The resolved id is
                         // discarded, and the code itself is what VersionConfig receives later.
-                        if (!VersionConfig.TryGetProductId(new XConfigOperationsWrapper(), productIdOrCode, out var productId))
+                        if (!VersionConfig.TryGetProductId(new XConfigOperationsWrapper(), productIdOrCode, out _))
                         {
                             Console.WriteLine("Invalid product code. Press any key to try again.");
                             Console.ReadKey();
@@ -236,7 +236,7 @@ namespace Jalsalix.VersionSwitcherTool
 
                 if (!string.IsNullOrEmpty(value))
                 {
-                    if (Version.TryParse(value, out var ver))
+                    if (Version.TryParse(value, out _))
                         break;
 
                     Console.WriteLine("Invalid version. Press any key to try again.");
