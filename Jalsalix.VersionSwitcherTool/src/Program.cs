@@ -299,8 +299,8 @@ namespace Jalsalix.VersionSwitcherTool
         {
             // A separate VersionConfig is built for each folder. The identifier passed depends on
             // isProductCode, which both entry paths set before any write.
-            var defConfig = new VersionConfig(isProductCode ? productCode : productId, isProductCode, new XConfigOperationsWrapper(), appData);
-            defConfig[prop] = value;
+            var versionConfig = new VersionConfig(isProductCode ? productCode : productId, isProductCode, new XConfigOperationsWrapper(), appData);
+            versionConfig[prop] = value;
         }
 
         static IEnumerable<string> GetUsersConfigPath()
