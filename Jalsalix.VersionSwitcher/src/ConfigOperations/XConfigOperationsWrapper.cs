@@ -8,7 +8,7 @@ namespace Jalsalix.VersionSwitcher.ConfigOperations
 {
 	public class XConfigOperationsWrapper : IConfigOperationsWrapper
 	{
-		private string rootElement;
+		private string rootElementName;
 		private XDocument document;
 		private string path;
 
@@ -17,13 +17,13 @@ namespace Jalsalix.VersionSwitcher.ConfigOperations
 			// For example, folder plus "VersionConfig" gives VersionConfig.xml, and the root
 			// element is named VersionConfig.
 			path = Path.Combine(folder, configName + ".xml");
-			rootElement = configName;
+			rootElementName = configName;
 
 			// An existing file is left unread here; each later call reloads it from disk.
 			if (!File.Exists(path))
 			{
 				Directory.CreateDirectory(folder);
-				document = new XDocument(new XElement(rootElement));
+				document = new XDocument(new XElement(rootElementName));
 				Save();
 			}
 		}
@@ -74,9 +74,9 @@ namespace Jalsalix.VersionSwitcher.ConfigOperations
 			// Reloads on every call so edits made by other processes are picked up, and SetValue
 			// saves what was just loaded.
 			document = XDocument.Load(path);
-			if (document.Root == null || document.Root.Name != rootElement)
+			if (document.Root == null || document.Root.Name != rootElementName)
 			{
-				throw new Exception(string.Format("Config is corrupted. Root node <{0}> not found.", rootElement));
+				throw new Exception(string.Format("Config is corrupted. Root node <{0}> not found.", rootElementName));
 			}
 
 			return document.Root;
