@@ -46,7 +46,7 @@ namespace Jalsalix.VersionSwitcher
 			}
 			// A product code skips the GUID format check here, since it is only checked against
 			// the products map below.
-			if(!Guid.TryParseExact(product, "D", out Guid guid) && !isProductCode)
+			if(!Guid.TryParseExact(product, "D", out _) && !isProductCode)
 			{
 				throw new ArgumentException("Invalid product id format.", "product");
 			}
@@ -119,7 +119,7 @@ namespace Jalsalix.VersionSwitcher
 				}
 				// Version.TryParse needs two to four numeric parts, so "1.2" is accepted and "1"
 				// is not.
-				if(!Version.TryParse(value, out Version version))
+				if(!Version.TryParse(value, out _))
 				{
 					throw new ArgumentException(String.Format("Invalid version value: {0}.", value), "value");
 				}
