@@ -26,7 +26,7 @@ namespace Jalsalix.Utility
         /// <param name="methodName">Name of the method for the log entry</param>
         /// <param name="msgText">Message text for the log entry</param>
         /// <returns>Returns a formatted message string</returns>
-        protected virtual string BuildMessagString(string methodName, string msgText, object additionalDetailObject = null)
+        protected virtual string BuildMessageString(string methodName, string msgText, object additionalDetailObject = null)
         {
             StringBuilder sb = new StringBuilder("Method:\t" + methodName + Environment.NewLine);
             sb.Append("Text: " + msgText + Environment.NewLine);
@@ -66,7 +66,7 @@ namespace Jalsalix.Utility
         /// <param name="msgText">The Debug message to pass to the Logging Framework.</param>
         public void LogDebug(string methodName, string msgText, object additionalDetailObject = null, Exception ex = null)
         {
-            LogDebug(BuildMessagString(methodName, msgText, additionalDetailObject), ex);
+            LogDebug(BuildMessageString(methodName, msgText, additionalDetailObject), ex);
         }
 
         /// <summary>
@@ -88,7 +88,7 @@ namespace Jalsalix.Utility
         /// <param name="msgText">The Error message to pass to the Logging Framework.</param>
         public void LogError(string methodName, string msgText, object additionalDetailObject = null, Exception ex = null)
         {
-            LogError(BuildMessagString(methodName, msgText, additionalDetailObject), ex);
+            LogError(BuildMessageString(methodName, msgText, additionalDetailObject), ex);
         }
 
         /// <summary>
@@ -109,7 +109,7 @@ namespace Jalsalix.Utility
         /// <param name="msgText">The Fatal message to pass to the Logging Framework.</param>
         public void LogFatal(string methodName, string msgText, object additionalDetailObject = null, Exception ex = null)
         {
-            LogFatal(BuildMessagString(methodName, msgText, additionalDetailObject), ex);
+            LogFatal(BuildMessageString(methodName, msgText, additionalDetailObject), ex);
         }
 
         /// <summary>
@@ -130,7 +130,7 @@ namespace Jalsalix.Utility
         /// <param name="msgText">The Info message to pass to the Logging Framework.</param>
         public void LogInfo(string methodName, string msgText, object additionalDetailObject = null, Exception ex = null)
         {
-            LogInfo(BuildMessagString(methodName, msgText, additionalDetailObject), ex);
+            LogInfo(BuildMessageString(methodName, msgText, additionalDetailObject), ex);
         }
 
         /// <summary>
@@ -151,7 +151,7 @@ namespace Jalsalix.Utility
         /// <param name="msgText">The Warn message to pass to the Logging Framework.</param>
         public void LogWarn(string methodName, string msgText, object additionalDetailObject = null, Exception ex = null)
         {
-            LogWarn(BuildMessagString(methodName, msgText, additionalDetailObject), ex);
+            LogWarn(BuildMessageString(methodName, msgText, additionalDetailObject), ex);
         }
 
         /// <summary>

@@ -11,20 +11,20 @@ namespace Jalsalix.Utility
     public class Section : Dictionary<string, Feature>
     {
         public string Id { get; set; }
-        public bool IncludeSeperator { get; set; }
+        public bool IncludeSeparator { get; set; }
         public string GroupId { get; set; }
         public int SortOrder { get; set; }
-        string seperatorXmlTemplate = "<separator id=\"{0}\" getVisible=\"GetVisibleEnable\" />";
+        string separatorXmlTemplate = "<separator id=\"{0}\" getVisible=\"GetVisibleEnable\" />";
 
         public string ToRibbonXml()
         {
             bool isSectionActive = !string.IsNullOrWhiteSpace(Id);
             StringBuilder result = new StringBuilder();
-            if (IncludeSeperator == true)
+            if (IncludeSeparator == true)
             {
                 if (this.Values.Any(f => f.Visible))
                 {
-                    result.Append(string.Format(seperatorXmlTemplate, this.Id));
+                    result.Append(string.Format(separatorXmlTemplate, this.Id));
                 }
             }
 

@@ -9,11 +9,11 @@ namespace Jalsalix.Tests.Utility
         public void GroupRendersItsSectionsInSortOrderWithSeparatorsForVisibleFeatures()
         {
             var group = new FeatureGroup { Id = "grpProducts", Label = "Products" };
-            var second = new Section { Id = "secTools", IncludeSeperator = true, SortOrder = 2 };
+            var second = new Section { Id = "secTools", IncludeSeparator = true, SortOrder = 2 };
             second.Add("tools", new Feature { Id = "tools", Visible = true });
-            var first = new Section { Id = "secMain", IncludeSeperator = true, SortOrder = 1 };
+            var first = new Section { Id = "secMain", IncludeSeparator = true, SortOrder = 1 };
             first.Add("main", new Feature { Id = "main", Visible = true });
-            var hidden = new Section { Id = "secHidden", IncludeSeperator = true, SortOrder = 3 };
+            var hidden = new Section { Id = "secHidden", IncludeSeparator = true, SortOrder = 3 };
             hidden.Add("hidden", new Feature { Id = "hidden", Visible = false });
             group.Add(second.Id, second);
             group.Add(first.Id, first);

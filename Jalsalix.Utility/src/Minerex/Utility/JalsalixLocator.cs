@@ -5,7 +5,7 @@ namespace Minerex.Utility
 {
     /// <summary>
     /// Static service locator over a single SimpleInjector container; RegisterContainer must run
-    /// before Get or SerivceProvider is used, since the field starts as null.
+    /// before Get or ServiceProvider is used, since the field starts as null.
     /// </summary>
     public static class JalsalixLocator
     {
@@ -22,7 +22,7 @@ namespace Minerex.Utility
         /// <summary>
         /// Gets the registered service provider.
         /// </summary>
-        public static IServiceProvider SerivceProvider
+        public static IServiceProvider ServiceProvider
         {
             get { return container; }
         }
