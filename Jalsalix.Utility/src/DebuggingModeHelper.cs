@@ -93,22 +93,22 @@ namespace Jalsalix.Utility
         {
             // Backup name inserts "_backup" before the extension, e.g. "log4net.config" pairs with
             // "log4net_backup.config".
-            string str = Path.GetDirectoryName(file) + "\\" + Path.GetFileNameWithoutExtension(file) + "_backup" + Path.GetExtension(file);
-            if (File.Exists(str))
+            string backupFile = Path.GetDirectoryName(file) + "\\" + Path.GetFileNameWithoutExtension(file) + "_backup" + Path.GetExtension(file);
+            if (File.Exists(backupFile))
             {
                 if (File.Exists(@file))
                 {
                     // A live file newer than its backup is treated as changed by debugging and
                     // replaced; an older or equal one is kept.
-                    if (File.GetLastWriteTime(@file) > File.GetLastWriteTime(str))
-                        File.Copy(str, file, true);
+                    if (File.GetLastWriteTime(@file) > File.GetLastWriteTime(backupFile))
+                        File.Copy(backupFile, file, true);
                 }
                 else
-                    File.Copy(str, file, true);
+                    File.Copy(backupFile, file, true);
                 // With remove false the backup stays so it can be restored again.
                 if (!remove)
                     return;
-                File.Delete(str);
+                File.Delete(backupFile);
             }
         }
 

@@ -253,11 +253,11 @@ namespace Jalsalix.Utility
                         if (clickToRunKey != null)
                         {
                             // Present if C2R is installed
-                            var test = clickToRunKey.GetValue("ProductReleaseIds");
+                            var productReleaseIds = clickToRunKey.GetValue("ProductReleaseIds");
 
-                            if (test != null)
+                            if (productReleaseIds != null)
                             {
-                                click_and_run_ident = test.ToString();
+                                click_and_run_ident = productReleaseIds.ToString();
                             }
                         }
                     }

@@ -31,9 +31,9 @@ namespace Jalsalix.Utility
                 throw new ArgumentNullException("product", "Product Code is not specified.");
 
 
-            ProductsMap _productsMap = new ProductsMap();
+            ProductsMap productsMap = new ProductsMap();
 
-            if (!_productsMap.GetProductIdFromCode(new XConfigOperationsWrapper(), productCode, out string productId))
+            if (!productsMap.GetProductIdFromCode(new XConfigOperationsWrapper(), productCode, out string productId))
                 throw new ArgumentException(string.Format("Invalid product code: {0}.", productCode));
 
             string folderPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
@@ -80,9 +80,9 @@ namespace Jalsalix.Utility
         public string LoadManifest(string productCode)
         {
 
-            ProductsMap _productsMap = new ProductsMap();
+            ProductsMap productsMap = new ProductsMap();
 
-            if (!_productsMap.GetProductIdFromCode(new XConfigOperationsWrapper(), productCode, out string productId))
+            if (!productsMap.GetProductIdFromCode(new XConfigOperationsWrapper(), productCode, out string productId))
                 throw new ArgumentException(string.Format("Invalid product code: {0}.", productCode));
 
             // Build the file path.
@@ -110,9 +110,9 @@ namespace Jalsalix.Utility
         /// <returns></returns>
         public string LoadFeature(string productCode)
         {
-            ProductsMap _productsMap = new ProductsMap();
+            ProductsMap productsMap = new ProductsMap();
 
-            if (!_productsMap.GetProductIdFromCode(new XConfigOperationsWrapper(), productCode, out string productId))
+            if (!productsMap.GetProductIdFromCode(new XConfigOperationsWrapper(), productCode, out string productId))
                 throw new ArgumentException(string.Format("Invalid product code: {0}.", productCode));
 
             // Build the file path.

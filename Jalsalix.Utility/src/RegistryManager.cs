@@ -126,22 +126,22 @@ namespace Jalsalix.Utility
             try
             {
                 //get script limit data, if it exists, save to backup, then set registry to reserved value for DA
-                using (RegistryKey SRU = Registry.CurrentUser.CreateSubKey(MS_IE_STYLES_RELATIVE_PATH,
+                using (RegistryKey stylesKey = Registry.CurrentUser.CreateSubKey(MS_IE_STYLES_RELATIVE_PATH,
                     RegistryKeyPermissionCheck.ReadWriteSubTree))
                 {
                     // A missing value reads back as the reserved value, so a missing value and one
                     // already set by this code look the same.
-                    object maxScript = SRU.GetValue(MAX_SCRIPT_STATEMENTS_NAME, unchecked((int)RESERVED_SCRIPT_LIMIT_FOR_DA));
+                    object maxScript = stylesKey.GetValue(MAX_SCRIPT_STATEMENTS_NAME, unchecked((int)RESERVED_SCRIPT_LIMIT_FOR_DA));
 
                     //Back scriptLimit setting up before it's set to the DA reserved value
                     if (!(unchecked((int)RESERVED_SCRIPT_LIMIT_FOR_DA).Equals(maxScript)))
                     {
-                        SRU.SetValue(MAX_SCRIPT_STATEMENTS_BACKUP_NAME, maxScript, RegistryValueKind.DWord);
+                        stylesKey.SetValue(MAX_SCRIPT_STATEMENTS_BACKUP_NAME, maxScript, RegistryValueKind.DWord);
                     }
 
                     // The constant is larger than int.MaxValue, so an unchecked cast is needed to
                     // store its bit pattern as a DWORD.
-                    SRU.SetValue(MAX_SCRIPT_STATEMENTS_NAME, unchecked((int)RESERVED_SCRIPT_LIMIT_FOR_DA), RegistryValueKind.DWord);
+                    stylesKey.SetValue(MAX_SCRIPT_STATEMENTS_NAME, unchecked((int)RESERVED_SCRIPT_LIMIT_FOR_DA), RegistryValueKind.DWord);
                 }
             }
             catch { } //it's ok if we fail to write this.  IE will use default if we can't set registry keys
@@ -152,25 +152,25 @@ namespace Jalsalix.Utility
         {
             try
             {
-                using (RegistryKey SRU = Registry.CurrentUser.CreateSubKey(MS_IE_STYLES_RELATIVE_PATH,
+                using (RegistryKey stylesKey = Registry.CurrentUser.CreateSubKey(MS_IE_STYLES_RELATIVE_PATH,
                     RegistryKeyPermissionCheck.ReadWriteSubTree))
                 {
                     // No backup reads as the reserved value, which sends control to the delete
                     // branch.
-                    object maxScript = SRU.GetValue(MAX_SCRIPT_STATEMENTS_BACKUP_NAME, unchecked((int)RESERVED_SCRIPT_LIMIT_FOR_DA));
+                    object maxScript = stylesKey.GetValue(MAX_SCRIPT_STATEMENTS_BACKUP_NAME, unchecked((int)RESERVED_SCRIPT_LIMIT_FOR_DA));
 
                     if (!(unchecked((int)RESERVED_SCRIPT_LIMIT_FOR_DA).Equals(maxScript)))
                     {
                         //Restore pre-DA limit , clear DA reserved value from backup
-                        SRU.SetValue(MAX_SCRIPT_STATEMENTS_NAME, maxScript, RegistryValueKind.DWord);
+                        stylesKey.SetValue(MAX_SCRIPT_STATEMENTS_NAME, maxScript, RegistryValueKind.DWord);
                         // The backup is removed after restoring so a later Set call takes a fresh
                         // backup.
-                        SRU.DeleteValue(MAX_SCRIPT_STATEMENTS_BACKUP_NAME);
+                        stylesKey.DeleteValue(MAX_SCRIPT_STATEMENTS_BACKUP_NAME);
                     }
                     else
                     {
                         //remove the DA limit setting 
-                        SRU.DeleteValue(MAX_SCRIPT_STATEMENTS_NAME);
+                        stylesKey.DeleteValue(MAX_SCRIPT_STATEMENTS_NAME);
                     }
                 }
             }

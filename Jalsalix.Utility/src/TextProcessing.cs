@@ -50,7 +50,7 @@ namespace Jalsalix.Utility
             {
                 // BEL becomes a space here, so the BEL removal loop below finds nothing that came
                 // from the input array.
-                if (characters[i] == CHAR7 || characters[i] == CRLF || characters[i] == ((char)0) || (replaceForwardSlash && characters[i] == '/'))
+                if (characters[i] == CHAR7 || characters[i] == LF || characters[i] == ((char)0) || (replaceForwardSlash && characters[i] == '/'))
                 {
                     characters[i] = SPACE;
                 }
@@ -107,7 +107,7 @@ namespace Jalsalix.Utility
         }
 
         private const char CHAR7 = (char)7;
-        private const char CRLF = (char)10;
+        private const char LF = (char)10;
         private const char NBSP = (char)160;
         private const char EMDASH = (char)8212;
         private const char ENDASH = (char)8211;

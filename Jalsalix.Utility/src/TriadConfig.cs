@@ -365,9 +365,9 @@ namespace Jalsalix.Utility
         /// </summary>
         public string GetWebView2Folder()
         {
-            string value = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "TRIAD");
-            string oldFolderPath = Path.Combine(value, "webView2");
-            string lockPath = value + "\\webView2Lock";
+            string triadFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "TRIAD");
+            string oldFolderPath = Path.Combine(triadFolder, "webView2");
+            string lockPath = triadFolder + "\\webView2Lock";
             string oldWebFolderPath = oldFolderPath + "\\EBWebView\\Default\\";
             int processId = Process.GetCurrentProcess().Id;
             string newFolderPath = oldFolderPath + "_PID" + processId.ToString();
@@ -395,9 +395,9 @@ namespace Jalsalix.Utility
                     return oldFolderPath;
                 }
             }
-            catch (Exception ex2)
+            catch (Exception ex)
             {
-                s_logger.LogError("Failed to read webView2Lock", ex2);
+                s_logger.LogError("Failed to read webView2Lock", ex);
             }
             try
             {
@@ -420,9 +420,9 @@ namespace Jalsalix.Utility
                     }
                 }
             }
-            catch (Exception ex3)
+            catch (Exception ex)
             {
-                s_logger.LogError("Failed to copy webView2 folder", ex3);
+                s_logger.LogError("Failed to copy webView2 folder", ex);
             }
             // The per-process path is returned even if copying failed, leaving a partial or empty
             // profile.

@@ -98,9 +98,9 @@ namespace Jalsalix.Utility.Dpi
         public void SetSize(int width, int height, bool clientSize = true)
         {
             this.originalSize = new System.Drawing.Size(width, height);
-            var str = JalsalixLocator.Get<IDpiService>();
+            var dpiService = JalsalixLocator.Get<IDpiService>();
 
-            var scale = str.GetDpiForWindow(Handle) / 96f; // ex. 120 / 96 = 1.25
+            var scale = dpiService.GetDpiForWindow(Handle) / 96f; // ex. 120 / 96 = 1.25
 
             width = (int)Math.Round(width * scale);
             height = (int)Math.Round(height * scale);

@@ -189,12 +189,12 @@ namespace Jalsalix.Utility.SideBar
             {
                 // Low word of wParam carries the key-state flags; the value 8 means Ctrl is the
                 // only one held.
-                double fp = ((wParam.ToInt64() & 0x0000FFFF));
+                double keyState = ((wParam.ToInt64() & 0x0000FFFF));
                 // High word is the signed wheel delta; positive means rotation away from the user.
-                short sp = (short)(wParam.ToInt64() >> 16);
-                if (fp == (double)8)//CTRL+MOUSEWHEEL
+                short wheelDelta = (short)(wParam.ToInt64() >> 16);
+                if (keyState == (double)8)//CTRL+MOUSEWHEEL
                 {
-                    SetBrowserScale(sp > 0 ? ZoomDirection.In : ZoomDirection.Out, 0.05f);
+                    SetBrowserScale(wheelDelta > 0 ? ZoomDirection.In : ZoomDirection.Out, 0.05f);
                     // Returning true consumes the message so the browser does not scroll as well.
                     return true;
                 }
