@@ -153,7 +153,7 @@ namespace Jalsalix.Utility
                 {
                     // Awaited, not blocked on: the inner read resumes on the dispatcher thread, which
                     // may be this caller's own.
-                    var retValue = await tcsCookies.Task;
+                    await tcsCookies.Task;
                     return cookies;
                 }
                 else

@@ -39,26 +39,26 @@ namespace Jalsalix.Utility
                 if (!DebuggingModeHelper.IsApplicationRunning("Jalsalix.Debugger"))
                 {
                     logger.LogInfo("IsDebbugingMode", "Jalsalix.Debugger is not running");
-                    isDebbugingMode = new bool?();
+                    isDebbugingMode = null;
                 }
                 else
-                    isDebbugingMode = new bool?(true);
+                    isDebbugingMode = true;
             }
             else
-                isDebbugingMode = new bool?(false);
+                isDebbugingMode = false;
             
             return isDebbugingMode;
         }
 
         private static string GetDebuggingModeFilePath()
         {
-            return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @DebuggingModeHelper.DEBUGGING, "debuggingMode.xml");
+            return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), DebuggingModeHelper.DEBUGGING, "debuggingMode.xml");
         }
 
         private static bool IsApplicationRunning(string processName)
         {
             Process[] processesByName = Process.GetProcessesByName(processName);
-            if (((IEnumerable<Process>)processesByName).Any<Process>())
+            if (processesByName.Any())
                 logger.LogInfo("IsApplicationRunning", "The following " + processName + " processes are detected");
             return processesByName.Length != 0;
         }
@@ -96,11 +96,11 @@ namespace Jalsalix.Utility
             string backupFile = Path.GetDirectoryName(file) + "\\" + Path.GetFileNameWithoutExtension(file) + "_backup" + Path.GetExtension(file);
             if (File.Exists(backupFile))
             {
-                if (File.Exists(@file))
+                if (File.Exists(file))
                 {
                     // A live file newer than its backup is treated as changed by debugging and
                     // replaced; an older or equal one is kept.
-                    if (File.GetLastWriteTime(@file) > File.GetLastWriteTime(backupFile))
+                    if (File.GetLastWriteTime(file) > File.GetLastWriteTime(backupFile))
                         File.Copy(backupFile, file, true);
                 }
                 else
@@ -114,7 +114,7 @@ namespace Jalsalix.Utility
 
         public static void RemoveDebuggingModeFile()
         {
-            File.Delete(@DebuggingModeHelper.GetDebuggingModeFilePath());
+            File.Delete(DebuggingModeHelper.GetDebuggingModeFilePath());
         }
     }
 }

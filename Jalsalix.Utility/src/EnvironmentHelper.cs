@@ -125,7 +125,7 @@ namespace Jalsalix.Utility
                 // Check for word 95, 97, 2000, 2002, 2003, 2007, 2010
                 try
                 {
-                    wordVersion = KnownVersions[String.Format(string.Format("{0}.0", version))];                    
+                    wordVersion = KnownVersions[string.Format("{0}.0", version)];                    
                 }
                 catch (Exception ex)
                 {

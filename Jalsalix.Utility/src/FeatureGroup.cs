@@ -36,7 +36,7 @@ namespace Jalsalix.Utility
                 isGroupActive = true;
             }
 
-            result.Append(("</group>"));
+            result.Append("</group>");
             // A group with no id, label or sections renders as an empty string, not as an empty
             // group element.
             if (isGroupActive)

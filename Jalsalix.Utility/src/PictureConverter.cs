@@ -21,8 +21,7 @@ namespace Jalsalix.Utility
         /// </summary>
         public static IPictureDisp ImageToPictureDisp(Image image)
         {
-            stdole.IPictureDisp pictureDisp = (stdole.IPictureDisp)PictureConverter.GetIPictureDispFromPicture(image);
-            return pictureDisp;
+            return (IPictureDisp)PictureConverter.GetIPictureDispFromPicture(image);
         }
 
         /// <summary>

@@ -268,7 +268,7 @@ namespace Jalsalix.Utility
         {
             try
             {
-                var node = xmlDocument.DocumentElement.SelectSingleNode(xpath) as XmlNode;
+                var node = xmlDocument.DocumentElement.SelectSingleNode(xpath);
 
                 if (node == null)
                 {
@@ -276,8 +276,7 @@ namespace Jalsalix.Utility
                 }
 
                 //Check if node is an attribute
-                XmlNodeType tyNodeType = node.NodeType;
-                if (tyNodeType == XmlNodeType.Attribute)
+                if (node.NodeType == XmlNodeType.Attribute)
                 {
                     return node.Value;
                 }

@@ -82,13 +82,11 @@ namespace Jalsalix.Utility.Dpi
         protected int CalculateScale()
         {
             IDpiService dpiService = JalsalixLocator.Get<IDpiService>();
-            var systemScale = (float)dpiService.GetSystemScaleFactor();
+            var systemScale = dpiService.GetSystemScaleFactor();
             var scaleFactor = dpiService.GetScaleFactor(this.Handle);
 
             var attributes = JalsalixLocator.Get<ISideBarAttributes>();
-            int totalScale = attributes.CalculateWebBrowserScale(systemScale, scaleFactor, 1);
-
-            return totalScale;
+            return attributes.CalculateWebBrowserScale(systemScale, scaleFactor, 1);
         }
 
         /// <summary>

@@ -118,7 +118,7 @@ namespace Jalsalix.Utility.SideBar
         public Tuple<int, float> CalculateWebBrowserScale(bool isSignonSequence)
         {
             var dpiService = JalsalixLocator.Get<IDpiService>();
-            var systemScale = (float)dpiService.GetSystemScaleFactor();
+            var systemScale = dpiService.GetSystemScaleFactor();
             logger.LogInfo("CalculateScale", "sysScale: " + systemScale);
             var scaleFactor = dpiService.GetScaleFactor(context.Owner.Handle);
             logger.LogInfo("CalculateScale", "original scaleFactor: " + scaleFactor);
@@ -192,7 +192,7 @@ namespace Jalsalix.Utility.SideBar
                 double keyState = ((wParam.ToInt64() & 0x0000FFFF));
                 // High word is the signed wheel delta; positive means rotation away from the user.
                 short wheelDelta = (short)(wParam.ToInt64() >> 16);
-                if (keyState == (double)8)//CTRL+MOUSEWHEEL
+                if (keyState == 8)//CTRL+MOUSEWHEEL
                 {
                     SetBrowserScale(wheelDelta > 0 ? ZoomDirection.In : ZoomDirection.Out, 0.05f);
                     // Returning true consumes the message so the browser does not scroll as well.
