@@ -68,23 +68,23 @@ namespace Jalsalix.Utility
             DebuggingModeHelper.RestoreFile(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), SETTINGS, TRACELOG), remove: remove);
 
             // Only the first TRIAD subfolder whose path contains "TEMP" is restored.
-            var tmpDir = Directory.EnumerateDirectories(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "TRIAD"))
+            var tmpDir = Directory.EnumerateDirectories(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), ROOT_TRIAD))
                 .Where(dirName => dirName.Contains("TEMP")).FirstOrDefault();
 
             if (tmpDir != null && Directory.Exists(Path.Combine(tmpDir)))
             {
                 // tmpDir is already a full path, so Path.Combine returns it unchanged.
-                foreach (string file in Directory.GetFiles(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "TRIAD", tmpDir), "dealproof.config", System.IO.SearchOption.AllDirectories))
+                foreach (string file in Directory.GetFiles(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), ROOT_TRIAD, tmpDir), DEALPROOF, System.IO.SearchOption.AllDirectories))
                     DebuggingModeHelper.RestoreFile(file, remove: remove);
-                foreach (string file in Directory.GetFiles(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "TRIAD", tmpDir), "log4net.config", System.IO.SearchOption.AllDirectories))
+                foreach (string file in Directory.GetFiles(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), ROOT_TRIAD, tmpDir), LOG4NET, System.IO.SearchOption.AllDirectories))
                     DebuggingModeHelper.RestoreFile(file, remove: remove);
             }
             // A BinaryCache folder that was never created holds nothing to restore.
-            if (Directory.Exists(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "TRIAD", "BinaryCache")))
+            if (Directory.Exists(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), ROOT_TRIAD, ROOT_TRIAD_BINARY_CACHE)))
             {
-                foreach (string file in Directory.GetFiles(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "TRIAD", "BinaryCache"), "dealproof.config", System.IO.SearchOption.AllDirectories))
+                foreach (string file in Directory.GetFiles(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), ROOT_TRIAD, ROOT_TRIAD_BINARY_CACHE), DEALPROOF, System.IO.SearchOption.AllDirectories))
                     DebuggingModeHelper.RestoreFile(file, remove: remove);
-                foreach (string file in Directory.GetFiles(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "TRIAD", "BinaryCache"), "log4net.config", System.IO.SearchOption.AllDirectories))
+                foreach (string file in Directory.GetFiles(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), ROOT_TRIAD, ROOT_TRIAD_BINARY_CACHE), LOG4NET, System.IO.SearchOption.AllDirectories))
                     DebuggingModeHelper.RestoreFile(file, remove: remove);
             }
         }
