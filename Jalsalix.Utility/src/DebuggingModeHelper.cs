@@ -28,26 +28,26 @@ namespace Jalsalix.Utility
         /// True when the marker file exists and the debugger process runs, null when the marker
         /// exists without it, false when there is no marker.
         /// </summary>
-        public static bool? IsDebbugingMode()
+        public static bool? IsDebuggingMode()
         {
-            bool? isDebbugingMode;
+            bool? isDebuggingMode;
 
             if (File.Exists(DebuggingModeHelper.GetDebuggingModeFilePath()))
             {
-                logger.LogInfo("IsDebbugingMode", "Debugging mode is detected");
+                logger.LogInfo("IsDebuggingMode", "Debugging mode is detected");
 
                 if (!DebuggingModeHelper.IsApplicationRunning("Jalsalix.Debugger"))
                 {
-                    logger.LogInfo("IsDebbugingMode", "Jalsalix.Debugger is not running");
-                    isDebbugingMode = null;
+                    logger.LogInfo("IsDebuggingMode", "Jalsalix.Debugger is not running");
+                    isDebuggingMode = null;
                 }
                 else
-                    isDebbugingMode = true;
+                    isDebuggingMode = true;
             }
             else
-                isDebbugingMode = false;
+                isDebuggingMode = false;
             
-            return isDebbugingMode;
+            return isDebuggingMode;
         }
 
         private static string GetDebuggingModeFilePath()

@@ -158,7 +158,7 @@ namespace Jalsalix.Container.Inj.Triad
             {
                 // Restoration runs only when the helper reports no debugging-mode state at all
                 // (null); true and false both leave configs alone.
-                if (!Utility.DebuggingModeHelper.IsDebbugingMode().HasValue)
+                if (!Utility.DebuggingModeHelper.IsDebuggingMode().HasValue)
                 {
                     Utility.DebuggingModeHelper.RestoreConfigs(true);
                     Utility.DebuggingModeHelper.RemoveDebuggingModeFile();
