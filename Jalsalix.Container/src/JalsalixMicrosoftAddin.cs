@@ -87,7 +87,7 @@ namespace Jalsalix.Container
             ICommonUtil commonUtil = new CommonUtil();
             // Every completed load is checked for a routing redirect, so one load can lead
             // straight into another navigation.
-            if (commonUtil.BuildRouringNavigationUrl(ieWebBrowser.Url, out Uri uri))
+            if (commonUtil.BuildRoutingNavigationUrl(ieWebBrowser.Url, out Uri uri))
             {
                 ieWebBrowser.Navigate(uri);
             }
@@ -107,7 +107,7 @@ namespace Jalsalix.Container
             webView2.Focus();
             webView2.ExecuteScriptAsync("document.getElementsByName('Username').focus();");
             ICommonUtil commonUtil = new CommonUtil();
-            if (commonUtil.BuildRouringNavigationUrl(webView2.Source, out Uri uri))
+            if (commonUtil.BuildRoutingNavigationUrl(webView2.Source, out Uri uri))
             {
                 webView2.CoreWebView2.Navigate(uri.ToString());
             }

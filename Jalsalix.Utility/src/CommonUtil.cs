@@ -51,11 +51,11 @@ namespace Jalsalix.Utility
         }
 
         /// <summary>
-        /// Builds the rouring navigation URL.
+        /// Builds the routing navigation URL.
         /// </summary>
         /// <param name="routeUrl">The route URL.</param>
         /// <param name="newUrl">The new URL.</param>
-        public bool BuildRouringNavigationUrl(Uri routeUrl, out Uri newUrl)
+        public bool BuildRoutingNavigationUrl(Uri routeUrl, out Uri newUrl)
         {
             // Only routing URLs that do not already carry redirectTo are rewritten, so the
             // parameter is never appended twice.

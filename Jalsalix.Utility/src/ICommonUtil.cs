@@ -11,6 +11,6 @@ namespace Jalsalix.Utility
 
         void ConfigureBackgroundSetter();
 
-        bool BuildRouringNavigationUrl(Uri routeUrl, out Uri newUrl);
+        bool BuildRoutingNavigationUrl(Uri routeUrl, out Uri newUrl);
     }
 }
