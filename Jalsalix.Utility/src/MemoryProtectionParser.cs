@@ -44,11 +44,11 @@ namespace Jalsalix.Utility
                     throw new ArgumentNullException("product", "Product Code is not specified.");
 
 
-                ProductsMap _productsMap = new ProductsMap();
+                ProductsMap productsMap = new ProductsMap();
 
                 // The product id, not the code, names the folder, so every code that maps to the
                 // same id shares one file.
-                if (!_productsMap.GetProductIdFromCode(new XConfigOperationsWrapper(), productCode, out string productId))
+                if (!productsMap.GetProductIdFromCode(new XConfigOperationsWrapper(), productCode, out string productId))
                     throw new ArgumentException(string.Format("Invalid product code: {0}.", productCode));
 
                 string ConfigurationsStorePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
@@ -95,9 +95,9 @@ namespace Jalsalix.Utility
                     throw new ArgumentNullException("product", "Product Code is not specified.");
 
 
-                ProductsMap _productsMap = new ProductsMap();
+                ProductsMap productsMap = new ProductsMap();
 
-                if (!_productsMap.GetProductIdFromCode(new XConfigOperationsWrapper(), productCode, out string productId))
+                if (!productsMap.GetProductIdFromCode(new XConfigOperationsWrapper(), productCode, out string productId))
                     throw new ArgumentException(string.Format("Invalid product code: {0}.", productCode));
 
                 string ConfigurationsStorePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),

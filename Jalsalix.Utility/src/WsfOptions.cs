@@ -23,14 +23,14 @@ namespace Jalsalix.Utility
 
         public ArrayList GetProductsOptionList()
         {
-            var _productOptionsArrayList = new ArrayList();
+            var productOptionsList = new ArrayList();
             // Reads every *.Xml file in the machine-wide ProgramData folder
             // CyvaVio\Settings\Options.
             var directoryInfo = new System.IO.DirectoryInfo(System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData), "CyvaVio", "Settings", "Options"));
             // No options folder means no options.
             if (!directoryInfo.Exists)
             {
-                return _productOptionsArrayList;
+                return productOptionsList;
             }
 
             foreach (FileInfo file in directoryInfo.GetFiles("*.Xml"))
@@ -46,10 +46,10 @@ namespace Jalsalix.Utility
                 productOptions.Add(productXml.GetElementsByTagName("LocationUrl")[0].InnerText);
                 productOptions.Add(productXml.GetElementsByTagName("Name")[0].InnerText);
                 productOptions.Add(productXml.GetElementsByTagName("Method")[0].InnerText);
-                _productOptionsArrayList.Add(productOptions);
+                productOptionsList.Add(productOptions);
             }
 
-            return _productOptionsArrayList;
+            return productOptionsList;
         }
     }
 
