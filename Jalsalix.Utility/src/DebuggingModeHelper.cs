@@ -28,37 +28,37 @@ namespace Jalsalix.Utility
         /// True when the marker file exists and the debugger process runs, null when the marker
         /// exists without it, false when there is no marker.
         /// </summary>
-        public static bool? IsDebbugingMode()
+        public static bool? IsDebuggingMode()
         {
-            bool? isDebbugingMode;
+            bool? isDebuggingMode;
 
             if (File.Exists(DebuggingModeHelper.GetDebuggingModeFilePath()))
             {
-                logger.LogInfo("IsDebbugingMode", "Debugging mode is detected");
+                logger.LogInfo("IsDebuggingMode", "Debugging mode is detected");
 
                 if (!DebuggingModeHelper.IsApplicationRunning("Jalsalix.Debugger"))
                 {
-                    logger.LogInfo("IsDebbugingMode", "Jalsalix.Debugger is not running");
-                    isDebbugingMode = new bool?();
+                    logger.LogInfo("IsDebuggingMode", "Jalsalix.Debugger is not running");
+                    isDebuggingMode = null;
                 }
                 else
-                    isDebbugingMode = new bool?(true);
+                    isDebuggingMode = true;
             }
             else
-                isDebbugingMode = new bool?(false);
+                isDebuggingMode = false;
             
-            return isDebbugingMode;
+            return isDebuggingMode;
         }
 
         private static string GetDebuggingModeFilePath()
         {
-            return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @DebuggingModeHelper.DEBUGGING, "debuggingMode.xml");
+            return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), DebuggingModeHelper.DEBUGGING, "debuggingMode.xml");
         }
 
         private static bool IsApplicationRunning(string processName)
         {
             Process[] processesByName = Process.GetProcessesByName(processName);
-            if (((IEnumerable<Process>)processesByName).Any<Process>())
+            if (processesByName.Any())
                 logger.LogInfo("IsApplicationRunning", "The following " + processName + " processes are detected");
             return processesByName.Length != 0;
         }
@@ -68,23 +68,23 @@ namespace Jalsalix.Utility
             DebuggingModeHelper.RestoreFile(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), SETTINGS, TRACELOG), remove: remove);
 
             // Only the first TRIAD subfolder whose path contains "TEMP" is restored.
-            var tmpDir = Directory.EnumerateDirectories(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "TRIAD"))
+            var tmpDir = Directory.EnumerateDirectories(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), ROOT_TRIAD))
                 .Where(dirName => dirName.Contains("TEMP")).FirstOrDefault();
 
             if (tmpDir != null && Directory.Exists(Path.Combine(tmpDir)))
             {
                 // tmpDir is already a full path, so Path.Combine returns it unchanged.
-                foreach (string file in Directory.GetFiles(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "TRIAD", tmpDir), "dealproof.config", System.IO.SearchOption.AllDirectories))
+                foreach (string file in Directory.GetFiles(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), ROOT_TRIAD, tmpDir), DEALPROOF, System.IO.SearchOption.AllDirectories))
                     DebuggingModeHelper.RestoreFile(file, remove: remove);
-                foreach (string file in Directory.GetFiles(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "TRIAD", tmpDir), "log4net.config", System.IO.SearchOption.AllDirectories))
+                foreach (string file in Directory.GetFiles(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), ROOT_TRIAD, tmpDir), LOG4NET, System.IO.SearchOption.AllDirectories))
                     DebuggingModeHelper.RestoreFile(file, remove: remove);
             }
             // A BinaryCache folder that was never created holds nothing to restore.
-            if (Directory.Exists(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "TRIAD", "BinaryCache")))
+            if (Directory.Exists(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), ROOT_TRIAD, ROOT_TRIAD_BINARY_CACHE)))
             {
-                foreach (string file in Directory.GetFiles(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "TRIAD", "BinaryCache"), "dealproof.config", System.IO.SearchOption.AllDirectories))
+                foreach (string file in Directory.GetFiles(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), ROOT_TRIAD, ROOT_TRIAD_BINARY_CACHE), DEALPROOF, System.IO.SearchOption.AllDirectories))
                     DebuggingModeHelper.RestoreFile(file, remove: remove);
-                foreach (string file in Directory.GetFiles(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "TRIAD", "BinaryCache"), "log4net.config", System.IO.SearchOption.AllDirectories))
+                foreach (string file in Directory.GetFiles(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), ROOT_TRIAD, ROOT_TRIAD_BINARY_CACHE), LOG4NET, System.IO.SearchOption.AllDirectories))
                     DebuggingModeHelper.RestoreFile(file, remove: remove);
             }
         }
@@ -93,28 +93,28 @@ namespace Jalsalix.Utility
         {
             // Backup name inserts "_backup" before the extension, e.g. "log4net.config" pairs with
             // "log4net_backup.config".
-            string str = Path.GetDirectoryName(file) + "\\" + Path.GetFileNameWithoutExtension(file) + "_backup" + Path.GetExtension(file);
-            if (File.Exists(str))
+            string backupFile = Path.GetDirectoryName(file) + "\\" + Path.GetFileNameWithoutExtension(file) + "_backup" + Path.GetExtension(file);
+            if (File.Exists(backupFile))
             {
-                if (File.Exists(@file))
+                if (File.Exists(file))
                 {
                     // A live file newer than its backup is treated as changed by debugging and
                     // replaced; an older or equal one is kept.
-                    if (File.GetLastWriteTime(@file) > File.GetLastWriteTime(str))
-                        File.Copy(str, file, true);
+                    if (File.GetLastWriteTime(file) > File.GetLastWriteTime(backupFile))
+                        File.Copy(backupFile, file, true);
                 }
                 else
-                    File.Copy(str, file, true);
+                    File.Copy(backupFile, file, true);
                 // With remove false the backup stays so it can be restored again.
                 if (!remove)
                     return;
-                File.Delete(str);
+                File.Delete(backupFile);
             }
         }
 
         public static void RemoveDebuggingModeFile()
         {
-            File.Delete(@DebuggingModeHelper.GetDebuggingModeFilePath());
+            File.Delete(DebuggingModeHelper.GetDebuggingModeFilePath());
         }
     }
 }

@@ -125,7 +125,7 @@ namespace Jalsalix.Utility
                 // Check for word 95, 97, 2000, 2002, 2003, 2007, 2010
                 try
                 {
-                    wordVersion = KnownVersions[String.Format(string.Format("{0}.0", version))];                    
+                    wordVersion = KnownVersions[string.Format("{0}.0", version)];                    
                 }
                 catch (Exception ex)
                 {
@@ -253,11 +253,11 @@ namespace Jalsalix.Utility
                         if (clickToRunKey != null)
                         {
                             // Present if C2R is installed
-                            var test = clickToRunKey.GetValue("ProductReleaseIds");
+                            var productReleaseIds = clickToRunKey.GetValue("ProductReleaseIds");
 
-                            if (test != null)
+                            if (productReleaseIds != null)
                             {
-                                click_and_run_ident = test.ToString();
+                                click_and_run_ident = productReleaseIds.ToString();
                             }
                         }
                     }

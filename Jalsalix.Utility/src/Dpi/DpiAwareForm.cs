@@ -82,13 +82,11 @@ namespace Jalsalix.Utility.Dpi
         protected int CalculateScale()
         {
             IDpiService dpiService = JalsalixLocator.Get<IDpiService>();
-            var systemScale = (float)dpiService.GetSystemScaleFactor();
+            var systemScale = dpiService.GetSystemScaleFactor();
             var scaleFactor = dpiService.GetScaleFactor(this.Handle);
 
             var attributes = JalsalixLocator.Get<ISideBarAttributes>();
-            int totalScale = attributes.CalculateWebBrowserScale(systemScale, scaleFactor, 1);
-
-            return totalScale;
+            return attributes.CalculateWebBrowserScale(systemScale, scaleFactor, 1);
         }
 
         /// <summary>
@@ -98,9 +96,9 @@ namespace Jalsalix.Utility.Dpi
         public void SetSize(int width, int height, bool clientSize = true)
         {
             this.originalSize = new System.Drawing.Size(width, height);
-            var str = JalsalixLocator.Get<IDpiService>();
+            var dpiService = JalsalixLocator.Get<IDpiService>();
 
-            var scale = str.GetDpiForWindow(Handle) / 96f; // ex. 120 / 96 = 1.25
+            var scale = dpiService.GetDpiForWindow(Handle) / 96f; // ex. 120 / 96 = 1.25
 
             width = (int)Math.Round(width * scale);
             height = (int)Math.Round(height * scale);
