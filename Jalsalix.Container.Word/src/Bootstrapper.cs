@@ -16,7 +16,7 @@ namespace Jalsalix.Container.Word
     /// </summary>
     public static class Bootstrapper
     {
-        public static void BoostrapAssembly(SimpleInjector.Container container)
+        public static void BootstrapAssembly(SimpleInjector.Container container)
         {
             HostOperations hostOps = new HostOperations();
             

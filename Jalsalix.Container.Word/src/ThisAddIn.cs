@@ -64,7 +64,7 @@ namespace Jalsalix.Container.Word
             Jalsalix.Container.Inj.Triad.Bootstrapper.RegisterServices(container, () => Application);
             Jalsalix.Container.Inj.Bootstrapper.RegisterServices(container);
             Jalsalix.Container.Bootstrapper.RegisterServices(container);
-            Bootstrapper.BoostrapAssembly(container);
+            Bootstrapper.BootstrapAssembly(container);
             // What the parts resolve for the active window.
             container.RegisterInstance<ActiveWindow>(() => Application.ActiveWindow);
             container.RegisterInstance<CurrentWindowLocator>(() => GetJalsalixControl(GetTaskPane(Application.ActiveWindow))?.WindowLocator);

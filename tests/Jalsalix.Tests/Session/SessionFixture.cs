@@ -50,7 +50,7 @@ namespace Jalsalix.Tests.Session
             Jalsalix.Container.Inj.Triad.Bootstrapper.RegisterServices(container, () => App);
             Jalsalix.Container.Inj.Bootstrapper.RegisterServices(container);
             Jalsalix.Container.Bootstrapper.RegisterServices(container);
-            Jalsalix.Container.Word.Bootstrapper.BoostrapAssembly(container);
+            Jalsalix.Container.Word.Bootstrapper.BootstrapAssembly(container);
             container.RegisterInstance<ActiveWindow>(() => App.ActiveWindow);
             container.RegisterInstance<CurrentWindowLocator>(() => null);
             container.RegisterInstance<WebView2ByWindow>(() => null);
