@@ -99,7 +99,7 @@ namespace Jalsalix.Container.Word
                         JalsalixLocator.Get<BackgroundProduct>().IsSessionActive = true;
                         // This is awaited so the interactive session ends before background
                         // analysis resumes on the same pane.
-                        await TerminateInterractiveProductSession(taskPane);
+                        await TerminateInteractiveProductSession(taskPane);
                         ResumeBackgroundAnalysis(taskPane);
                         foreach (var val in BackgroundAnalysisState)
                         {

@@ -373,7 +373,7 @@ namespace Jalsalix.Container.Word
         /// <summary>
         /// Ends the product session of the pane: its ribbon worker no longer has a current product.
         /// </summary>
-        private Task TerminateInterractiveProductSession(CustomTaskPane taskPane)
+        private Task TerminateInteractiveProductSession(CustomTaskPane taskPane)
         {
             var control = GetJalsalixControl(taskPane);
             return Task.Run(() => control.WindowLocator.Get<WindowRibbonWorker>().ResetCurrentProductId());
