@@ -138,7 +138,7 @@ namespace Jalsalix.Container.Word
                         if (!isBackgroundModeOn)
                         {
                             _ = ((Task)control.ActivateBackgroundProduct(Application, taskPane.Window, backgroundFeature, ((JalsalixMicrosoftAddin)taskPane.Control).Handle, taskPane.Control.Name))
-                                .ContinueWith(existingWindow =>
+                                .ContinueWith(task =>
                                 {
                                     JalsalixLocator.Get<IDockable>().ToggleSideBar((Microsoft.Office.Interop.Word.Window)taskPane.Window, triadConfig.VisualIndication);
                                 });
@@ -147,7 +147,7 @@ namespace Jalsalix.Container.Word
                         {
                             dispatcher.BeginInvoke(new System.Action(() => ((JalsalixMicrosoftAddin)taskPane.Control).ToggleHamburgerIconVisibility(backgroundFeature.IsIndexingSession)));
                             var navigationTask = control.SetNavigation(backgroundFeature, taskPane);
-                            navigationTask.ContinueWith(existingWindow =>
+                            navigationTask.ContinueWith(task =>
                             {
                                 // Result does not block here because the continuation runs only
                                 // after navigationTask has finished.
