@@ -52,7 +52,7 @@ namespace Jalsalix.Container.Word
                             control = (JalsalixMicrosoftAddin)taskPane.Control;
                             // Navigation runs only after activation finishes. ContinueWith also
                             // runs it when activation faulted or was cancelled.
-                            _ = ((Task)control.ActivateBackgroundProduct(Application, taskPane.Window, backgroundFeature, control.Handle, tokenKey))
+                            _ = control.ActivateBackgroundProduct(Application, taskPane.Window, backgroundFeature, control.Handle, tokenKey)
                                 .ContinueWith(task => { control.SetNavigation(backgroundFeature, taskPane).Wait(); });
                             JalsalixLocator.Get<IDockable>().ToggleSideBar((Microsoft.Office.Interop.Word.Window)taskPane.Window, triadConfig.VisualIndication);
                             var backgroundState = new Tuple<bool, bool>(true, true);
@@ -137,7 +137,7 @@ namespace Jalsalix.Container.Word
                         control = (JalsalixMicrosoftAddin)taskPane.Control;
                         if (!isBackgroundModeOn)
                         {
-                            _ = ((Task)control.ActivateBackgroundProduct(Application, taskPane.Window, backgroundFeature, ((JalsalixMicrosoftAddin)taskPane.Control).Handle, taskPane.Control.Name))
+                            _ = control.ActivateBackgroundProduct(Application, taskPane.Window, backgroundFeature, ((JalsalixMicrosoftAddin)taskPane.Control).Handle, taskPane.Control.Name)
                                 .ContinueWith(task =>
                                 {
                                     JalsalixLocator.Get<IDockable>().ToggleSideBar((Microsoft.Office.Interop.Word.Window)taskPane.Window, triadConfig.VisualIndication);
