@@ -52,7 +52,7 @@ namespace Jalsalix.Container.Word
                             control = (JalsalixMicrosoftAddin)taskPane.Control;
                             // Navigation runs only after activation finishes. ContinueWith also
                             // runs it when activation faulted or was cancelled.
-                            _ = ((Task)control.ActivateBackgroundProduct(Application, taskPane.Window, backgroundFeature, control.Handle, tokenKey))
+                            _ = control.ActivateBackgroundProduct(Application, taskPane.Window, backgroundFeature, control.Handle, tokenKey)
                                 .ContinueWith(task => { control.SetNavigation(backgroundFeature, taskPane).Wait(); });
                             JalsalixLocator.Get<IDockable>().ToggleSideBar((Microsoft.Office.Interop.Word.Window)taskPane.Window, triadConfig.VisualIndication);
                             var backgroundState = new Tuple<bool, bool>(true, true);
@@ -99,7 +99,7 @@ namespace Jalsalix.Container.Word
                         JalsalixLocator.Get<BackgroundProduct>().IsSessionActive = true;
                         // This is awaited so the interactive session ends before background
                         // analysis resumes on the same pane.
-                        await TerminateInterractiveProductSession(taskPane);
+                        await TerminateInteractiveProductSession(taskPane);
                         ResumeBackgroundAnalysis(taskPane);
                         foreach (var val in BackgroundAnalysisState)
                         {
@@ -137,8 +137,8 @@ namespace Jalsalix.Container.Word
                         control = (JalsalixMicrosoftAddin)taskPane.Control;
                         if (!isBackgroundModeOn)
                         {
-                            _ = ((Task)control.ActivateBackgroundProduct(Application, taskPane.Window, backgroundFeature, ((JalsalixMicrosoftAddin)taskPane.Control).Handle, taskPane.Control.Name))
-                                .ContinueWith(existingWindow =>
+                            _ = control.ActivateBackgroundProduct(Application, taskPane.Window, backgroundFeature, ((JalsalixMicrosoftAddin)taskPane.Control).Handle, taskPane.Control.Name)
+                                .ContinueWith(task =>
                                 {
                                     JalsalixLocator.Get<IDockable>().ToggleSideBar((Microsoft.Office.Interop.Word.Window)taskPane.Window, triadConfig.VisualIndication);
                                 });
@@ -147,7 +147,7 @@ namespace Jalsalix.Container.Word
                         {
                             dispatcher.BeginInvoke(new System.Action(() => ((JalsalixMicrosoftAddin)taskPane.Control).ToggleHamburgerIconVisibility(backgroundFeature.IsIndexingSession)));
                             var navigationTask = control.SetNavigation(backgroundFeature, taskPane);
-                            navigationTask.ContinueWith(existingWindow =>
+                            navigationTask.ContinueWith(task =>
                             {
                                 // Result does not block here because the continuation runs only
                                 // after navigationTask has finished.
