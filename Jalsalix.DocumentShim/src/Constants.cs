@@ -1,6 +1,5 @@
 using System;
 using Jalsalix.DocumentShim.DocumentObjects;
-using TextRange = Microsoft.Office.Interop.Word.Range;
 using Jalsalix.DocumentShim.DocumentChunk;
 
 namespace Jalsalix.DocumentShim

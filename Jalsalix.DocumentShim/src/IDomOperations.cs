@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
 using System;
-using TextRange = Microsoft.Office.Interop.Word.Range;
 using Jalsalix.DocumentShim.TableOfAuthority;
 using Jalsalix.DocumentShim.TextFormatting;
 

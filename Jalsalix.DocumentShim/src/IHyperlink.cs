@@ -1,5 +1,4 @@
 using Jalsalix.DocumentShim.DocumentObjects;
-using TextRange = Microsoft.Office.Interop.Word.Range;
 
 namespace Jalsalix.DocumentShim
 {

@@ -6,7 +6,6 @@ using Jalsalix.DocumentShim.TextFormatting;
 using Jalsalix.DocumentShim.DocumentObjects;
 using Jalsalix.DocumentShim.TableOfAuthority;
 using Jalsalix.DocumentShim.DocumentBookmark;
-using JalsalixDocumentField = Jalsalix.DocumentShim.DocumentObjects.JalsalixField;
 using Jalsalix.Utility;
 
 namespace Jalsalix.DocumentShim
