@@ -296,7 +296,7 @@ namespace Jalsalix.DocumentShim
                 // Ranges carrying either bookmark marker keep their text only up to and including
                 // the first tab. For "Smith v. Jones\t12", the text becomes "Smith v. Jones\t".
                 // Position and length still describe the full range.
-                if (range.BookmarkIds.Exists((b) => b.IndexOf("dabmtoa") > -1) || range.BookmarkIds.Exists((b) => b.IndexOf("_BA_Bookmark_BuildOutput") > -1))
+                if (range.BookmarkIds.Exists((b) => b.IndexOf(Constants.ToaCommonBookmarkIdPrefix) > -1) || range.BookmarkIds.Exists((b) => b.IndexOf(Constants.ToaBABookmarkId) > -1))
                 {
                     var tabIndex = chunk.Text.IndexOf("\t");
                     if (tabIndex > -1)

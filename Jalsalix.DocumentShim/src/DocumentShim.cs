@@ -646,7 +646,7 @@ namespace Jalsalix.DocumentShim
 				var model = JsonConvert.DeserializeObject<Toa>(toaModel);
 				// The TOA bookmark id is the prefix "dabmtoa_" plus the workflow id. DoesToaExist
 				// and RemoveTOA find TOA content by this prefix.
-				string bookmarkId = "dabmtoa_" + model.WorkflowId;
+				string bookmarkId = Constants.ToaBookmarkIdPrefix + model.WorkflowId;
 
 				model.Id = bookmarkId;
 
@@ -659,14 +659,14 @@ namespace Jalsalix.DocumentShim
 				// refers to.
 				if (selection.BookmarkIds != null && selection.BookmarkIds.Any())
 				{
-					toaIds.AddRange(selection.BookmarkIds.Where(x => x.StartsWith("dabmci")).ToList());
+					toaIds.AddRange(selection.BookmarkIds.Where(x => x.StartsWith(Constants.CitationBookmarkIdPrefix)).ToList());
 				}
 
 				JalsalixBookmark citeToaBookmark = null;
 
 				if (toaIds.Any())
 				{
-					var toaBookmarks = DomOperations.GetBookmarksInRange(selection).Where(x => x.Id.StartsWith("dabmci"));
+					var toaBookmarks = DomOperations.GetBookmarksInRange(selection).Where(x => x.Id.StartsWith(Constants.CitationBookmarkIdPrefix));
 
 					citeToaBookmark = toaBookmarks.First();
 
@@ -1050,14 +1050,14 @@ namespace Jalsalix.DocumentShim
 		public bool DoesToaExist()
 		{
 			LoggerFactory.GetLogger().LogInfo("DocumentShim.DoesToaExist_Start","");
-            var res = BookmarkManager.GetBookmarksByPrefix("dabmtoa_").ToList();
+            var res = BookmarkManager.GetBookmarksByPrefix(Constants.ToaBookmarkIdPrefix).ToList();
             
             bool contentControlExists = false;
             var contentControls = this.DomOperations.GetContentControls();
             if (contentControls != null)
             {
                 contentControlExists = contentControls.Any(x => x.Tag != null &&
-                    x.Tag.StartsWith("dabmtoa_", StringComparison.InvariantCultureIgnoreCase));
+                    x.Tag.StartsWith(Constants.ToaBookmarkIdPrefix, StringComparison.InvariantCultureIgnoreCase));
             }
 
             // A TOA counts as present if any "dabmtoa_" bookmark or any content control with a tag
@@ -1087,11 +1087,11 @@ namespace Jalsalix.DocumentShim
             // TOA content controls are first turned back into "dabmtoa_" bookmarks, so the loop
             // below can clear every TOA the same way.
             this.DomOperations.ReplaceContentControlRangeWithBookmark(
-                "dabmtoa_start_",
-                "dabmtoa_end_",
-                "dabmtoa_");
+                Constants.ToaMarkStart,
+                Constants.ToaMarkEnd,
+                Constants.ToaBookmarkIdPrefix);
 
-            var bookmarks = BookmarkManager.GetBookmarksByPrefix("dabmtoa_");
+            var bookmarks = BookmarkManager.GetBookmarksByPrefix(Constants.ToaBookmarkIdPrefix);
 
             foreach (var b in bookmarks)
             {
@@ -1109,7 +1109,7 @@ namespace Jalsalix.DocumentShim
             }
 
             // "dabmpn_" bookmarks are cleared along with the TOA.
-            BookmarkManager.ClearBookmarksWithPrefix("dabmpn_");
+            BookmarkManager.ClearBookmarksWithPrefix(Constants.PageNumberBookmarkIdPrefix);
 
             this.TableOfAuthoritiesManager.Remove();
 		}

@@ -27,7 +27,7 @@ namespace Jalsalix.DocumentShim
             string meWithoutWordPerfectSpecialChars = me;
             for (int i = 0; i < me.Length; i++)
             {
-                if (me.Substring(i,1).Equals("€"))
+                if (me.Substring(i,1).Equals(Constants.WordPerfectSpecialCharacterPlaceholder))
                 {
                     indexes.Add(i);
                 }
@@ -47,7 +47,7 @@ namespace Jalsalix.DocumentShim
             // already shortened strings.
             for (int i = 0; i < otherWithoutWordPerfectSpecialChars.Length; i++)
             {
-                if (otherWithoutWordPerfectSpecialChars.Substring(i,1).Equals("€"))
+                if (otherWithoutWordPerfectSpecialChars.Substring(i,1).Equals(Constants.WordPerfectSpecialCharacterPlaceholder))
                 {
                     indexes.Add(i);
                 }

@@ -114,7 +114,7 @@ namespace Jalsalix.DocumentShim
                     // starting with "s".
                     var tags = t.CodeRange.Text.Split("\\".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
                     var shortFormTag = tags.FirstOrDefault(c => c.StartsWith("s"));
-                    return !(string.IsNullOrEmpty(shortFormTag) || !shortFormTag.Contains("dabmci"));
+                    return !(string.IsNullOrEmpty(shortFormTag) || !shortFormTag.Contains(Constants.CitationBookmarkIdPrefix));
                 });
 
             foreach (var field in tagsToRemove)

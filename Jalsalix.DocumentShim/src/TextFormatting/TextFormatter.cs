@@ -97,10 +97,10 @@ namespace Jalsalix.DocumentShim.TextFormatting
             }
 
             // if the color is supplied then set it on the parent range (note this will later get overridden when we walk through the formatting steps)
-            if (color != null && !color.Equals("KeepTextColor"))
+            if (color != null && !color.Equals(Constants.KeepTextColor))
             {
                 // "KeepTextColor" and a null color both leave the color as it was after the reset.
-                parentRange.FontColor = color.Equals("UsePreviousColor") ? initialColor : color;
+                parentRange.FontColor = color.Equals(Constants.UsePreviousColor) ? initialColor : color;
             }
 
             // sets the font and font size on the parent bookmark
