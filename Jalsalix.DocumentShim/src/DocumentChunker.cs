@@ -308,7 +308,7 @@ namespace Jalsalix.DocumentShim
 
         private WordChunk mapRangeFromChunk(int sequenceNumber, WordParagraph paragraph)
         {
-            WordChunk chunk = new WordChunk()
+            return new WordChunk()
             {
                 Location = paragraph.Location,
                 LocationIndex = paragraph.LocationIndex,
@@ -317,14 +317,12 @@ namespace Jalsalix.DocumentShim
                 Range = paragraph.Range,
                 Text = paragraph.Range.Text,
             };
-
-            return chunk;
         }
 
 
         private JalsalixRange mapRangeFromChunk(Chunk chunk)
         {
-            JalsalixRange range = new JalsalixRange()
+            return new JalsalixRange()
             {
                 Start = chunk.PositionStart,
                 End = chunk.PositionEnd,
@@ -335,8 +333,6 @@ namespace Jalsalix.DocumentShim
                 ReferencePosition = chunk.ReferencePosition,
                 PlainTextContentControls = chunk.PlainTextContentControls
             };
-
-            return range;
         }
 
         private Chunks createChunks(IEnumerable<Chunk> chunkRanges)

@@ -346,9 +346,7 @@ namespace Jalsalix.DocumentShim
 				ServicePack = Environment.OSVersion.ServicePack
 			};
 
-			var result = info.ToJson();
-
-			return result;
+			return info.ToJson();
 		}
 
 		public string GetEnvironmentInformation()
@@ -376,9 +374,7 @@ namespace Jalsalix.DocumentShim
 			environmentInformation.ShimVersion = shimVersion;
 			environmentInformation.DraftingVersion = fileInfo.FileVersion;
 
-			var result = environmentInformation.ToJson();
-
-			return result;
+			return environmentInformation.ToJson();
 		}
 
 		public string GetSelection(bool includeParentContentControl = false)
