@@ -180,7 +180,7 @@ namespace Jalsalix.DocumentShim
                     }
 
                     // no overlap, chunk whole body range
-                    chunkRanges.Add(mapRangeFromChunk(GetNextId(), bodyRanges[bodyRangeIndex]));
+                    chunkRanges.Add(mapChunkFromRange(GetNextId(), bodyRanges[bodyRangeIndex]));
                 }
 
                 if (bodyRangeIndex >= 0 && bodyRangeIndex < bodyRanges.Count)
@@ -189,10 +189,10 @@ namespace Jalsalix.DocumentShim
                         SplitRange(bodyRanges[bodyRangeIndex], r.ReferencePosition);
 
                     //1st portion of body text, up to note
-                    chunkRanges.Add(mapRangeFromChunk(GetNextId(), splitRange[0]));
+                    chunkRanges.Add(mapChunkFromRange(GetNextId(), splitRange[0]));
 
                     //note chunk
-                    chunkRanges.Add(mapRangeFromChunk(GetNextId(), r));
+                    chunkRanges.Add(mapChunkFromRange(GetNextId(), r));
 
                     //continuation of body text after note
                     bodyRangeIndex++;
@@ -204,14 +204,14 @@ namespace Jalsalix.DocumentShim
                 {
                     // Reached only when the note's reference lies past the end of every body
                     // range. The note is then emitted on its own.
-                    chunkRanges.Add(mapRangeFromChunk(GetNextId(), r));
+                    chunkRanges.Add(mapChunkFromRange(GetNextId(), r));
                 }
             }
 
             //add all remaining non overlaping ranges
             for (; bodyRangeIndex < bodyRanges.Count; bodyRangeIndex++)
             {
-                chunkRanges.Add(mapRangeFromChunk(GetNextId(), bodyRanges[bodyRangeIndex]));
+                chunkRanges.Add(mapChunkFromRange(GetNextId(), bodyRanges[bodyRangeIndex]));
             }
 
             return chunkRanges;
@@ -224,7 +224,7 @@ namespace Jalsalix.DocumentShim
             foreach (var paragraphs in wordParagraphs)
             {
                 token.ThrowIfCancellationRequested();
-                wordChunks.Add(mapRangeFromChunk(GetNextId(), paragraphs));
+                wordChunks.Add(mapChunkFromParagraph(GetNextId(), paragraphs));
             }
             return wordChunks;
         }   
@@ -276,7 +276,7 @@ namespace Jalsalix.DocumentShim
             return bodyRanges;
         }
 
-        private Chunk mapRangeFromChunk(int sequenceNumber, JalsalixRange range)
+        private Chunk mapChunkFromRange(int sequenceNumber, JalsalixRange range)
         {
             Chunk chunk = new Chunk()
             {
@@ -306,7 +306,7 @@ namespace Jalsalix.DocumentShim
             return chunk;
         }
 
-        private WordChunk mapRangeFromChunk(int sequenceNumber, WordParagraph paragraph)
+        private WordChunk mapChunkFromParagraph(int sequenceNumber, WordParagraph paragraph)
         {
             return new WordChunk()
             {
@@ -748,7 +748,7 @@ namespace Jalsalix.DocumentShim
             if (!string.IsNullOrEmpty(newRange.Text))
             {
                 
-                Chunk newChunk = mapRangeFromChunk(sequenceNumber, newRange);
+                Chunk newChunk = mapChunkFromRange(sequenceNumber, newRange);
                 newChunk.PlainTextContentControls = chunk.PlainTextContentControls;
                 relativeChunks.Add(newChunk);
             }
