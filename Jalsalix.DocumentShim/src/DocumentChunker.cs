@@ -221,10 +221,10 @@ namespace Jalsalix.DocumentShim
         {
             var wordChunks = new List<WordChunk>();
             IEnumerable<WordParagraph> wordParagraphs = domOperations.GetWordParagraphsForDocument(token).ToList();
-            foreach (var paragraphs in wordParagraphs)
+            foreach (var paragraph in wordParagraphs)
             {
                 token.ThrowIfCancellationRequested();
-                wordChunks.Add(mapChunkFromParagraph(GetNextId(), paragraphs));
+                wordChunks.Add(mapChunkFromParagraph(GetNextId(), paragraph));
             }
             return wordChunks;
         }   

@@ -409,9 +409,9 @@ namespace Jalsalix.DocumentShim
 		/// <summary>
 		/// Gets all paragraphs that are within the supplied range
 		/// </summary>
-		public string GetParagraphsForRange(string locaion)
+		public string GetParagraphsForRange(string location)
 		{
-			var jalsalixRange = JsonConvert.DeserializeObject<JalsalixRange>(locaion);
+			var jalsalixRange = JsonConvert.DeserializeObject<JalsalixRange>(location);
 			return JsonConvert.SerializeObject(DomOperations.GetParagraphsForRange(jalsalixRange, jalsalixRange.Location));
 		}
 
@@ -1046,7 +1046,7 @@ namespace Jalsalix.DocumentShim
 		public bool DoesToaExist()
 		{
 			LoggerFactory.GetLogger().LogInfo("DocumentShim.DoesToaExist_Start","");
-            var res = BookmarkManager.GetBookmarksByPrefix(Constants.ToaBookmarkIdPrefix).ToList();
+            var toaBookmarks = BookmarkManager.GetBookmarksByPrefix(Constants.ToaBookmarkIdPrefix).ToList();
             
             bool contentControlExists = false;
             var contentControls = this.DomOperations.GetContentControls();
@@ -1058,14 +1058,14 @@ namespace Jalsalix.DocumentShim
 
             // A TOA counts as present if any "dabmtoa_" bookmark or any content control with a tag
             // starting with that prefix exists. The tag check ignores case.
-            bool toaExists = (res != null && res.Any()) || contentControlExists;
+            bool toaExists = (toaBookmarks != null && toaBookmarks.Any()) || contentControlExists;
 			LoggerFactory.GetLogger().LogDebug("DocumentShim.DoesToaExist", "TOA bookmark exists: " + toaExists.ToString());
             // When there is no content control and every TOA bookmark has blank text, the
             // leftovers are removed and the result is false. With no TOA bookmarks at all, All is
             // true, so RemoveTOA also runs on an empty document.
             if (!contentControlExists)
             {
-                if (res.All(oo => string.IsNullOrWhiteSpace(oo.Range.Text)))
+                if (toaBookmarks.All(bookmark => string.IsNullOrWhiteSpace(bookmark.Range.Text)))
 				{
 					LoggerFactory.GetLogger().LogDebug("DocumentShim.DoesToaExist", "TOA bookmark text is empty");
 					this.RemoveTOA();

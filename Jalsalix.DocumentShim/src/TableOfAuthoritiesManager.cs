@@ -137,22 +137,22 @@ namespace Jalsalix.DocumentShim
             }
             try
             {
-                string bm = string.IsNullOrEmpty(jalsalixBookmark.Range.Text) ? string.Empty : jalsalixBookmark.Range.Text;
+                string bookmarkText = string.IsNullOrEmpty(jalsalixBookmark.Range.Text) ? string.Empty : jalsalixBookmark.Range.Text;
                 // The bookmark text is appended after a semicolon; an empty bookmark still leaves
                 // a trailing ";".
-                shortForm = shortForm + ";" + bm;
+                shortForm = shortForm + ";" + bookmarkText;
                 JalsalixRange toaEntry = this.domOperations.AddToaEntry(jalsalixBookmark.Range, shortForm, formatCitationTextForToaEntry(citation.TOAText), category, toa);
                 if (!string.IsNullOrEmpty(citation.TOAFormattedText) && toaEntry != null)
                 {
                     formatToaEntry(citation.TOAText, citation.TOAFormattedText, toaEntry);
-                    if (!string.IsNullOrEmpty(bm))
+                    if (!string.IsNullOrEmpty(bookmarkText))
                     {
                         // Refetched because inserting the entry can move the bookmark's range.
                         JalsalixBookmark updatedBookmark = this.bookmarkManager.GetBookmark(citation.CiteId);
-                        bm = bm.Trim(); // striping for bookmark with surrounding spaces
+                        bookmarkText = bookmarkText.Trim(); // striping for bookmark with surrounding spaces
                         // Formatting is read from the bookmark range after the entry field, and
                         // applied to the last match of the text within the entry.
-                        formatToaEntry(bm, updatedBookmark.Range, toaEntry.End + 1, toaEntry);
+                        formatToaEntry(bookmarkText, updatedBookmark.Range, toaEntry.End + 1, toaEntry);
                     }
                 }
                 LoggerFactory.GetLogger().LogInfo("TableOfAuthoritiesManager.addTOAEntry_End", "Completed");
@@ -184,11 +184,11 @@ namespace Jalsalix.DocumentShim
 
         private void ApplyFormattingSteps(string text, JalsalixRange toaEntry, List<FormattingStep> steps, bool bLastIndex)
         {
-            var text2 = formatCitationTextForToaEntry(text);
+            var entryText = formatCitationTextForToaEntry(text);
             // Matching ignores case. If the text is absent, IndexOf gives -1, so the start lands
             // one before the entry start.
-            var start = bLastIndex ? toaEntry.Text.ToLowerInvariant().LastIndexOf(text2.ToLowerInvariant()) + toaEntry.Start : toaEntry.Text.ToLowerInvariant().IndexOf(text2.ToLowerInvariant()) + toaEntry.Start;
-            var range = new JalsalixRange() { Start = start, End = start + text2.Length, LocationIndex = toaEntry.LocationIndex, Location = toaEntry.Location, Text = toaEntry.Text };
+            var start = bLastIndex ? toaEntry.Text.ToLowerInvariant().LastIndexOf(entryText.ToLowerInvariant()) + toaEntry.Start : toaEntry.Text.ToLowerInvariant().IndexOf(entryText.ToLowerInvariant()) + toaEntry.Start;
+            var range = new JalsalixRange() { Start = start, End = start + entryText.Length, LocationIndex = toaEntry.LocationIndex, Location = toaEntry.Location, Text = toaEntry.Text };
             var ignoreUnformattedText = true;
             // The range is built from the entry's location, so formatting lands inside the entry
             // field, not the citation. The entry field is hidden text, so the steps are applied
