@@ -180,7 +180,7 @@ namespace Jalsalix.DocumentShim
                     }
 
                     // no overlap, chunk whole body range
-                    chunkRanges.Add(mapRangeFromChunk(GetNextId(), bodyRanges[bodyRangeIndex]));
+                    chunkRanges.Add(mapChunkFromRange(GetNextId(), bodyRanges[bodyRangeIndex]));
                 }
 
                 if (bodyRangeIndex >= 0 && bodyRangeIndex < bodyRanges.Count)
@@ -189,10 +189,10 @@ namespace Jalsalix.DocumentShim
                         SplitRange(bodyRanges[bodyRangeIndex], r.ReferencePosition);
 
                     //1st portion of body text, up to note
-                    chunkRanges.Add(mapRangeFromChunk(GetNextId(), splitRange[0]));
+                    chunkRanges.Add(mapChunkFromRange(GetNextId(), splitRange[0]));
 
                     //note chunk
-                    chunkRanges.Add(mapRangeFromChunk(GetNextId(), r));
+                    chunkRanges.Add(mapChunkFromRange(GetNextId(), r));
 
                     //continuation of body text after note
                     bodyRangeIndex++;
@@ -204,14 +204,14 @@ namespace Jalsalix.DocumentShim
                 {
                     // Reached only when the note's reference lies past the end of every body
                     // range. The note is then emitted on its own.
-                    chunkRanges.Add(mapRangeFromChunk(GetNextId(), r));
+                    chunkRanges.Add(mapChunkFromRange(GetNextId(), r));
                 }
             }
 
             //add all remaining non overlaping ranges
             for (; bodyRangeIndex < bodyRanges.Count; bodyRangeIndex++)
             {
-                chunkRanges.Add(mapRangeFromChunk(GetNextId(), bodyRanges[bodyRangeIndex]));
+                chunkRanges.Add(mapChunkFromRange(GetNextId(), bodyRanges[bodyRangeIndex]));
             }
 
             return chunkRanges;
@@ -221,10 +221,10 @@ namespace Jalsalix.DocumentShim
         {
             var wordChunks = new List<WordChunk>();
             IEnumerable<WordParagraph> wordParagraphs = domOperations.GetWordParagraphsForDocument(token).ToList();
-            foreach (var paragraphs in wordParagraphs)
+            foreach (var paragraph in wordParagraphs)
             {
                 token.ThrowIfCancellationRequested();
-                wordChunks.Add(mapRangeFromChunk(GetNextId(), paragraphs));
+                wordChunks.Add(mapChunkFromParagraph(GetNextId(), paragraph));
             }
             return wordChunks;
         }   
@@ -276,7 +276,7 @@ namespace Jalsalix.DocumentShim
             return bodyRanges;
         }
 
-        private Chunk mapRangeFromChunk(int sequenceNumber, JalsalixRange range)
+        private Chunk mapChunkFromRange(int sequenceNumber, JalsalixRange range)
         {
             Chunk chunk = new Chunk()
             {
@@ -296,7 +296,7 @@ namespace Jalsalix.DocumentShim
                 // Ranges carrying either bookmark marker keep their text only up to and including
                 // the first tab. For "Smith v. Jones\t12", the text becomes "Smith v. Jones\t".
                 // Position and length still describe the full range.
-                if (range.BookmarkIds.Exists((b) => b.IndexOf("dabmtoa") > -1) || range.BookmarkIds.Exists((b) => b.IndexOf("_BA_Bookmark_BuildOutput") > -1))
+                if (range.BookmarkIds.Exists((b) => b.IndexOf(Constants.ToaCommonBookmarkIdPrefix) > -1) || range.BookmarkIds.Exists((b) => b.IndexOf(Constants.ToaBABookmarkId) > -1))
                 {
                     var tabIndex = chunk.Text.IndexOf("\t");
                     if (tabIndex > -1)
@@ -306,9 +306,9 @@ namespace Jalsalix.DocumentShim
             return chunk;
         }
 
-        private WordChunk mapRangeFromChunk(int sequenceNumber, WordParagraph paragraph)
+        private WordChunk mapChunkFromParagraph(int sequenceNumber, WordParagraph paragraph)
         {
-            WordChunk chunk = new WordChunk()
+            return new WordChunk()
             {
                 Location = paragraph.Location,
                 LocationIndex = paragraph.LocationIndex,
@@ -317,14 +317,12 @@ namespace Jalsalix.DocumentShim
                 Range = paragraph.Range,
                 Text = paragraph.Range.Text,
             };
-
-            return chunk;
         }
 
 
         private JalsalixRange mapRangeFromChunk(Chunk chunk)
         {
-            JalsalixRange range = new JalsalixRange()
+            return new JalsalixRange()
             {
                 Start = chunk.PositionStart,
                 End = chunk.PositionEnd,
@@ -335,8 +333,6 @@ namespace Jalsalix.DocumentShim
                 ReferencePosition = chunk.ReferencePosition,
                 PlainTextContentControls = chunk.PlainTextContentControls
             };
-
-            return range;
         }
 
         private Chunks createChunks(IEnumerable<Chunk> chunkRanges)
@@ -752,7 +748,7 @@ namespace Jalsalix.DocumentShim
             if (!string.IsNullOrEmpty(newRange.Text))
             {
                 
-                Chunk newChunk = mapRangeFromChunk(sequenceNumber, newRange);
+                Chunk newChunk = mapChunkFromRange(sequenceNumber, newRange);
                 newChunk.PlainTextContentControls = chunk.PlainTextContentControls;
                 relativeChunks.Add(newChunk);
             }

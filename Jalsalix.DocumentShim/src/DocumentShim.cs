@@ -346,9 +346,7 @@ namespace Jalsalix.DocumentShim
 				ServicePack = Environment.OSVersion.ServicePack
 			};
 
-			var result = info.ToJson();
-
-			return result;
+			return info.ToJson();
 		}
 
 		public string GetEnvironmentInformation()
@@ -376,9 +374,7 @@ namespace Jalsalix.DocumentShim
 			environmentInformation.ShimVersion = shimVersion;
 			environmentInformation.DraftingVersion = fileInfo.FileVersion;
 
-			var result = environmentInformation.ToJson();
-
-			return result;
+			return environmentInformation.ToJson();
 		}
 
 		public string GetSelection(bool includeParentContentControl = false)
@@ -413,9 +409,9 @@ namespace Jalsalix.DocumentShim
 		/// <summary>
 		/// Gets all paragraphs that are within the supplied range
 		/// </summary>
-		public string GetParagraphsForRange(string locaion)
+		public string GetParagraphsForRange(string location)
 		{
-			var jalsalixRange = JsonConvert.DeserializeObject<JalsalixRange>(locaion);
+			var jalsalixRange = JsonConvert.DeserializeObject<JalsalixRange>(location);
 			return JsonConvert.SerializeObject(DomOperations.GetParagraphsForRange(jalsalixRange, jalsalixRange.Location));
 		}
 
@@ -646,7 +642,7 @@ namespace Jalsalix.DocumentShim
 				var model = JsonConvert.DeserializeObject<Toa>(toaModel);
 				// The TOA bookmark id is the prefix "dabmtoa_" plus the workflow id. DoesToaExist
 				// and RemoveTOA find TOA content by this prefix.
-				string bookmarkId = "dabmtoa_" + model.WorkflowId;
+				string bookmarkId = Constants.ToaBookmarkIdPrefix + model.WorkflowId;
 
 				model.Id = bookmarkId;
 
@@ -659,14 +655,14 @@ namespace Jalsalix.DocumentShim
 				// refers to.
 				if (selection.BookmarkIds != null && selection.BookmarkIds.Any())
 				{
-					toaIds.AddRange(selection.BookmarkIds.Where(x => x.StartsWith("dabmci")).ToList());
+					toaIds.AddRange(selection.BookmarkIds.Where(x => x.StartsWith(Constants.CitationBookmarkIdPrefix)).ToList());
 				}
 
 				JalsalixBookmark citeToaBookmark = null;
 
 				if (toaIds.Any())
 				{
-					var toaBookmarks = DomOperations.GetBookmarksInRange(selection).Where(x => x.Id.StartsWith("dabmci"));
+					var toaBookmarks = DomOperations.GetBookmarksInRange(selection).Where(x => x.Id.StartsWith(Constants.CitationBookmarkIdPrefix));
 
 					citeToaBookmark = toaBookmarks.First();
 
@@ -1050,26 +1046,26 @@ namespace Jalsalix.DocumentShim
 		public bool DoesToaExist()
 		{
 			LoggerFactory.GetLogger().LogInfo("DocumentShim.DoesToaExist_Start","");
-            var res = BookmarkManager.GetBookmarksByPrefix("dabmtoa_").ToList();
+            var toaBookmarks = BookmarkManager.GetBookmarksByPrefix(Constants.ToaBookmarkIdPrefix).ToList();
             
             bool contentControlExists = false;
             var contentControls = this.DomOperations.GetContentControls();
             if (contentControls != null)
             {
                 contentControlExists = contentControls.Any(x => x.Tag != null &&
-                    x.Tag.StartsWith("dabmtoa_", StringComparison.InvariantCultureIgnoreCase));
+                    x.Tag.StartsWith(Constants.ToaBookmarkIdPrefix, StringComparison.InvariantCultureIgnoreCase));
             }
 
             // A TOA counts as present if any "dabmtoa_" bookmark or any content control with a tag
             // starting with that prefix exists. The tag check ignores case.
-            bool toaExists = (res != null && res.Any()) || contentControlExists;
+            bool toaExists = (toaBookmarks != null && toaBookmarks.Any()) || contentControlExists;
 			LoggerFactory.GetLogger().LogDebug("DocumentShim.DoesToaExist", "TOA bookmark exists: " + toaExists.ToString());
             // When there is no content control and every TOA bookmark has blank text, the
             // leftovers are removed and the result is false. With no TOA bookmarks at all, All is
             // true, so RemoveTOA also runs on an empty document.
             if (!contentControlExists)
             {
-                if (res.All(oo => string.IsNullOrWhiteSpace(oo.Range.Text)))
+                if (toaBookmarks.All(bookmark => string.IsNullOrWhiteSpace(bookmark.Range.Text)))
 				{
 					LoggerFactory.GetLogger().LogDebug("DocumentShim.DoesToaExist", "TOA bookmark text is empty");
 					this.RemoveTOA();
@@ -1087,11 +1083,11 @@ namespace Jalsalix.DocumentShim
             // TOA content controls are first turned back into "dabmtoa_" bookmarks, so the loop
             // below can clear every TOA the same way.
             this.DomOperations.ReplaceContentControlRangeWithBookmark(
-                "dabmtoa_start_",
-                "dabmtoa_end_",
-                "dabmtoa_");
+                Constants.ToaMarkStart,
+                Constants.ToaMarkEnd,
+                Constants.ToaBookmarkIdPrefix);
 
-            var bookmarks = BookmarkManager.GetBookmarksByPrefix("dabmtoa_");
+            var bookmarks = BookmarkManager.GetBookmarksByPrefix(Constants.ToaBookmarkIdPrefix);
 
             foreach (var b in bookmarks)
             {
@@ -1109,7 +1105,7 @@ namespace Jalsalix.DocumentShim
             }
 
             // "dabmpn_" bookmarks are cleared along with the TOA.
-            BookmarkManager.ClearBookmarksWithPrefix("dabmpn_");
+            BookmarkManager.ClearBookmarksWithPrefix(Constants.PageNumberBookmarkIdPrefix);
 
             this.TableOfAuthoritiesManager.Remove();
 		}
